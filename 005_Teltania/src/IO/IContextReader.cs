@@ -1,0 +1,17 @@
+namespace Teltania.IO
+{
+	/// <summary>
+	/// Typed reader that can also seek and report its size and position.
+	/// </summary>
+	public interface IContextReader : ICharReader, IContextReaderBase
+	{
+		bool CanSeek { get; }
+		/// <summary>
+		/// Moves the position relative to the start, the current position or the end.
+		/// </summary>
+		void Seek(long offset, SeekFrom origin);
+		long Available { get; }
+		long Length { get; }
+		long Position { get; }
+	}
+}

@@ -1,0 +1,34 @@
+using Teltania.Logging;
+using Teltania.Runtime;
+using System.Threading;
+
+namespace Teltania.Tasks
+{
+    internal sealed partial class TaskScheduler : FluentTaskSchedulerBase, IFluentTaskScheduler
+    {
+        /// <summary>
+        /// The delegate is created once and kept, so each hand-off to the thread pool does not
+        /// allocate a new WaitCallback.
+        /// </summary>
+        readonly WaitCallback taskExecutionHandler;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="TaskScheduler"/> class.
+        /// </summary>
+        public TaskScheduler(): base()
+        {
+            this.taskExecutionHandler = this.ExecuteTask;
+        }
+ 
+        /// <summary>
+        /// Queues the task to the scheduler.
+        /// </summary>
+        /// <param name="task">The task to be executed.</param>
+        protected override void OnQueueTask(ITask task)
+        {
+            // The task runs on the queuing thread before this method returns, so
+            // taskExecutionHandler is not used on this path.
+            this.ExecuteTask(task);
+        }
+    }
+}

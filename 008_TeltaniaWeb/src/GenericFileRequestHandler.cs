@@ -1,0 +1,6 @@
+using Teltania.Net.Http;
+
+namespace Teltania.Web {
+	public class GenericFileRequestHandler: FileHandlerBase, IHttpRequestHandler {
+	}
+}

@@ -1,0 +1,5 @@
+namespace Teltania.Web {
+    public interface IFileService {
+		IFileResource Get(string uri);
+	}
+}

@@ -1,0 +1,5 @@
+namespace Teltania.Web {
+	public interface IPathTranslator {
+		string Translate(string uri);
+	}
+}

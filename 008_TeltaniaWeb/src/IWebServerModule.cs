@@ -1,0 +1,5 @@
+namespace Teltania.Web {
+	public interface IWebServerModule {
+		void Initialize(WebServer target);
+	}
+}
