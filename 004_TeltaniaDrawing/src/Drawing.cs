@@ -3,6 +3,11 @@ using System;
 namespace Teltania.Drawing {
     #region Interfaces
     /// <summary>
+    /// Anything that draws.
+    /// </summary>
+    public interface IDrawer {
+    }
+    /// <summary>
     /// Adds the target PixelBuffer to what IDrawer provides. The buffer can be swapped through the
     /// setter.
     /// </summary>

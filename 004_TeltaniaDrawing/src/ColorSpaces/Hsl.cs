@@ -208,7 +208,7 @@ namespace Teltania.Drawing.ColorSpaces
         public static implicit operator ColorSpaces.Cymk(Hsl value)
         {
             // Goes through RGB bytes, so their truncation carries into the result.
-            ColorSpaces.Color color = ToColor(value);
+            Color color = ToColor(value);
 
             return ColorSpaces.Cymk.ToCymk(color);
         }

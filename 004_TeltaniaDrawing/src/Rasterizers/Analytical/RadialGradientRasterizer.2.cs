@@ -1,5 +1,4 @@
 using System;
-using Teltania.Drawing.Paints;
 
 namespace Teltania.Drawing.Rasterizers.Analytical
 {
@@ -60,10 +59,10 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
             // r / (r^2 - |d|^2), where d = (fx - cx,fy - cy)
             double den = r / (r * r - (dsx * dsx + dsy * dsy));
-            // The quotient is exactly zero only in a degenerate case. Each non-zero component of d
+            // The quotient is infinite on a rim focus. Each non-zero component of d
             // is then moved by GradientAdjustment toward the centre and den is recomputed; a zero
             // component stays zero.
-            if (den == 0)
+            if (double.IsInfinity(den))
             {
                 // nudge the focal point to stabilize the equation
                 dsx += dsx != 0 ? (dsx < 0 ? GradientAdjustment : -GradientAdjustment) : 0.0f;
@@ -88,9 +87,9 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             // weight.
             if (radial.Ramp.NoBlendingColor)
             {
-                // Any style other than NoReflection wraps the index into the 512-entry ramp. Two's
+                // Any style other than Pad wraps the index into the 512-entry ramp. Two's
                 // complement makes a negative index wrap as well: -1 & 0x1FF = 511.
-                if (radial.Style != LinearGradientIndexingStyle.NoReflection)
+                if (radial.Style != GradientStyle.Pad)
                 {
                     // Decrementing first lets the pre-increment in the while test visit
                     // startRowIndex itself, and every row through endRowIndex.
@@ -247,7 +246,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                 {
                     // Calcule gradient
                     startRowIndex--;
-                    // Clamped (NoReflection) variant: indices below 0 use entry 0 and indices
+                    // Clamped (Pad) variant: indices below 0 use entry 0 and indices
                     // above 254 use entry 255. Beyond the rim, the last colour repeats.
                     while (++startRowIndex <= endRowIndex)
                     {
@@ -349,7 +348,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             {
                 // Blended-ramp variants: the colour's own alpha is multiplied into the coverage
                 // weight. Both then decide how much of the ramp colour lands.
-                if (radial.Style != LinearGradientIndexingStyle.NoReflection)
+                if (radial.Style != GradientStyle.Pad)
                 {
                     // Calcule gradient
                     startRowIndex--;
@@ -582,7 +581,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             double den = r / (r * r - (fx2 * fx2 + fy2 * fy2));
             // Same degenerate-case nudge as the circular fill, applied to the circle-space
             // offsets.
-            if (den == 0)
+            if (double.IsInfinity(den))
             {
                 // nudge the focal point to stabilize the equation
                 fx2 += fx2 != 0 ? (fx2 < 0 ? GradientAdjustment : -GradientAdjustment) : 0.0f;
@@ -599,7 +598,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
             if (radial.Ramp.NoBlendingColor)
             {
-                if (radial.Style != LinearGradientIndexingStyle.NoReflection)
+                if (radial.Style != GradientStyle.Pad)
                 {
                     startRowIndex--;
                     while (++startRowIndex <= endRowIndex)
@@ -811,7 +810,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             else
             {
                 // Ellipse variant with wrapping index and colour alpha folded into the weight.
-                if (radial.Style != LinearGradientIndexingStyle.NoReflection)
+                if (radial.Style != GradientStyle.Pad)
                 {
                     // Calcule gradient
                     startRowIndex--;

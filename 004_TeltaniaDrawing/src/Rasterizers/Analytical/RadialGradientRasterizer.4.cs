@@ -11,7 +11,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
         /// gap of whole pixels between one cell and the next is filled using the coverage carried
         /// from the cells to its left. Four loops differ only in two choices. The first is whether
         /// the ramp colours carry their own alpha (NoBlendingColor). The second is whether the ramp
-        /// index is clamped (Fit) or wrapped.
+        /// index is clamped (Pad) or wrapped.
         /// </summary>
         private void FillingRadialFocal(RadialGradient radial, uint opacity, RowData[] rows, int startRowIndex,
                                         int endRowIndex, byte[] gammaLutRed, byte[] gammaLutGreen, byte[] gammaLutBlue)
@@ -47,9 +47,9 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             // index.
             double k = radiusX/(radiusX*radiusX - (dxf*dxf + dyf*dyf));
 
-            // When k comes out exactly zero, both focus offset components are pulled toward the
+            // When k comes out infinite, both focus offset components are pulled toward the
             // centre by GradientAdjustment and k is recomputed. Zero offsets are left untouched.
-            if (k == 0d)
+            if (double.IsInfinity(k))
             {
                 if (dxf != 0)
                     dxf = dxf < 0 ? dxf += GradientAdjustment : dxf -= GradientAdjustment;
@@ -70,10 +70,10 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             // Only cell coverage decides how much of the colour is blended.
             if (radial.Ramp.NoBlendingColor)
             {
-                // Fit pads the ramp: indices below 0 read entry 0, and indices above 254 read
+                // Pad clamps the ramp: indices below 0 read entry 0, and indices above 254 read
                 // entry 255. The other style wraps with index & 511, so lineargrad must hold at
                 // least 512 entries for it.
-                if (radial.Style == GradientStyle.Fit)
+                if (radial.Style == GradientStyle.Pad)
                 {
                     // The pre-decrement followed by ++y <= endRowIndex visits every row from
                     // startRowIndex to endRowIndex, both ends included.
@@ -406,7 +406,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             {
                 // In this branch each ramp colour carries its own alpha. That alpha is multiplied
                 // by cell coverage before blending, so even fully covered pixels may blend.
-                if (radial.Style == GradientStyle.Fit)
+                if (radial.Style == GradientStyle.Pad)
                 {
                     for (int y = --startRowIndex; ++y <= endRowIndex; )
                     {
@@ -668,7 +668,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
             double k = (radiusX/(radiusX*radiusX - (dxf*dxf + dyf*dyf)));
 
-            if (k == 0d)
+            if (double.IsInfinity(k))
             {
                 if (dxf != 0)
                     dxf = dxf < 0 ? dxf += GradientAdjustment : dxf -= GradientAdjustment;
@@ -685,7 +685,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
             if(radial.Ramp.NoBlendingColor)
             {
-                if (radial.Style == GradientStyle.Fit)
+                if (radial.Style == GradientStyle.Pad)
                 {
                     for(int y = --startRowIndex; ++y <= endRowIndex; ) 
                     {
@@ -964,7 +964,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             else
             {
                 // Ellipse with per-colour ramp alpha combined with coverage, and a padded ramp.
-                if (radial.Style == GradientStyle.Fit)
+                if (radial.Style == GradientStyle.Pad)
                 {
                     for(int y = --startRowIndex; ++y <= endRowIndex; ) 
                     {

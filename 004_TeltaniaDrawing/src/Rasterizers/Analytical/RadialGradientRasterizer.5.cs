@@ -5,7 +5,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
     /// Output goes into BufferData as 32-bit pixels with alpha in the top byte, and partly covered
     /// pixels are blended with what is already there.
     /// </summary>
-    public class RadialGradientRasterizer : GradientRasterizer
+    public partial class RadialGradientRasterizer : GradientRasterizer
     {
         /// <summary>
         /// Fills rows startRowIndex through endRowIndex, both inclusive, with a circular gradient

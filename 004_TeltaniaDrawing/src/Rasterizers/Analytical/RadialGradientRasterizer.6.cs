@@ -53,10 +53,10 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             // focus approaches the circle. Folded into rid, it turns the ray solution into a
             // colour index.
             double D = r / (r * r - (fx * fx + fy * fy)); //det
-            // A zero D is handled by moving each non-zero axis of the focus offset one
+            // An infinite D is handled by moving each non-zero axis of the focus offset one
             // GradientAdjustment toward the centre and recomputing. An axis that is already zero
             // is left alone, so the move never flips its sign.
-            if (D == 0)
+            if (double.IsInfinity(D))
             {
                 if (fx != 0)
                 {
@@ -93,7 +93,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             {
                 // Non-pad styles wrap the index with & 511, so the gradient repeats every 512
                 // steps. Pad clamps it to 0..255, so the edge colour continues outward.
-                if (radial.Style != LinearSpreadStyle.Pad)
+                if (radial.Style != GradientStyle.Pad)
                 {
                     // Backed up by one so the pre-increment in the loop test visits startRowIndex
                     // first and stops after endRowIndex.
@@ -372,7 +372,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             {
                 // Colours in this ramp carry their own alpha. Each pixel's opacity is the coverage
                 // scaled by the colour alpha, so it cannot be hoisted out of the span loop.
-                if (radial.Style != LinearSpreadStyle.Pad)
+                if (radial.Style != GradientStyle.Pad)
                 {
                     startRowIndex--;
                     while (++startRowIndex <= endRowIndex)
@@ -611,10 +611,10 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             // this the focus would sit at the wrong place on the squashed circle.
             fy = fy / ry;
 
-            // Same denominator as the circular case, but with the scaled fy. The zero check and
+            // Same denominator as the circular case, but with the scaled fy. The infinity check and
             // nudge below follow the same rule.
             double D = r / (r * r - (fx * fx + fy * fy));
-            if (D == 0)
+            if (double.IsInfinity(D))
             {
                 if (fx != 0)
                 {
@@ -645,7 +645,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
             if(radial.Ramp.NoBlendingColor)
             {
-                if (radial.Style != LinearSpreadStyle.Pad)
+                if (radial.Style != GradientStyle.Pad)
                 {
                     startRowIndex--;
                     while (++startRowIndex <= endRowIndex)
@@ -869,7 +869,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             {
                 // Ramp alpha is multiplied into coverage per pixel, as in the circular
                 // per-colour-alpha branch.
-                if (radial.Style != LinearSpreadStyle.Pad)
+                if (radial.Style != GradientStyle.Pad)
                 {
                     startRowIndex--;
                     while (++startRowIndex <= endRowIndex)

@@ -1,8 +1,4 @@
 using System;
-using Teltania.Drawing.Brushes;
-using Teltania.Drawing.DataStructures;
-using Teltania.Drawing.Shapes;
-using Teltania.Mathematics;
 
 
 namespace Teltania.Drawing.Rasterizers.Analytical
@@ -22,7 +18,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             byte[] gammaLutRed, byte[] gammaLutGreen, byte[] gammaLutBlue)
         {
             // The repeating branches index this table with colorIndex & 511, so it must hold at
-            // least 512 entries. The Full branches read only entries 0 to 255.
+            // least 512 entries. The Pad branches read only entries 0 to 255.
             uint[] lut = radial.GetLinearColors(opacity);
 
             int cover = 0, lastcover = 0, cell_area = 0;
@@ -48,9 +44,9 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             if (radial.Ramp.NoBlendingColor)
             {
                 //actually no blending is needed        
-                if (radial.Style != RadialGradientStyles.Full)
+                if (radial.Style != GradientStyle.Pad)
                 {
-                    // Styles other than Full repeat the ramp. The index is wrapped with & 511, so
+                    // Styles other than Pad repeat the ramp. The index is wrapped with & 511, so
                     // colors cycle every 2 * rx of distance: with rx = 100, distance 260 gives 665
                     // & 511 = 153. The pre-decrement lets the loop header's ++y start at
                     // startRowIndex.
@@ -193,7 +189,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                 }
                 else//no blending background
                 {
-                    // Full style clamps indices above 254 to 255, so everything at or beyond the
+                    // Pad style clamps indices above 254 to 255, so everything at or beyond the
                     // radius takes the last ramp color.
                     --y;
                     while (++y <= endRowIndex)
@@ -301,7 +297,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             else //with blending background
             {
                 // Same traversal, but the alpha is coverage scaled by the ramp color's own alpha.
-                if (radial.Style != RadialGradientStyles.Full)
+                if (radial.Style != GradientStyle.Pad)
                 {
                     --y;
                     while (++y <= endRowIndex)
@@ -408,7 +404,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                 }
                 else
                 {
-                    // Full style with blending: indices clamp to 255, and alpha is coverage times
+                    // Pad style with blending: indices clamp to 255, and alpha is coverage times
                     // color alpha.
                     --y;
                     while (++y <= endRowIndex)
@@ -541,7 +537,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             if (radial.Ramp.NoBlendingColor)
             {
                 //actually no blending is needed        
-                if (radial.Style != RadialGradientStyles.Full)
+                if (radial.Style != GradientStyle.Pad)
                 {
                     // Repeating style: the index wraps with & 511, so the ramp cycles every two
                     // radii along any ray from the center.
@@ -655,7 +651,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                 }
                 else//no blending background
                 {
-                    // Full style: the index clamps to 255, so outside the ellipse the last ramp
+                    // Pad style: the index clamps to 255, so outside the ellipse the last ramp
                     // color is used.
                     --y;
                     while (++y <= endRowIndex)
@@ -759,7 +755,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             else //with blending background
             {
                 // Same traversal, but the alpha is coverage times the ramp color's own alpha.
-                if (radial.Style != RadialGradientStyles.Full)
+                if (radial.Style != GradientStyle.Pad)
                 {
                     --y;
                     while (++y <= endRowIndex)
@@ -859,7 +855,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                 }
                 else
                 {
-                    // Full style with blending: the index clamps to 255 and alpha is scaled by the
+                    // Pad style with blending: the index clamps to 255 and alpha is scaled by the
                     // color's alpha.
                     --y;
                     while (++y <= endRowIndex)

@@ -1,5 +1,4 @@
 using System;
-using Teltania.Drawing.Brushes;
 
 namespace Teltania.Drawing.Rasterizers.Analytical {
 
@@ -64,7 +63,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 			if (radial.Ramp.NoBlendingColor) {
 
 				// Don't use blending color conversion
-				if (radial.Style != GradientStyle.None) {
+				if (radial.Style != GradientStyle.Pad) {
 
 					// Fill the lines using gradient function
 					startRowIndex--;
@@ -242,7 +241,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 					}
 				} else {
 
-					// Clamped (GradientStyle.None) variant of the same loop. The ramp index is
+					// Clamped (GradientStyle.Pad) variant of the same loop. The ramp index is
 					// clamped to the range 0 to 255 instead of being wrapped, so pixels beyond the
 					// outer radius keep the last color.
 					startRowIndex--;
@@ -379,7 +378,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 			} else {
 
 				// Need color blending adjustments (per gradient)
-				if (radial.Style != GradientStyle.None) {
+				if (radial.Style != GradientStyle.Pad) {
 
 					// Path for ramps that carry their own alpha. Each pixel's alpha byte is
 					// multiplied by coverage, so opacity varies within a run and has to be tested
@@ -655,7 +654,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 			if (radial.Ramp.NoBlendingColor) {
 
 				// Don't use blending color conversion
-				if (radial.Style != GradientStyle.None) {
+				if (radial.Style != GradientStyle.Pad) {
 
 					// Fill the lines using gradient function
 					startRowIndex--;
@@ -921,7 +920,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 			} else {
 
 				// Need color blending adjustments (per gradient)
-				if (radial.Style != GradientStyle.None) {
+				if (radial.Style != GradientStyle.Pad) {
 
 					// Elliptical path for ramps that carry their own alpha. Color alpha is
 					// multiplied by coverage for every pixel.

@@ -1,5 +1,4 @@
 using System;
-using Teltania.Collections;
 using Teltania.Utils;
 
 namespace Teltania.Drawing.Rasterizers.Analytical
@@ -92,9 +91,9 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 			// changing one.
 			if (radial.Ramp.NoBlendingColor)
 			{
-				if (radial.Style == WorkingColorStyle.PreMultiply)
+				if (radial.Style != GradientStyle.Pad)
 				{
-					//PreMultiply - No Blending
+					//Repeat or Reflect - No Blending
 					for (--startRowIndex; ++startRowIndex <= endRowIndex; )
 					{
 						// Coverage accumulates along a row and must start from zero on each one.
@@ -344,9 +343,9 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 			{
 				// When the ramp carries its own alpha, each colour's alpha is scaled by coverage,
 				// so no pixel can skip the blend test.
-				if (radial.Style == WorkingColorStyle.PreMultiply)
+				if (radial.Style != GradientStyle.Pad)
 				{
-					//PreMultiply - Have bleding
+					//Repeat or Reflect - Have bleding
 					for (--startRowIndex; ++startRowIndex <= endRowIndex; )
 					{
 						lastX = lastCover = currentCover = 0;
@@ -568,9 +567,9 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 			uint temp2 = 0;
 			if (radial.Ramp.NoBlendingColor)
 			{
-				if (radial.Style == WorkingColorStyle.PreMultiply)
+				if (radial.Style != GradientStyle.Pad)
 				{
-					//PreMultiply - No blending
+					//Repeat or Reflect - No blending
 					for (--startRowIndex; ++startRowIndex <= endRowIndex; )
 					{
 						lastX = lastCover = currentCover = 0;
@@ -781,9 +780,9 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 			}
 			else
 			{
-				if (radial.Style == WorkingColorStyle.PreMultiply)
+				if (radial.Style != GradientStyle.Pad)
 				{
-					//PreMultiply - Have blending
+					//Repeat or Reflect - Have blending
 					for (--startRowIndex; ++startRowIndex <= endRowIndex; )
 					{
 						lastX = lastCover = currentCover = 0;
