@@ -5,6 +5,9 @@ namespace Teltania.Data
   /// </summary>
   public enum CombinationType
   {
+    /// <summary>
+    /// Tells whether conditions are joined so that all must hold or any may hold.
+    /// </summary>
     And,
     Or
   }

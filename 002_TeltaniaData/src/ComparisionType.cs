@@ -5,6 +5,9 @@ namespace Teltania.Data
   /// </summary>
   public enum ComparisionType
   {
+    /// <summary>
+    /// Comparison operators for query conditions, including uniqueness and non-empty checks.
+    /// </summary>
     Equal,
     NotEqual,
     Greater,

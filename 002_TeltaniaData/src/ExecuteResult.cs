@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using Teltania.Application.Sort;
 using Teltania.Collections;
+using IList = System.Collections.IList;
 
 namespace Teltania.Data
 {

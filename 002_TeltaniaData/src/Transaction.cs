@@ -30,6 +30,12 @@ namespace Teltania.Data
 		}
 
 		private Teltania.Data.Query.QueryCollection mCommands = new Teltania.Data.Query.QueryCollection();
+
+		public Transaction()
+		{
+			// The first collection is not assigned through the setter, so it gets its parent here.
+			mCommands.Parent = this;
+		}
 		private object mContext = null;
 	}
 }

@@ -2,7 +2,6 @@ using System;
 using System.Security.Cryptography;
 using Teltania.Runtime;
 using System.IO;
-using Teltania.Remoting;
 using Teltania.Text;
 
 namespace Teltania

@@ -2,8 +2,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using Teltania.Runtime;
-using Teltania.Remoting;
-using Teltania.Security;
 
 namespace Teltania
 {

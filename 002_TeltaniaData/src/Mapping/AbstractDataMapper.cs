@@ -111,7 +111,7 @@ namespace Teltania.Data.Mapping
           AttributeNotFoundException exc = new AttributeNotFoundException(objectEntity, name);
           if (DataTierSettings.AutoPublishError)
           {
-            Application.Log.Error(exc);
+            Teltania.Log.Error(exc);
           }
           if (!DataTierSettings.SilentError)
           {

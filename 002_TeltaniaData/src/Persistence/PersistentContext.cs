@@ -378,12 +378,12 @@ namespace Teltania.Data.Persistence
 
         #region IObjectStore
 
-        void Teltania.IObjectStore.Add(object value)
+        void IObjectStore.Add(object value)
         {
             if (value is IPersistentObject)
                 Add((IPersistentObject)value);
             else
-                Exceptions.IncompatibleTypeException.Publish(value, typeof(IPersistentObject));
+                Teltania.Exceptions.IncompatibleTypeException.Publish(value, typeof(IPersistentObject));
         }
 
         void IObjectStore.Update(object value)
@@ -391,7 +391,7 @@ namespace Teltania.Data.Persistence
             if (value is IPersistentObject)
                 Update((IPersistentObject)value);
             else
-                Exceptions.IncompatibleTypeException.Publish(value, typeof(IPersistentObject));
+                Teltania.Exceptions.IncompatibleTypeException.Publish(value, typeof(IPersistentObject));
         }
 
         void IObjectStore.Delete(object value)
@@ -399,7 +399,7 @@ namespace Teltania.Data.Persistence
             if (value is IPersistentObject)
                 Delete((IPersistentObject)value);
             else
-                Exceptions.IncompatibleTypeException.Publish(value, typeof(IPersistentObject));
+                Teltania.Exceptions.IncompatibleTypeException.Publish(value, typeof(IPersistentObject));
         }
 
         object IObjectStore.Find(Type objectType, object id)

@@ -152,9 +152,10 @@ namespace Teltania.Data.Persistence
                         PersistentObjectCommand poCommand = (PersistentObjectCommand)command;
                         IPersistentObject value = poCommand.Target;
 
-                        // The identifier is the table key, so objects with equal ids merge even
-                        // when they are different instances.
-                        id = value.GetIdentifier();
+                        // The identifier is the table key, so stored objects with equal ids merge
+                        // even when they are different instances. New objects may all still share
+                        // an unassigned auto id, so they merge only with themselves.
+                        id = value.Persistent ? value.GetIdentifier() : value;
 
                         if (idTable.Contains(id))
                         {
@@ -175,15 +176,19 @@ namespace Teltania.Data.Persistence
                             }
                             else if (command is RemoveObjectCommand)
                             {
-                                // A delete after a queued change removes that change. The Remove
-                                // itself is never queued, so a persistent object whose first
-                                // command was an update is not deleted.
+                                // A delete after a queued change removes that change. A stored
+                                // object still needs the Remove itself queued.
                                 if ((last is AddObjectCommand) || (last is UpdatePropertyCommand) || (last is UpdateObjectCommand))
                                 {
                                     newCommands.Remove(last);
                                     // Clearing the id lets a later Add for the same object be
                                     // queued again as a fresh command.
                                     idTable.Remove(id);
+                                    if (value.Persistent)
+                                    {
+                                        newCommands.Add(command);
+                                        idTable.Add(id, command);
+                                    }
                                 }
                                 else
                                     command.Status = PersistentCommandStatus.Skipped;
@@ -421,9 +426,7 @@ namespace Teltania.Data.Persistence
                 for (int i = 0; i < interceptors.Count; i++)
                 {
                     IPersistentInterceptor interceptor = (IPersistentInterceptor)interceptors[i];
-                    // Interceptors are called through ProcessAdd for removes as well, receiving
-                    // the delete query.
-                    interceptor.ProcessAdd(target, tempQuery);
+                    interceptor.ProcessRemove(target, tempQuery);
                 }
             }
 
@@ -507,9 +510,7 @@ namespace Teltania.Data.Persistence
                 for (int i = 0; i < interceptors.Count; i++)
                 {
                     IPersistentInterceptor interceptor = (IPersistentInterceptor)interceptors[i];
-                    // Interceptors are called through ProcessAdd for updates too, receiving the
-                    // update query.
-                    interceptor.ProcessAdd(target, tempQuery);
+                    interceptor.ProcessUpdate(target, tempQuery);
                 }
             }
 
@@ -574,7 +575,7 @@ namespace Teltania.Data.Persistence
             if (mDatabase != null)
                 results = mDatabase.Execute(command);
             else
-                Exceptions.NullOrEmptyException.Publish("Database");
+                Teltania.Exceptions.NullOrEmptyException.Publish("Database");
 
             return results;
         }

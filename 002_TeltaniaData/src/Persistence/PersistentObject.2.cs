@@ -1,5 +1,4 @@
 using Teltania.Data;
-using Teltania.Data.Attributes;
 using Teltania.Data.Query;
 using Teltania.Data.Exceptions;
 using Teltania.Data.Mapping;
@@ -14,7 +13,7 @@ namespace Teltania.Data.Persistence
 	/// </summary>
 	public enum PersistentCommandStatus
 	{
-		NotProcessed,
+		Pending,
 		Failed,
 		Succeeded,
 		Skipped

@@ -3,6 +3,8 @@ using System.Collections;
 using System.Text;
 using Teltania;
 using Teltania.Collections;
+using ICollection = System.Collections.ICollection;
+using IList = System.Collections.IList;
 
 namespace Teltania.Data.Query
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using Teltania.Collections;
+using IList = System.Collections.IList;
 using Teltania.Application.Sort;
 
 namespace Teltania.Data.Query
@@ -51,7 +52,7 @@ namespace Teltania.Data.Query
             else
             {
                 value.mParentQuery = mParentQuery;
-                mParentTransaction.Commands.Add( this );
+                mParentTransaction.Commands.Add( value );
             }
         }
 

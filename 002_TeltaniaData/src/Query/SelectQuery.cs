@@ -3,6 +3,7 @@ using System.Collections;
 using System.Text;
 using Teltania;
 using Teltania.Collections;
+using ArrayList = System.Collections.ArrayList;
 using Teltania.Application.Sort;
 using Teltania.Data;
 using Teltania.Exceptions;

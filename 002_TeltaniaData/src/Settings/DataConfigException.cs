@@ -157,7 +157,7 @@ namespace Teltania.Data.Settings
             DataConfigException exception = new DataConfigException(message);
             if (LogError) 
             {
-                Teltania.Data.Log.Error(exception);
+                Teltania.Log.Error(exception);
             }
             // With SilentError set, this returns normally and callers go on with their current
             // state.
@@ -182,7 +182,7 @@ namespace Teltania.Data.Settings
             DataConfigException exception = new DataConfigException(message);
             if (LogError) 
             {
-                Teltania.Data.Log.Error(exception);
+                Teltania.Log.Error(exception);
             }
             if (!(SilentError)) 
             {	
@@ -199,7 +199,7 @@ namespace Teltania.Data.Settings
             DataConfigException exception = new DataConfigException(message);
             if (LogError) 
             {
-                Teltania.Data.Log.Error(exception);
+                Teltania.Log.Error(exception);
             }
             if (!(SilentError)) 
             {	

@@ -8,8 +8,6 @@ using System.ComponentModel;
 
 using Teltania.Exceptions;
 using Teltania;
-using Teltania.IO.XmlMapping;
-using Teltania.Database;
 using Teltania.Reflection;
  
 namespace Teltania.Data.Settings

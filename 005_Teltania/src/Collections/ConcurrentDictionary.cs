@@ -40,8 +40,7 @@ namespace Teltania.Collections
 
                 try
                 {
-                    // A missing key throws KeyNotFoundException, and the read lock is still
-                    // released.
+                    // A missing key reads as the default of TValue.
                     return this.dictionary[key];
                 }
                 finally
@@ -75,8 +74,8 @@ namespace Teltania.Collections
 
             try
             {
-                // A duplicate key throws ArgumentException under the lock, and the finally block
-                // still releases it.
+                // A duplicate key throws DuplicateKeyException under the lock, and the finally
+                // block still releases it.
                 this.dictionary.Add(key, value);
             }
             finally

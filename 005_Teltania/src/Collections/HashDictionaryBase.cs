@@ -147,8 +147,8 @@ namespace Teltania.Collections
             int index = (hash & 0x7FFFFFFF) % hashSize;
             for (Entry entry = tab[index]; entry != null; entry = entry.next)
             {
-                // Entries match on the stored hash code.
-                if (entry.Hash == hash)
+                // Entries match on the stored hash code, then on the key itself.
+                if (entry.Hash == hash && EqualityComparer<TKey>.Default.Equals(entry.Key, key))
                 {
                     value = entry.Value;
                     return true;
@@ -173,7 +173,7 @@ namespace Teltania.Collections
                 int index = (hash & 0x7FFFFFFF) % hashSize;
                 for (Entry entry = tab[index]; entry != null; entry = entry.next)
                 {
-                    if (entry.Hash == hash)
+                    if (entry.Hash == hash && EqualityComparer<TKey>.Default.Equals(entry.Key, key))
                     {
                         return entry.Value;
                     }
@@ -188,9 +188,10 @@ namespace Teltania.Collections
                 int index = (hash & 0x7FFFFFFF) % hashSize;
                 for (Entry entry = tab[index]; entry != null; entry = entry.next)
                 {
-                    if (entry.Hash == hash)
+                    if (entry.Hash == hash && EqualityComparer<TKey>.Default.Equals(entry.Key, key))
                     {
                         entry.Value = value;
+                        OnPossibleDataChange();
                         return;
                     }
                 }
@@ -221,7 +222,7 @@ namespace Teltania.Collections
             int index = (hash & 0x7FFFFFFF) % hashSize;
             for (Entry entry = tab[index]; entry != null; entry = entry.next)
             {
-                if (entry.Hash == hash)
+                if (entry.Hash == hash && EqualityComparer<TKey>.Default.Equals(entry.Key, key))
                 {
                     return true;
                 }
@@ -236,7 +237,7 @@ namespace Teltania.Collections
             int index = (hash & 0x7FFFFFFF) % hashSize;
             for (Entry entry = tab[index]; entry != null; entry = entry.next)
             {
-                if (entry.Hash == hash)
+                if (entry.Hash == hash && EqualityComparer<TKey>.Default.Equals(entry.Key, key))
                 {
                     return true;
                 }
@@ -263,7 +264,7 @@ namespace Teltania.Collections
         }
 
         /// <summary>
-        /// Unlike the indexer, a match on an existing hash is reported through
+        /// Unlike the indexer, a match on an existing key is reported through
         /// DuplicateKeyException.
         /// </summary>
         public void Add(TKey key, TValue value)
@@ -273,7 +274,7 @@ namespace Teltania.Collections
             int index = (hash & 0x7FFFFFFF) % hashSize;
             for (Entry entry = tab[index]; entry != null; entry = entry.next)
             {
-                if (entry.Hash == hash)
+                if (entry.Hash == hash && EqualityComparer<TKey>.Default.Equals(entry.Key, key))
                 {
                     DuplicateKeyException.Publish(key);
                 }
@@ -309,7 +310,7 @@ namespace Teltania.Collections
 			// unlinked through the bucket slot instead.
 			for (Entry prev = null; entry != null; prev = entry, entry = entry.next)
 			{
-				if (entry.Hash == hash)
+				if (entry.Hash == hash && EqualityComparer<TKey>.Default.Equals(entry.Key, key))
 				{
 					if (prev != null)
 					{
@@ -390,7 +391,7 @@ namespace Teltania.Collections
 			} 
 			else
 			{
-				UnexpectedTypeException.Publish(this, typeof(KeyValueItem), child);
+				Teltania.Net.UnexpectedTypeException.Publish(this, typeof(KeyValueItem), child?.GetType());
 			}
 			return -1;
 		}

@@ -3,6 +3,7 @@ namespace Teltania.Collections
     using System;
     using System.Collections;
     using System.Collections.Generic;
+    using Teltania.Exceptions;
 
     /// <summary>Generic dictionary class that uses an integer as key.</summary>
     public class IntDictionary<TValue> : System.Collections.ICollection, System.Collections.IDictionary, IDictionary<int, TValue>, ILookup<int, TValue>, IDictionary, ILookup
@@ -172,8 +173,7 @@ namespace Teltania.Collections
         {
             get
             {
-                // The capacity argument reserves space only; the list starts with Count 0, so
-                // indexed assignment into it throws for any non-empty dictionary.
+                // The capacity argument reserves space only; the keys are appended.
                 List<int> _keys = new List<int>(count);
 
                 int keysIndex = 0;
@@ -181,7 +181,7 @@ namespace Teltania.Collections
                 {
                     for (Entry entry1 = table[i]; entry1 != null; entry1 = entry1.next)
                     {
-                        _keys[keysIndex++] = entry1.key;
+                        _keys.Add(entry1.key);
                     }
                 }
                 return _keys;
@@ -349,6 +349,7 @@ namespace Teltania.Collections
                     if (e.hash == hash && e.key == key)
                     {
                         e.value = value;
+                        ResetCollectionPropertyCache();
                         return;
                     }
                 }

@@ -1350,17 +1350,17 @@ namespace Teltania.IO
 
 			int charCount = ReadCharBuffer ( charBuff, startIdx, count, out byteCount );
 
-			// A peek rewinds the stream by charCount. That is exact only when every character was
-			// one byte, because ReadCharBuffer reports the true byte total in byteCount.
+			// A peek rewinds the stream by the bytes the chars took, which ReadCharBuffer reports in
+			// byteCount.
 			if ( !advancePosition && charCount > 0 )
 			{
 				if ( mTarget is IByteStream )
 				{
-					( (IByteStream) mTarget ).Seek ( -charCount, SeekFrom.Current );
+					( (IByteStream) mTarget ).Seek ( -byteCount, SeekFrom.Current );
 				}
 				else if ( mTarget is IParallelByteStream )
 				{
-					( (IParallelByteStream) mTarget ).SeekReadPosition ( -charCount, SeekFrom.Current );
+					( (IParallelByteStream) mTarget ).SeekReadPosition ( -byteCount, SeekFrom.Current );
 				}
 				else
 				{
@@ -1409,10 +1409,11 @@ namespace Teltania.IO
 
 		/// <summary>
 		/// Bytes are fed in one at a time until the encoding produces a char. This always uses
-		/// mDefaultEncoding and never the decoder or the encoding found from a byte order mark.
+		/// mDefaultEncoding and never the encoding found from a byte order mark.
 		/// </summary>
 		private int ReadCharBuffer ( char[] buffer, int index, int count, out int byteCount )
 		{
+			Decoder decoder = mDefaultEncoding.GetDecoder ( );
 			int charCount = 0;
 			byteCount = 0;
 			int c;
@@ -1431,10 +1432,8 @@ namespace Teltania.IO
 
 					_workBuffer[bytesInChar++] = (byte) c;
 					byteCount++;
-					// The bytes are decoded again from the start each time. A decoder that gives
-					// back a replacement char for an incomplete sequence therefore ends the
-					// character early.
-					c = this.mDefaultEncoding.GetChars ( _workBuffer, 0, bytesInChar, buffer, index + charCount );
+					// The decoder keeps an incomplete sequence and gives no char until it is whole.
+					c = decoder.GetChars ( _workBuffer, bytesInChar - 1, 1, buffer, index + charCount, false );
 				} while ( c <= 0 );
 			}
 			return charCount;

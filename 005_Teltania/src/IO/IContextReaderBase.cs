@@ -55,5 +55,17 @@ namespace Teltania.IO
         /// </summary>
         string ReadString(StringMode mode);
         string ReadString(StringMode mode, Encoding encode);
+        /// <summary>
+        /// A null encoding falls back to the reader's default encoding.
+        /// </summary>
+        string ReadLine(Encoding encode);
+        char[] ReadLineAsChar(Encoding encode);
+        string ReadToEndAsString(Encoding encode);
+        char[] ReadToEndAsChars(Encoding encode);
+        /// <summary>
+        /// Reads up to the delimiter byte, which is consumed but not returned.
+        /// </summary>
+        string ReadUntilAsString(byte value, Encoding encode);
+        char[] ReadUntilAsChars(byte value, Encoding encode);
     }
 }

@@ -1,5 +1,4 @@
 using Teltania.Collections;
-using Teltania.Core;
 
 namespace Teltania.Runtime
 {

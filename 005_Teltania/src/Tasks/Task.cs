@@ -429,6 +429,7 @@ public class Task<TInput> : AbstractTask, ITask<TInput>, ITask {
     private void InternalExecute()
     {
         try {
+            mError = null;
             mStopRequested = false;
             mIsSuccessful = true;
             OnBeforeExecute();
@@ -450,6 +451,7 @@ public class Task<TInput> : AbstractTask, ITask<TInput>, ITask {
     private void InternalExecuteAsync()
     {
         try {
+            mError = null;
             mStopRequested = false;
             mIsSuccessful = true;
             OnBeforeExecute();
@@ -678,6 +680,7 @@ public class Task<TInput,TResult> : AbstractTask, ITask<TInput,TResult>, ITask {
     private void InternalExecute()
     {
         try {
+            mError = null;
             mStopRequested = false;
             mIsSuccessful = true;
             OnBeforeExecute();
@@ -699,6 +702,7 @@ public class Task<TInput,TResult> : AbstractTask, ITask<TInput,TResult>, ITask {
     private void InternalExecuteAsync()
     {
         try {
+            mError = null;
             mStopRequested = false;
             mIsSuccessful = true;
             OnBeforeExecute();

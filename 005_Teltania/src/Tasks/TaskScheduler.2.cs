@@ -28,6 +28,11 @@ namespace Teltania.Tasks
 			/// </summary>
 			private static readonly TaskScheduler ty = new TaskScheduler();
 			public ak() { }
+
+			public static TaskScheduler tz()
+			{
+				return ty;
+			}
 		}
 	}
 }

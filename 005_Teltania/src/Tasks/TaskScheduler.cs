@@ -4,7 +4,7 @@ using System.Threading;
 
 namespace Teltania.Tasks
 {
-    internal sealed partial class TaskScheduler : FluentTaskSchedulerBase, IFluentTaskScheduler
+    internal sealed partial class e : FluentTaskSchedulerBase, IFluentTaskScheduler
     {
         /// <summary>
         /// The delegate is created once and kept, so each hand-off to the thread pool does not
@@ -13,9 +13,9 @@ namespace Teltania.Tasks
         readonly WaitCallback taskExecutionHandler;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="TaskScheduler"/> class.
+        /// Initializes a new instance of the <see cref="e"/> class.
         /// </summary>
-        public TaskScheduler(): base()
+        public e(): base()
         {
             this.taskExecutionHandler = this.ExecuteTask;
         }

@@ -5,6 +5,7 @@ using Teltania.Data.Query;
 using Teltania.Data.Settings;
 using Teltania.Logging;
 using Teltania.Data.Exceptions;
+using Teltania.Application.Sort;
 
 namespace Teltania.Data.Database.Memory
 {
@@ -233,7 +234,37 @@ namespace Teltania.Data.Database.Memory
 				}
 			}
 			IList objs = (IList)command.UpdateClause;
-			this.UpdateObjects(objs);
+			if(command.WhereClause == null)
+			{
+				this.UpdateObjects(objs);
+			}
+			else
+			{
+				// As in SQL, the chosen fields (all but the identifiers when none are chosen) of
+				// every stored object that matches the condition take the given object's values.
+				foreach(object val in objs)
+				{
+					AttributeMap[] attribs = this.mMapper.GetAttributes(val.GetType());
+					if(command.FieldClause != null)
+					{
+						attribs = new AttributeMap[command.FieldClause.Count];
+						for(int i = 0; i < attribs.Length; i++)
+						{
+							attribs[i] = this.mMapper.GetAttribute(val.GetType(), command.FieldClause[i].ToString());
+						}
+					}
+					foreach(object ob in this.SelectObjects(val.GetType(), command.WhereClause))
+					{
+						foreach(AttributeMap attrib in attribs)
+						{
+							if(attrib.IsIdentifier == false)
+							{
+								this.mMapper.SetObjectAttributeValue(ob, attrib, this.mMapper.GetObjectAttributeValue(val, attrib));
+							}
+						}
+					}
+				}
+			}
 		}
 
 		protected virtual void Execute(DeleteQuery command)
@@ -287,6 +318,27 @@ namespace Teltania.Data.Database.Memory
 			Condition cond = command.WhereClause;
 			Type objType = entity.ObjectEntity;
 			ret = this.SelectObjects(objType, cond);
+			// Order, skip and take work on a copy, so the stored list keeps its order.
+			if(command.OrderByClause != null || command.ItemsToSkip > 0 || command.ItemsToTake > -1)
+			{
+				ArrayList page = new ArrayList(ret);
+				if(command.OrderByClause != null)
+				{
+					Sorter sorter = new Sorter();
+					for(int i = 0; i < command.OrderByClause.Count; i++)
+					{
+						sorter.SetDirection(command.OrderByClause[i].FieldName, command.OrderByClause[i].Direction);
+					}
+					sorter.Sort(page);
+				}
+				int skip = Math.Min(Math.Max(command.ItemsToSkip, 0), page.Count);
+				int take = page.Count - skip;
+				if(command.ItemsToTake > -1 && command.ItemsToTake < take)
+				{
+					take = command.ItemsToTake;
+				}
+				ret = page.GetRange(skip, take);
+			}
 
 			return new ExecuteResult(ret);
 		}

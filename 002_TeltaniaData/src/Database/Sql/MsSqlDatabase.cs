@@ -106,7 +106,7 @@ namespace Teltania.Data.Database.Sql
         {
             // Paging is used only when both counts are zero or more; a negative value selects the
             // plain base query.
-            if (query.ItemsToSkip >= 0 && query.ItemsToTake >= 0)
+            if (query != null && query.ItemsToSkip >= 0 && query.ItemsToTake >= 0)
             {
                 AttributeMap identifier = FindIdentifier(attributes);
 

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 
 using Teltania.Exceptions;
-using Teltania.Diagnostics;
 using Teltania.Data.Exceptions;
 using Teltania.Data.Mapping;
 

@@ -1,0 +1,9 @@
+namespace Teltania.Modules
+{
+	/// <summary>
+	/// Base of the framework's modules.
+	/// </summary>
+	public abstract class ModuleBase
+	{
+	}
+}

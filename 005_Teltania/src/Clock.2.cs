@@ -1,0 +1,13 @@
+namespace Teltania
+{
+    public partial class Clock
+    {
+        private sealed partial class Singleton
+        {
+            internal static Clock GetInstance()
+            {
+                return instance;
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Teltania.Collections
+{
+    /// <summary>
+    /// Collection of integers.
+    /// </summary>
+    public interface IIntCollection : ICollection<int>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Teltania.Collections
+{
+    /// <summary>
+    /// Collection of untyped objects.
+    /// </summary>
+    public interface IObjectCollection : ICollection<object>
+    {
+    }
+}

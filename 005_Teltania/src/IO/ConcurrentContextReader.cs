@@ -1,0 +1,10 @@
+namespace Teltania.IO
+{
+	public class ConcurrentContextReader : ContextReader, IConcurrentContextReader
+	{
+		public ConcurrentContextReader ( ConcurrentByteStream source )
+			: base ( source )
+		{
+		}
+	}
+}

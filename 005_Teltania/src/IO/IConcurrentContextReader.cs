@@ -1,0 +1,9 @@
+namespace Teltania.IO
+{
+	/// <summary>
+	/// Reader over an IConcurrentByteStream.
+	/// </summary>
+	public interface IConcurrentContextReader : IContextReader
+	{
+	}
+}
