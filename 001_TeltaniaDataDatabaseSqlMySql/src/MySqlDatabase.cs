@@ -117,13 +117,13 @@ namespace Teltania.Data.Database.Sql.MySql
 			// ignored.
 			if(command.DeleteClause != null)
 			{
-				objects = command.DeleteClause;
+				objects = (IList)command.DeleteClause;
 				this.DeleteObjects(objects);
 				return;
 			}
 
 			// prepare the command and execute
-			Teltania.Data.Mapping.ObjectMap entity = mMapper.GetEntity(command.FromClause);
+			Teltania.Data.Mapping.ObjectMap entity = mMapper.GetEntity((Type)command.FromClause);
 			StringBuilder commandText = new StringBuilder();
 			ArrayList parameterValues = new ArrayList();
 			// Fills parameterValues in the same order as the placeholders written into
@@ -239,6 +239,7 @@ namespace Teltania.Data.Database.Sql.MySql
 			objects = list;
 			PrepareConnection();
 			command.Connection = Connection;
+			if(mCurrentTransaction != null) command.Transaction = mCurrentTransaction;
 
 			IDataReader reader = null;
 			if(Teltania.Data.Settings.DataTierSettings.LogCommand) LogCommand(command);
@@ -398,6 +399,22 @@ namespace Teltania.Data.Database.Sql.MySql
 			}
 			IList list = this.ExecuteReaderOneEntity(entity, attrbutes, sqlCmd, true);
 			return new Teltania.Data.ExecuteResult(list);
+		}
+
+		/// <summary>
+		/// Adds MySQL's LIMIT/OFFSET for Take and Skip; a Skip alone takes all remaining rows.
+		/// </summary>
+		protected override void BuildSelectOneEntityClause(ObjectMap entity, AttributeMap[] attributes, Condition criteria, StringBuilder buffer, ArrayList valueStack, SelectQuery query)
+		{
+			base.BuildSelectOneEntityClause(entity, attributes, criteria, buffer, valueStack, query);
+			if(query != null && (query.ItemsToTake > -1 || query.ItemsToSkip > -1))
+			{
+				string param = this.Dialect.SqlStrings.ParameterStart + "con";
+				buffer.Append(" LIMIT " + param + valueStack.Count);
+				valueStack.Add(query.ItemsToTake > -1 ? query.ItemsToTake : long.MaxValue);
+				buffer.Append(" OFFSET " + param + valueStack.Count);
+				valueStack.Add(Math.Max(query.ItemsToSkip, 0));
+			}
 		}
 	}
 }

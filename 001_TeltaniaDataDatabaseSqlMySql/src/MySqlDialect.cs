@@ -87,7 +87,6 @@ namespace Teltania.Data.Database.Sql.MySql
 		/// <returns></returns>
 		protected override object GetFixedLengthStringType()
 		{
-			// Identifier strings bind as VarChar although their column type text below is "Text".
 			return MySqlDbType.VarChar;
 		}
 
@@ -97,7 +96,7 @@ namespace Teltania.Data.Database.Sql.MySql
 		/// <returns></returns>
 		protected override string GetFixedLengthStringTypeAsString()
 		{
-			return "Text";
+			return "varchar";
 		}
 
 
@@ -109,8 +108,8 @@ namespace Teltania.Data.Database.Sql.MySql
         protected override void MapTypes(Hashtable typeMap, Hashtable stringMap)
         {
 			typeMap.Add(typeof(DateTime), MySqlDbType.DateTime);
-			// Guids are stored as text, so they travel as strings to and from the database.
-			typeMap.Add(typeof(Guid), MySqlDbType.Text);
+			// Guids are stored as 36-character text, so they travel as strings and can be keys.
+			typeMap.Add(typeof(Guid), MySqlDbType.VarChar);
 			typeMap.Add(typeof(int), MySqlDbType.Int32);
 			typeMap.Add(typeof(long), MySqlDbType.Int64);
 			typeMap.Add(typeof(short), MySqlDbType.Int16);
@@ -121,13 +120,13 @@ namespace Teltania.Data.Database.Sql.MySql
 			// Exact typeof(Enum) only; concrete enum types are handled separately in
 			// CreateParameter.
 			typeMap.Add(typeof(Enum), MySqlDbType.Enum);
-			typeMap.Add(typeof(byte), MySqlDbType.Byte);
+			typeMap.Add(typeof(byte), MySqlDbType.UByte);
 			// Entries in both maps should stay paired so parameter types and generated column
 			// types agree.
 			typeMap.Add(typeof(bool), MySqlDbType.Bit);
 
             stringMap.Add(typeof(DateTime), "datetime");
-            stringMap.Add(typeof(Guid), "text");
+            stringMap.Add(typeof(Guid), "varchar(36)");
             stringMap.Add(typeof(int), "int");
             stringMap.Add(typeof(long),"bigint");
             stringMap.Add(typeof(short), "smallint");
@@ -136,7 +135,7 @@ namespace Teltania.Data.Database.Sql.MySql
             stringMap.Add(typeof(string), "text");
             stringMap.Add(typeof(float), "float");
             stringMap.Add(typeof(Enum), "enum");
-            stringMap.Add(typeof(byte), "byte");
+            stringMap.Add(typeof(byte), "tinyint unsigned");
             stringMap.Add(typeof(bool), "bit");
         }
 

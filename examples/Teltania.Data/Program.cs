@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using Teltania;
 using Teltania.Data;
+using Teltania.Data.Database.Sql.MySql;
 using Teltania.Data.Mapping;
 using Teltania.Data.Settings;
 
@@ -34,9 +35,11 @@ namespace Teltania.Data.Example
 
 		public static void Main(string[] args)
 		{
-			// Data.config is copied beside the program.
+			// Data.config is copied beside the program; TELTANIA_MYSQL, when set, runs on MySQL instead.
 			string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data.config");
-			IDatabase db = new DataConfigurator().Load(config, "main");
+			string mySql = Environment.GetEnvironmentVariable("TELTANIA_MYSQL");
+			IDatabase db = mySql == null ? new DataConfigurator().Load(config, "main") : new MySqlDatabase();
+			if (mySql != null) db.Initialize(mySql);
 			db.Register(typeof(Person));
 			db.CreateStructure(false);
 
