@@ -73,8 +73,8 @@ internal class ServerClientContext : ISocketServerClientContext
 /// <summary>
 /// Registered as transient, so each resolution of ITcpServer yields a separate server instance.
 /// </summary>
-[ImplementContract(ContractType = typeof(ITcpServer), CreationMode = ServiceCreationMode.Transient)]
-internal sealed class TcpSocketServer : ISocketServer, ITcpServer
+[ImplementContract(ContractType = typeof(ITcpServer), CreationMode = ServiceCreationMode.NewOnEachRequest)]
+internal sealed partial class TcpSocketServer : ISocketServer, ITcpServer
 {
     /// <summary>
     /// The started, listening and stopping flags are volatile so that async callbacks running on

@@ -7,7 +7,7 @@ using Teltania.Net.Sockets.Tcp;
 
 #region Client
 
-[ImplementContract(ContractType = typeof(ITcpClient), CreationMode = ServiceCreationMode.Transient)]
+[ImplementContract(ContractType = typeof(ITcpClient), CreationMode = ServiceCreationMode.NewOnEachRequest)]
 internal sealed partial class TcpSocketClient : ISocketClient, ITcpClient
 {
     private Socket socket;

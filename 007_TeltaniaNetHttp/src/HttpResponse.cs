@@ -65,13 +65,13 @@ namespace Teltania.Net.Http
 		{
 			get
 			{
-				throw new NotImplementedException();
+				return DateTime.Parse(DateAsText, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			set
 			{
-				// The "r" format gives the RFC 1123 pattern with a "GMT" suffix. The value is not
+				// The "r" format gives the RFC 1123 pattern with a "GMT" suffix, so the value is
 				// converted to UTC first.
-				DateAsText = string.Format("{0:r}", value);
+				DateAsText = string.Format("{0:r}", value.ToUniversalTime());
 			}
 		}	
 
@@ -130,8 +130,9 @@ namespace Teltania.Net.Http
 		}
 
 		/// <summary>
-		/// With a body, Content-Length is set from OnGetBodyLength before the headers are written,
-		/// so the header always matches the bytes that follow it.
+		/// Content-Length is set from OnGetBodyLength before the headers are written, so the header
+		/// always matches the bytes that follow it; a blank line ends the headers in both branches.
+		/// WriteLine ends each line with CRLF.
 		/// </summary>
 		protected override void OnSerialize(IContextWriter writer)
 		{
@@ -140,7 +141,7 @@ namespace Teltania.Net.Http
                 // This is taken before the header is overwritten, so an explicit Content-Length
                 // set earlier wins over the body's own length.
                 long contLen = OnGetBodyLength();
-                writer.WriteLine(string.Format("{0} {1} {2}\r\n", mVersion, (int)mStatus, HttpResponseStatusCodeAsText.GetText(mStatus)));
+                writer.WriteLine(string.Format("{0} {1} {2}", mVersion, (int)mStatus, HttpResponseStatusCodeAsText.GetText(mStatus)));
                 mHeaders[HttpRequestHeaderNames.Content_Length] = contLen.ToString();
                 mHeaders.Serialize(writer);
                 writer.WriteLine("");
@@ -152,8 +153,10 @@ namespace Teltania.Net.Http
             }
             else
             {
-                writer.WriteLine(string.Format("{0} {1} {2}\r\n", mVersion, (int)mStatus, HttpResponseStatusCodeAsText.GetText(mStatus)));
+                writer.WriteLine(string.Format("{0} {1} {2}", mVersion, (int)mStatus, HttpResponseStatusCodeAsText.GetText(mStatus)));
+                mHeaders[HttpResponseHeaderNames.Content_Length] = OnGetBodyLength().ToString();
                 mHeaders.Serialize(writer);
+                writer.WriteLine("");
             }
 		}
 

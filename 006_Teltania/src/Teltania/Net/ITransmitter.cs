@@ -22,7 +22,9 @@ namespace Teltania.Net
         bool CanRequestAndWait { get; }
         bool CanRequestWithoutWait { get; }
 
+        void SendAndWait(object transmitterTag, IChannel channel, object message);
         void SendWithoutWait(object transmitterTag, IChannel channel, object message, MessageCallback callback);
+        object RequestAndWait(object transmitterTag, IChannel channel, object message);
         void RequestWithoutWait(object transmitterTag, IChannel channel, object message, MessageCallback callback);
     }
 }

@@ -242,15 +242,14 @@ namespace Teltania.Net
             }
 
             /// <summary>
-            /// Throws if no Host is set. The callback is invoked without a null check, so it must
-            /// not be null.
+            /// Throws if no Host is set. The callback may be null.
             /// </summary>
             void IConnector.Connect(ActionCallback callback)
             {
                 this.BuildConnection();
                 _Connection.Connect(this._ClientSettings, (sender, error) =>
                 {
-                    callback(this, error);
+                    if (callback != null) callback(this, error);
                 });
             }
         }

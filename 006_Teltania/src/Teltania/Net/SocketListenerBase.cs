@@ -21,8 +21,8 @@ namespace Teltania.Net
             private IListenerHost _Host;
 
             /// <summary>
-            /// The client context factory is hooked here, so a Settings object assigned later
-            /// through the setter loses this hook unless the caller sets it again.
+            /// The client context factory is hooked here, and again on every Settings object
+            /// assigned later through the setter.
             /// </summary>
             protected SocketListenerBase()
             {
@@ -59,7 +59,7 @@ namespace Teltania.Net
             public SocketServerSettings Settings
             {
                 get { return _Settings; }
-                set { _Settings = value; }
+                set { _Settings = value; _Settings.CreateNewClientContext = CreateNewClientFunc; }
             }
 
             /// <summary>
@@ -182,13 +182,13 @@ namespace Teltania.Net
 
             /// <summary>
             /// Invoked without BuildServer, so it relies on the server already existing. The
-            /// callback must not be null.
+            /// callback may be null.
             /// </summary>
             void IListener.StopListening(ActionCallback callback)
             {
                 ActionCallback internalCallback = (sender, error) =>
                 {
-                    callback(this, error);
+                    if (callback != null) callback(this, error);
                 };
                 _Server.Stop(internalCallback);
             }

@@ -1,0 +1,4 @@
+// Named by a using in SocketEventArgsPool.cs; no type of this part lives in it.
+namespace Teltania.Concurrency
+{
+}
