@@ -104,7 +104,7 @@ namespace Teltania.Web.Razor
             cplParams.ReferencedAssemblies.Add("Teltania.dll");
             cplParams.ReferencedAssemblies.Add("Teltania.Web.dll");
             cplParams.ReferencedAssemblies.Add("Teltania.Web.Mvc.dll");
-            cplParams.ReferencedAssemblies.Add(Assembly.GetExecutingAssembly().CodeBase.Substring(8));
+            cplParams.ReferencedAssemblies.Add(Assembly.GetExecutingAssembly().Location);
             foreach (String assm in ReferencedAssemblies)
             {
                 cplParams.ReferencedAssemblies.Add(assm);

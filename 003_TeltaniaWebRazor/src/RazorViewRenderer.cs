@@ -79,7 +79,8 @@ namespace Teltania.Web.Razor
                     
                     if (results.IsSuccessful)
                     {
-                        viewType = results.CompiledType;                        
+                        viewType = results.CompiledType;
+                        mTemplates[viewName] = viewType;
                     }
                     else
                     {

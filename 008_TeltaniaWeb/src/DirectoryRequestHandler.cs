@@ -41,7 +41,7 @@ namespace Teltania.Web {
           sb.WriteLine("<html>");
           sb.WriteLine("<head>");
           sb.WriteLine("<meta http-equiv=\"Content-Type\" content=\"text/html; charset=UTF-8\">");
-          sb.Write(StyleSection, StringMode.Base64);
+          sb.Write(StyleSection, StringMode.Exact);
           sb.WriteLine(String.Format("<title id=\"title\">{0}</title>", title));
           sb.WriteLine("</head>");
           sb.WriteLine("<body>");
@@ -66,7 +66,7 @@ namespace Teltania.Web {
             for (var i = 0; i < (up.Parts.Count - 1); i++)
               href = (href + up.Parts[i] + "/");
             href = UrlEscape.Encode(href);
-            sb.Write(String.Format("<a class=\"icon up\" href=\"{0}\">{1}</a>", href, name), StringMode.Base64);
+            sb.Write(String.Format("<a class=\"icon up\" href=\"{0}\">{1}</a>", href, name), StringMode.Exact);
             sb.WriteLine("</td>");
             sb.WriteLine("<td></td>");
             sb.WriteLine("<td class=\"detailsColumn\">Reference</td>");
@@ -86,7 +86,7 @@ namespace Teltania.Web {
               var name = Path.GetFileName(d);
               var href = ref1 + name + "/";
               href = UrlEscape.Encode(href);
-              sb.Write(String.Format("<a class=\"icon dir\" href=\"{0}\">{1}</a>", href, name), StringMode.Base64);
+              sb.Write(String.Format("<a class=\"icon dir\" href=\"{0}\">{1}</a>", href, name), StringMode.Exact);
               sb.WriteLine("</td>");
               sb.WriteLine("<td></td>");
               sb.WriteLine("<td class=\"detailsColumn\">Folder</td>");
@@ -106,7 +106,7 @@ namespace Teltania.Web {
               var name = Path.GetFileName(f);
               var href = (ref1 + name);
               href = UrlEscape.Encode(href);
-              sb.Write(String.Format("<a class=\"icon file\" href=\"{0}\">{1}</a>", href, name), StringMode.Base64);
+              sb.Write(String.Format("<a class=\"icon file\" href=\"{0}\">{1}</a>", href, name), StringMode.Exact);
               sb.WriteLine("</td>");
               sb.WriteLine(String.Format("<td class=\"detailsColumn\">{0:#,##}</td>", fi.Length));
               var ext = Path.GetExtension(f);

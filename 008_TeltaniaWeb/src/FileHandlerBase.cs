@@ -34,7 +34,7 @@ namespace Teltania.Web {
 			int size;
 
 			// read file
-			info.Resource.Read(buffer, info.Offset, FileSendInfo.BufferSize, out size);
+			info.Resource.Read(buffer, info.Offset, (int)info.Length, out size);
 			r.Body.Writer.WriteBytes(buffer, 0, size);
 			info.Offset += size;
 
@@ -44,7 +44,7 @@ namespace Teltania.Web {
 					QueueNextChunk(info);
 				} else {
 					if (NetSettings.EnableTracing && NetSettings.PublishError) {
-						Log.Trace(this, LogType.Info, error, "Could not send chunk -> closing channel");
+						Log.Trace(this, LogType.Information, error, "Could not send chunk -> closing channel");
 						Log.Error(error);
 					}
 					info.Context.Channel.Close();
@@ -97,7 +97,7 @@ namespace Teltania.Web {
 					info.Length = (length < info.TotalLength - start) ? length : info.TotalLength - start;
 				} catch (Exception ex) {
 					if (NetSettings.EnableTracing && NetSettings.PublishError) {
-						Log.Trace(this, LogType.Info, ex, "Could not process Range header");
+						Log.Trace(this, LogType.Information, ex, "Could not process Range header");
 					}
 				}
 				info.IsPartialContent = true;
@@ -107,7 +107,7 @@ namespace Teltania.Web {
 		}
 
 		protected virtual void DetermineSendStrategy(FileSendInfo info) {
-			long bytesRemainingToSend = info.TotalLength - info.Offset;
+			long bytesRemainingToSend = (info.Length < info.TotalLength - info.Offset) ? info.Length : info.TotalLength - info.Offset;
 			info.SendAllAtOnce = bytesRemainingToSend <= FileSendInfo.BufferSize;
 
 			// decide whether to send all at once or to send in chunks
@@ -149,6 +149,7 @@ namespace Teltania.Web {
 			} else {
 				response.Headers[HttpResponseHeaderNames.Accept_Ranges] = "bytes";
 				response.Headers[HttpResponseHeaderNames.Content_Length] = totalBytesToSend.ToString();
+				info.TotalLength = info.Offset + totalBytesToSend; // the chunks stop at the end of the range
 
 				info.Length = FileSendInfo.BufferSize;
 				var buffer = info.Buffer;
@@ -168,7 +169,7 @@ namespace Teltania.Web {
 						QueueNextChunk(info);
 					} else {
 						if (NetSettings.EnableTracing && NetSettings.PublishError) {
-							Log.Trace(this, LogType.Info, error, "Could not send response header + first chunk -> closing channel");
+							Log.Trace(this, LogType.Information, error, "Could not send response header + first chunk -> closing channel");
 							Log.Error(error);
 						}
 						info.Context.Channel.Close();

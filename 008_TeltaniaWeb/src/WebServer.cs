@@ -68,6 +68,13 @@ namespace Teltania.Web {
 			defaultFileRequest.FileService = mFileService;
 			base.RequestHandlers.Add(defaultFileRequest);
 
+			// directory listing - a folder URL gives an HTML index of the folder
+			var directoryRequestHandler = new DirectoryRequestHandler();
+			directoryRequestHandler.PathTranslator = mPathTranslator;
+			directoryRequestHandler.FileService = mFileService;
+			directoryRequestHandler.MimeTypes = mMimeTypes;
+			base.RequestHandlers.Add(directoryRequestHandler);
+
 			InitializeAllModules();
 		}
 		#endregion

@@ -63,6 +63,13 @@ namespace Teltania.Web.Media
                     PathTranslator = mPathTranslator,
                     FileService = mFileService,
                 });
+
+            RequestHandlers.Add(new DirectoryRequestHandler()
+                {
+                    PathTranslator = mPathTranslator,
+                    FileService = mFileService,
+                    MimeTypes = mMimeTypes
+                });
         }
 
         public MediaServer()
