@@ -239,7 +239,6 @@ namespace Teltania.Data.Database.Sql.MySql
 			objects = list;
 			PrepareConnection();
 			command.Connection = Connection;
-			if(mCurrentTransaction != null) command.Transaction = mCurrentTransaction;
 
 			IDataReader reader = null;
 			if(Teltania.Data.Settings.DataTierSettings.LogCommand) LogCommand(command);

@@ -25,9 +25,6 @@ namespace Teltania.Net.Http
 
 	public interface IHttpResponse
 	{
-		HttpHeaders Headers { get; }
-		IHttpBody Body { get; }
-		HttpResponseStatus Status { get; set; }
 	}
 
 	/// <summary>

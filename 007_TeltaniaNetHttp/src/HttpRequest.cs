@@ -25,7 +25,6 @@ namespace Teltania.Net.Http
 
 		public string Method { get; set; }
 		public string Path { get; set; }
-		public string Query { get; set; }
 		public string Version { get; set; }
 		public byte[] Body { get; set; }
 
@@ -54,11 +53,8 @@ namespace Teltania.Net.Http
 	public class HttpRequestHeaderNames
 	{
 		public static string
-		Accept = "Accept",
 		Connection = "Connection",
 		Content_Length = "Content-Length",
-		Content_Type = "Content-Type",
-		Host = "Host",
 		If_Modified_Since = "If-Modified-Since",
 		Range = "Range";
 	}

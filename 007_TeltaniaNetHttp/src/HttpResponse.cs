@@ -130,9 +130,9 @@ namespace Teltania.Net.Http
 		}
 
 		/// <summary>
-		/// Content-Length is set from OnGetBodyLength before the headers are written, so the header
-		/// always matches the bytes that follow it; a blank line ends the headers in both branches.
-		/// WriteLine ends each line with CRLF.
+		/// Content-Length is set from OnGetBodyLength before the headers are written: an explicit
+		/// Content-Length header wins, else the body's length. A blank line ends the headers in both
+		/// branches, and WriteLine ends each line with CRLF.
 		/// </summary>
 		protected override void OnSerialize(IContextWriter writer)
 		{

@@ -73,7 +73,6 @@ namespace Teltania.Net.Http
 			string target = requestLine.Length > 1 ? requestLine[1] : "/";
 			int query = target.IndexOf('?');
 			request.Path = query < 0 ? target : target.Substring(0, query);
-			request.Query = query < 0 ? string.Empty : target.Substring(query + 1);
 			request.Version = requestLine.Length > 2 ? requestLine[2] : HttpVersionValues.Version_1_0;
 			for (int i = 1; i < lines.Length; i++)
 			{

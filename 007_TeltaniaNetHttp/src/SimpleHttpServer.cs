@@ -70,19 +70,11 @@ namespace Teltania.Net.Http
 		{
 			IHttpRequest request = (IHttpRequest)message;
 			HttpRequestHandlingContext context = new HttpRequestHandlingContext(request, channel);
-			try
+			foreach (IHttpRequestHandler handler in mRequestHandlers)
 			{
-				foreach (IHttpRequestHandler handler in mRequestHandlers)
-				{
-					handler.Process(context);
-					if (context.Response != null || context.ResponseStatus != null || !context.AutoSend)
-						break;
-				}
-			}
-			catch (Exception ex)
-			{
-				Log.Error(ex);
-				context.Response = new HttpResponse(HttpResponseStatus.InternalServerError);
+				handler.Process(context);
+				if (context.Response != null || context.ResponseStatus != null || !context.AutoSend)
+					break;
 			}
 
 			if (context.AutoSend)

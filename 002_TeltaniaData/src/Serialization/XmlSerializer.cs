@@ -43,7 +43,6 @@ namespace Teltania.Serialization
 		public object Deserialize(string value)
 		{
 			XmlDocument doc = new XmlDocument();
-			doc.XmlResolver = null;
 			doc.LoadXml(value);
 			return ReadValue(doc.DocumentElement);
 		}
@@ -56,7 +55,6 @@ namespace Teltania.Serialization
 		public object Load(string path)
 		{
 			XmlDocument doc = new XmlDocument();
-			doc.XmlResolver = null;
 			doc.Load(path);
 			return ReadValue(doc.DocumentElement);
 		}

@@ -176,7 +176,6 @@ namespace Teltania.Collections
                 // The capacity argument reserves space only; the keys are appended.
                 List<int> _keys = new List<int>(count);
 
-                int keysIndex = 0;
                 for (int i = table.Length; i-- > 0; )
                 {
                     for (Entry entry1 = table[i]; entry1 != null; entry1 = entry1.next)

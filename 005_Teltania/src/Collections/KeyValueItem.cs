@@ -5,12 +5,6 @@ namespace Teltania.Collections
     /// </summary>
     public class KeyValueItem
     {
-        public KeyValueItem(object key, object value)
-        {
-            this.Key = key;
-            this.Value = value;
-        }
-
         public object Key { get; set; }
         public object Value { get; set; }
     }

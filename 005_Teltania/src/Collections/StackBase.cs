@@ -1,6 +1,4 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
 
 namespace Teltania.Collections
 {
@@ -8,7 +6,7 @@ namespace Teltania.Collections
     /// Last-in, first-out stack over a list. Index 0 is the bottom (First), Count - 1 the top
     /// (Last), so indexing walks the items in the order they were pushed.
     /// </summary>
-    public class StackBase<TValue> : IStack<TValue>, IEnumerable<TValue>
+    public class StackBase<TValue> : IStack<TValue>
     {
         private List<TValue> items;
 
@@ -99,16 +97,6 @@ namespace Teltania.Collections
         public int IndexOf(TValue item)
         {
             return this.items.IndexOf(item);
-        }
-
-        public IEnumerator<TValue> GetEnumerator()
-        {
-            return this.items.GetEnumerator();
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return this.GetEnumerator();
         }
     }
 }

@@ -7,7 +7,7 @@ namespace Teltania.IO
 	{
 		private static IBinaryBufferPool sDefault = new BinaryBufferPool<BinaryBuffer> ( );
 
-		public static IBinaryBufferPool Default { get { return sDefault; } set { sDefault = value; } }
+		public static IBinaryBufferPool Default { get { return sDefault; } }
 
 		/// <summary>
 		/// The pool builds its new buffers with creator.

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using Teltania.Utilities;
 
 namespace Teltania.IO
 {
@@ -9,9 +10,9 @@ namespace Teltania.IO
 	/// </summary>
 	public class PoolableObject : IPoolableObject
 	{
-		private static int sLastId;
+		private static IntIdentifier sIds = new IntIdentifier ( );
 
-		private int mId = Interlocked.Increment ( ref sLastId );
+		private int mId = sIds.Create ( );
 		private int mClaims;
 		private bool mIsCheckedOut;
 		private IObjectPool mTrackedBy;

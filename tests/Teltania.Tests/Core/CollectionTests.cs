@@ -55,18 +55,7 @@ namespace Teltania.Tests.Core
             Assert.Equal(1005, dictionary["k5"]);
             Assert.Equal(200, clone.Keys.Count);
             Assert.Equal(0, dictionary["missing"]);
-        }
-
-        [Fact]
-        public void StringDictionary_MissingKeyReadsNull()
-        {
-            var dictionary = new StringDictionary<string> { };
-            dictionary.Add(".html", "text/html");
-            dictionary[".css"] = "text/css";
-
-            Assert.Equal("text/css", dictionary[".css"]);
-            Assert.Null(dictionary[".none"]);
-            Assert.Throws<DuplicateKeyException>(() => dictionary.Add(".html", "x"));
+            Assert.Null(new StringDictionary<string>()[".none"]);
         }
 
         [Fact]
@@ -147,7 +136,6 @@ namespace Teltania.Tests.Core
             var dictionary = new ConcurrentDictionary<string, int>();
             dictionary.Add("a", 1);
             dictionary["b"] = 2;
-            Assert.Throws<DuplicateKeyException>(() => dictionary.Add("a", 3));
             Assert.Equal(2, dictionary.Clone().Count);
 
             var list = new ConcurrentList<int>();

@@ -43,13 +43,23 @@ namespace Teltania.Tests.Core
         }
 
         [Fact]
-        public void ExceptionBase_TextDescriptionAndSilentError()
+        public void ExceptionBase_MessageFromTextDescription()
         {
             var error = Assert.Throws<DuplicateKeyException>(() => DuplicateKeyException.Publish("k1"));
             Assert.Equal("The key k1 already exists", error.Message);
 
             var unexpected = new Teltania.Net.UnexpectedTypeException { Target = "t", ExpectedType = typeof(int), ActualType = typeof(string) };
             Assert.Equal("t expects type of System.Int32, but type System.String was given", unexpected.Message);
+
+            ExceptionBase.LanguageId = "vn";
+            try
+            {
+                Assert.Equal("Lỗi socket: ConnectionReset", new Teltania.Net.Sockets.SocketErrorException(System.Net.Sockets.SocketError.ConnectionReset).Message);
+            }
+            finally
+            {
+                ExceptionBase.LanguageId = null;
+            }
         }
     }
 }

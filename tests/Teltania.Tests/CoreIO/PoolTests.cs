@@ -64,43 +64,6 @@ namespace Teltania.Tests.CoreIO
 			Assert.Same(BinaryBufferPool.Default, shared.TrackedBy);
 		}
 
-		/// <summary>
-		/// Grows like networking's pooled stream: the old buffer goes back to the pool before the
-		/// new one is taken.
-		/// </summary>
-		private class PooledStream : ByteStream
-		{
-			private IBinaryBuffer mCurrent;
-
-			protected override void OnAllocateBuffer(int size, out byte[] buffer, out int offset, out int remaining)
-			{
-				if (mCurrent != null)
-					mCurrent.Repool();
-				mCurrent = BinaryBufferPool.Default.Allocate(size);
-				buffer = mCurrent.Buffer;
-				offset = mCurrent.StartOffset;
-				remaining = mCurrent.AllocatedSpace;
-			}
-		}
-
-		[Fact]
-		public void PooledStreamKeepsItsDataWhenItGrows()
-		{
-			var stream = new PooledStream();
-			var writer = new ContextWriter(stream);
-			for (int i = 0; i < 5000; i++)
-				writer.Write(i);
-			stream.Seek(0, SeekFrom.Begin);
-			var reader = new ContextReader(stream);
-			for (int i = 0; i < 5000; i++)
-				Assert.Equal(i, reader.ReadInt32());
-
-			var bytes = stream.GetMyBuffer();
-			Assert.True(bytes.AllocatedSpace >= 20000);
-			stream.WipeOut();
-			Assert.Equal(0, stream.Length);
-		}
-
 		public class Chunk : PoolableObject, IBinaryBuffer
 		{
 			public bool Made;

@@ -176,7 +176,14 @@ namespace Teltania.Tests.Data
 			Assert.Equal("Bob", Names(db.SelectObjects(typeof(Person), null)));
 			Assert.Null(ctx.Find(typeof(Person), 1));
 			Assert.Equal(new[] { "add", "add", "update", "remove" }, audit.Calls);
-			Assert.True(changes > 0);
+			Assert.Equal(10, changes);
+
+			// Adds inside a Begin/End scope are persisted with the rest.
+			object scope = ctx.Begin();
+			ctx.Add(new Person(3, "Cleo", 50));
+			ctx.End(scope);
+			ctx.Persist();
+			Assert.Equal("Bob,Cleo", Names(db.SelectObjects(typeof(Person), null)));
 		}
 
 		[Fact]
@@ -205,7 +212,7 @@ namespace Teltania.Tests.Data
 				Assert.Equal("Query has no value to process", Assert.Throws<NoValueInQueryException>(() => new InMemoryDatabase().Insert((IList)null).Execute()).Message);
 				Language.Current = Vietnamese.Instance;
 				Assert.Equal("Query không có dữ liệu để thực thi", Assert.Throws<NoValueInQueryException>(() => NoValueInQueryException.Publish()).Message);
-				Assert.Contains("<Connection>", Assert.Throws<DataConfigException>(() => DataConfigException.PublishNoConnection("")).Message);
+				Assert.Equal("Tập tin cấu hình cơ sở dữ liệu không chỉ rõ <Connection>", Assert.Throws<DataConfigException>(() => DataConfigException.PublishNoConnection("")).Message);
 			}
 			finally
 			{

@@ -18,6 +18,8 @@ namespace Teltania.Tests.Drawing
             Assert.InRange(back.Green - Colors.CornflowerBlue.Green, -1, 1);
             Assert.InRange(back.Blue - Colors.CornflowerBlue.Blue, -1, 1);
             Assert.Equal(360, ((Hsl)Colors.Red).Hue);
+            Cymk cymk = new Hsl(0, 1, 0.5);
+            Assert.Equal(new[] { 0.0, 1, 1, 0 }, new[] { cymk.Cyan, cymk.Magenta, cymk.Yellow, cymk.Black });
         }
 
         [Fact]

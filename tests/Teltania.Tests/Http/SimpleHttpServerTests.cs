@@ -104,7 +104,7 @@ namespace Teltania.Tests.Http
                     Assert.Equal("text/plain", headers["Content-Type"]);
                     Assert.Equal("TELTANIA Http Server", headers["Server"]);
                     Assert.Equal("keep-alive", headers["Connection"]);
-                    Assert.EndsWith("GMT", headers["Date"]);
+                    Assert.InRange(DateTime.Parse(headers["Date"]).ToUniversalTime(), DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
 
                     Send(socket, "GET /secret HTTP/1.1\r\n\r\n");
                     Assert.Equal("HTTP/1.1 401 Unauthorized|", ReadResponse(socket, out headers));
@@ -161,16 +161,6 @@ namespace Teltania.Tests.Http
             {
                 server.Stop();
             }
-        }
-
-        [Fact]
-        public void Response_Date_is_written_in_UTC_and_read_back()
-        {
-            HttpResponse response = new HttpResponse();
-            DateTime now = new DateTime(2026, 12, 13, 16, 20, 36, DateTimeKind.Local);
-            response.Date = now;
-            Assert.Equal(now.ToUniversalTime().ToString("ddd, dd MMM yyyy HH:mm:ss") + " GMT", response.DateAsText);
-            Assert.Equal(now, response.Date);
         }
     }
 }

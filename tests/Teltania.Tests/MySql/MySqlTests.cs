@@ -97,6 +97,8 @@ namespace Teltania.Tests.MySql
 			Assert.Equal("Eve,Dan", Names(db.Select.From(typeof(Member)).OrderBy("Age").Skip(1).Take(2).Execute().AsList));
 			Assert.Equal("Bob,Eve", Names(db.Select.From(typeof(Member)).OrderBy("Age").Take(2).Execute().AsList));
 			Assert.Equal("Anna,Carl", Names(db.Select.From(typeof(Member)).OrderBy("Age").Skip(3).Execute().AsList));
+			Member named = (Member)db.Select.From(typeof(Member)).Fields("Name").Where.Equal("Name", "Eve").Execute().AsSingleObject;
+			Assert.Equal("Eve 0", named.Name + " " + named.Age);
 
 			// Guid keys and sized strings become varchar columns, which can be primary keys.
 			Badge badge = new Badge { ID = Guid.NewGuid(), Code = "gold" };
@@ -142,6 +144,11 @@ namespace Teltania.Tests.MySql
 			Assert.Equal("Gus", Names(db.SelectObjects(typeof(Member), Condition.Equal("Name", "Gus"))));
 			db.CancelTransaction(tx);
 			Assert.Empty(db.SelectObjects(typeof(Member), Condition.Equal("Name", "Gus")));
+
+			tx = db.BeginTransaction();
+			db.InsertObjects(new Member("Hal", 60));
+			db.CommitTransaction(tx);
+			Assert.Equal("Anna,Bob,Carl,Dan,Eve,Hal", All(db));
 		}
 
 		[Fact]

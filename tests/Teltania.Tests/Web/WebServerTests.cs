@@ -225,12 +225,13 @@ namespace Teltania.Tests.Web
         [Fact]
         public void ModuleRouterAnswersItsExtension()
         {
-            var replies = Get(mFixture.WebPort, "GET /x.hello HTTP/1.1\r\n", "GET /x.other HTTP/1.1\r\n", "GET /sub/a.txt HTTP/1.1\r\n");
+            var replies = Get(mFixture.WebPort, "GET /x.hello HTTP/1.1\r\n", "GET /x.other HTTP/1.1\r\n", "GET /sub/a.txt HTTP/1.1\r\n", "GET /sub/ HTTP/1.1\r\n");
 
             Assert.StartsWith("HTTP/1.1 200", replies[0].Status);
             Assert.Equal("hello from /x.hello", replies[0].Text.Trim());
             Assert.StartsWith("HTTP/1.1 404", replies[1].Status);
             Assert.Equal("hello", replies[2].Text);
+            Assert.Contains("Index of /sub/", replies[3].Text);
         }
 
         [Fact]

@@ -7,7 +7,7 @@ namespace Teltania.Net.Sockets
     {
         /// <summary>
         /// Builds an endpoint from a host name or address text and a port, taking the first address
-        /// of the wanted family (or the first address at all when the name has none of it).
+        /// of the wanted family.
         /// </summary>
         public static EndPoint Build(this EndPoint endpoint, string hostname, int port, AddressFamily family)
         {
@@ -23,8 +23,6 @@ namespace Teltania.Net.Sockets
                         break;
                     }
                 }
-                if (address == null && addresses.Length > 0)
-                    address = addresses[0];
             }
             return new IPEndPoint(address, port);
         }
