@@ -77,9 +77,7 @@ internal sealed partial class TcpSocketServer
 
     public void Stop(ActionCallback callback = null)
     {
-        isStopping = true;
         StopListening(null);
-        isStopping = false;
         Raise(StopCompleted, this, null);
         Raise(callback, this, null);
     }
