@@ -373,18 +373,19 @@ namespace Teltania.Data.Database.Sql.MySql
 			ArrayList parameterValues = new ArrayList();
 			StringBuilder commandText = new StringBuilder();
 			Teltania.Data.Mapping.AttributeMap[] attrbutes = null;
-			// No field list means all mapped attributes; otherwise only the named fields, in the
-			// order given, which also fixes the column order read back.
-			if(command.FieldClause == null)
+			// No field list means the Distinct names, else all mapped attributes; otherwise only
+			// the named fields, in the order given, which also fixes the column order read back.
+			IList fields = command.SelectedFields;
+			if(fields == null)
 			{
 				attrbutes = mMapper.GetAttributes(entity.ObjectEntity);
 			}
 			else
 			{
-				attrbutes = new Teltania.Data.Mapping.AttributeMap[command.FieldClause.Count];
-				for(int i = 0; i < command.FieldClause.Count; i ++)
+				attrbutes = new Teltania.Data.Mapping.AttributeMap[fields.Count];
+				for(int i = 0; i < fields.Count; i ++)
 				{
-					attrbutes[i] = mMapper.GetAttribute(entity.ObjectEntity, command.FieldClause[i].ToString());
+					attrbutes[i] = mMapper.GetAttribute(entity.ObjectEntity, fields[i].ToString());
 				}
 			}
 			IDbCommand sqlCmd = this.Dialect.CreateCommand();

@@ -26,13 +26,11 @@ namespace Teltania.Data.Exceptions
 			return message;
 		}
 
-		/// <summary>
-		/// The English translator is always used here, whatever the current language.
-		/// </summary>
 		private static string GetMessage(Type objectType, string attribute)
 		{
+            Type translator = (Language.Current == Vietnamese.Instance) ? typeof(VietnameseTranslator) : typeof(EnglishTranslator);
             return Language.Translation.Translate(DataExceptionConstants.AttributeNotFound
-				, DataExceptionConstants.GroupID, typeof(EnglishTranslator)
+				, DataExceptionConstants.GroupID, translator
 				, objectType, attribute);
         }
 

@@ -63,6 +63,18 @@ namespace Teltania.Data.Persistence
       {
         Hashtable keys = GetObjectCache(value.GetType());
         object id = value.GetIdentifier();
+        // An object saved again under a new identifier, such as an auto id read back after an
+        // insert, leaves no other key pointing at it.
+        object oldId = null;
+        foreach (DictionaryEntry entry in keys)
+        {
+          if (entry.Value == value)
+            oldId = entry.Key;
+        }
+        if (oldId != null)
+        {
+          keys.Remove(oldId);
+        }
         // A later save with the same identifier replaces the earlier object.
         if (keys.Contains(id))
         {

@@ -219,14 +219,16 @@ namespace Teltania.Data.Persistence
         }
 
         /// <summary>
-        /// Goes back to the enclosing collection exactly as End does; commands already inside the
-        /// transaction stay queued.
+        /// Drops the scope's transaction and the commands inside it, forgets the id, and goes
+        /// back to the enclosing collection as End does.
         /// </summary>
         public void Cancel(object scopeID)
         {
             if (mScopes.Contains(scopeID))
             {
                 TransactionCommand command = (TransactionCommand)mScopes[scopeID];
+                command.Parent.Remove(command);
+                mScopes.Remove(scopeID);
                 mCurrentCommands = command.Parent;
                 mCurrentCommands.Parent = this;
             }
@@ -235,13 +237,27 @@ namespace Teltania.Data.Persistence
         #endregion
 
         /// <summary>
-        /// Sends the whole tree to the layer, then clears it even if some commands failed, because
-        /// the result is not checked.
+        /// Sends the whole tree to the layer, caches the added objects under the identifiers they
+        /// now have, then clears the tree even if some commands failed, because the result is not
+        /// checked.
         /// </summary>
         public void Persist()
         {
             mParent.ProcessCommands(mCommands);
+            if (mCache != null)
+                CacheAdded(mCommands);
             mCommands.Clear();
+        }
+
+        private void CacheAdded(CommandCollection commands)
+        {
+            for (int i = 0; i < commands.Count; i++)
+            {
+                if (commands[i] is TransactionCommand)
+                    CacheAdded(((TransactionCommand)commands[i]).Commands);
+                else if ((commands[i] is AddObjectCommand) && (commands[i].Status == PersistentCommandStatus.Succeeded))
+                    mCache.Save(((AddObjectCommand)commands[i]).Target);
+            }
         }
 
         #region Commands

@@ -284,15 +284,11 @@ namespace Teltania.Data.Persistence
                                 try
                                 {
                                     mDatabase.Execute(activeQuery);
-                                    // Only the transaction command's status is set; the commands
-                                    // inside it stay Pending, and their objects' flags are left
-                                    // unchanged.
-                                    transactionCommand.Status = PersistentCommandStatus.Succeeded;
+                                    SetStatus(transactionCommand, PersistentCommandStatus.Succeeded, null);
                                 }
                                 catch (Exception e)
                                 {
-                                    transactionCommand.Status = PersistentCommandStatus.Failed;
-                                    transactionCommand.Error = e;
+                                    SetStatus(transactionCommand, PersistentCommandStatus.Failed, e);
                                     errors++;
 
                                     if (Settings.DataTierSettings.AutoPublishError)
@@ -313,6 +309,32 @@ namespace Teltania.Data.Persistence
             }
 
             return errors;
+        }
+
+        /// <summary>
+        /// Sets the status of a transaction that ran and of the commands gathered into it (those
+        /// not skipped). On success their objects are stored and unmodified, a removed one is no
+        /// longer persistent, as after a single command.
+        /// </summary>
+        private void SetStatus(PersistentCommand command, PersistentCommandStatus status, Exception error)
+        {
+            command.Status = status;
+            command.Error = error;
+            if (command is TransactionCommand)
+            {
+                CommandCollection commands = ((TransactionCommand)command).Commands;
+                for (int i = 0; i < commands.Count; i++)
+                {
+                    if ((commands[i].Status == PersistentCommandStatus.Pending) || (commands[i].Status == PersistentCommandStatus.Failed))
+                        SetStatus(commands[i], status, error);
+                }
+            }
+            else if ((status == PersistentCommandStatus.Succeeded) && (command is PersistentObjectCommand) && (((PersistentObjectCommand)command).Target is PersistentObject))
+            {
+                PersistentObject po = (PersistentObject)((PersistentObjectCommand)command).Target;
+                po.SetPersistentFlag(!(command is RemoveObjectCommand));
+                po.SetModifiedFlag(false);
+            }
         }
 
         /// <summary>
@@ -444,9 +466,9 @@ namespace Teltania.Data.Persistence
                     if (target is PersistentObject)
                     {
                         PersistentObject po = (PersistentObject)target;
-                        // After a successful delete the object is still marked persistent and
-                        // unmodified.
-                        po.SetPersistentFlag(true);
+                        // After a successful delete the object is no longer persistent, so adding
+                        // it again inserts it.
+                        po.SetPersistentFlag(false);
                         po.SetModifiedFlag(false);
                     }
                 }

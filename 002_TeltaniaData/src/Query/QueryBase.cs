@@ -125,15 +125,21 @@ namespace Teltania.Data.Query
         public virtual TransactionQuery Begin
         {
             get { 
+                // To begin a sub-transaction
+                TransactionQuery query = new TransactionQuery();
+                query.Processor = mProcessor;
+                // Inside a transaction query it nests in that query's own transaction.
+                if (this is TransactionQuery)
+                {
+                    this.AppendQueryToTransaction( query );
+                    return query;
+                }
                 // Publish may log without throwing when errors are silenced, and then the code
                 // below runs with a null parent transaction.
                 if (mParentTransaction == null) 
                 {
                     Teltania.Data.Exceptions.InvalidQueryException.Publish(Teltania.Data.Exceptions.DataExceptionConstants.NoParentTransaction);
                 }
-                // To begin a sub-transaction
-                TransactionQuery query = new TransactionQuery();
-                query.Processor = mProcessor;
                 // The sub-transaction shares the parent transaction and is added to its command
                 // list; mParentQuery is set last so End returns to this query.
                 query.ParentTransaction = mParentTransaction;

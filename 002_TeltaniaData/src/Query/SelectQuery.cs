@@ -92,6 +92,30 @@ namespace Teltania.Data.Query
             return this;
         }
 
+        /// <summary>
+        /// The fields a select reads: those given to Fields, else those given to Distinct in call
+        /// order; null for all fields.
+        /// </summary>
+        public ArrayList SelectedFields
+        {
+            get
+            {
+                ArrayList names = mFieldClause;
+                for (int i = 0; mFieldClause == null && mSelectClause != null && i < mSelectClause.Count; i++)
+                {
+                    if (mSelectClause[i].Type == SelectType.Distinct)
+                    {
+                        if (names == null)
+                        {
+                            names = new ArrayList();
+                        }
+                        names.Add(mSelectClause[i].FieldName);
+                    }
+                }
+                return names;
+            }
+        }
+
         public SelectQuery Fields(params String[] names)
         {
             if ( mFieldClause == null ) 

@@ -76,6 +76,8 @@ namespace Teltania.Tests.Data
 			// Update chosen fields of every row that matches, from a template object.
 			db.Update(new Person(9, "X", 50)).Fields("Age").Where.Greater("Age", 25).Execute();
 			Assert.Equal("Anna 50,Bob 15,Carl 50,Dan 22", string.Join(",", db.SelectObjects(typeof(Person), null).Cast<Person>().Select(p => p.Name + " " + p.Age)));
+			// Distinct drops rows whose chosen fields repeat.
+			Assert.Equal("Anna,Bob,Dan", Names(db.Select.From(typeof(Person)).Distinct("Age").Execute().AsList));
 			db.Update(new Person(9, "Same", 1)).Where.Equal("Name", "Dan").Execute();
 			Assert.Equal(1, ((Person)db.SelectObjects(typeof(Person), Condition.Equal("Name", "Same"))[0]).Age);
 
@@ -104,6 +106,19 @@ namespace Teltania.Tests.Data
 			Assert.Equal(new[] { "a", "b" }, ((Person)rows[0]).Tags);
 			Assert.Equal(anna.CreatedOn, ((Person)rows[0]).CreatedOn);
 			Assert.Equal(40, ((Person)rows[1]).Age);
+
+			// An insert before any select keeps the file's rows; a type only read is saved too.
+			reopened = new XmlDatabase();
+			reopened.Initialize(mDir);
+			reopened.InsertObjects(new Person(5, "Eve", 19));
+			reopened.Close();
+			reopened = new XmlDatabase();
+			reopened.Initialize(mDir);
+			reopened.Update(new Person(0, "X", 41)).Fields("Age").Where.Equal("Name", "Carl").Execute();
+			reopened.Close();
+			reopened = new XmlDatabase();
+			reopened.Initialize(mDir);
+			Assert.Equal("Anna 30,Carl 41,Dan 22,Eve 19", string.Join(",", reopened.Select.From(typeof(Person)).OrderBy("ID").Execute().AsList.Cast<Person>().Select(p => p.Name + " " + p.Age)));
 		}
 
 		[Fact]
@@ -117,6 +132,8 @@ namespace Teltania.Tests.Data
 			Assert.Equal(3, tx.Transaction.Commands.Count);
 			tx.Execute();
 			Assert.Equal("Anna,Bob,Dan,Eve", Names(db.Select.From(typeof(Person)).OrderBy("ID").Execute().AsList));
+			db.Begin.Insert(new Person(6, "Fay", 20)).Begin.Insert(new Person(7, "Gus", 21)).End.End.Execute();
+			Assert.Equal("Anna,Bob,Dan,Eve,Fay,Gus", Names(db.Select.From(typeof(Person)).OrderBy("ID").Execute().AsList));
 		}
 
 		[Fact]
@@ -178,12 +195,30 @@ namespace Teltania.Tests.Data
 			Assert.Equal(new[] { "add", "add", "update", "remove" }, audit.Calls);
 			Assert.Equal(10, changes);
 
-			// Adds inside a Begin/End scope are persisted with the rest.
+			// A deleted object is no longer stored, so adding it again inserts it.
+			Assert.False(anna.Persistent);
+			ctx.Add(anna);
+			ctx.Persist();
+			Assert.Equal("Bob,Anna", Names(db.SelectObjects(typeof(Person), null)));
+
+			// Adds inside a Begin/End scope are persisted with the rest and count as stored; a
+			// cancelled scope is dropped.
+			Person cleo = new Person(3, "Cleo", 50);
 			object scope = ctx.Begin();
-			ctx.Add(new Person(3, "Cleo", 50));
+			ctx.Add(cleo);
+			ctx.End(scope);
+			scope = ctx.Begin();
+			ctx.Add(new Person(4, "Dora", 60));
+			ctx.Cancel(scope);
+			ctx.Persist();
+			Assert.Equal("Bob,Anna,Cleo", Names(db.SelectObjects(typeof(Person), null)));
+			Assert.True(cleo.Persistent);
+			scope = ctx.Begin();
+			ctx.Delete(cleo);
 			ctx.End(scope);
 			ctx.Persist();
-			Assert.Equal("Bob,Cleo", Names(db.SelectObjects(typeof(Person), null)));
+			Assert.False(cleo.Persistent);
+			Assert.Equal("Bob,Anna", Names(db.SelectObjects(typeof(Person), null)));
 		}
 
 		[Fact]
@@ -213,6 +248,7 @@ namespace Teltania.Tests.Data
 				Language.Current = Vietnamese.Instance;
 				Assert.Equal("Query không có dữ liệu để thực thi", Assert.Throws<NoValueInQueryException>(() => NoValueInQueryException.Publish()).Message);
 				Assert.Equal("Tập tin cấu hình cơ sở dữ liệu không chỉ rõ <Connection>", Assert.Throws<DataConfigException>(() => DataConfigException.PublishNoConnection("")).Message);
+				Assert.Equal("Đối tượng kiểu " + typeof(Person) + " không có thuộc tính [Size]", Assert.Throws<AttributeNotFoundException>(() => AttributeNotFoundException.Publish(typeof(Person), "Size")).Message);
 			}
 			finally
 			{

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Teltania.Tests.MySql
 {
-	[Table("mysql_people")]
+	[Table("mysql_people"), Cached(CacheMode.All)]
 	public class Member : PersistentObject
 	{
 		private int mAge;
@@ -116,10 +116,16 @@ namespace Teltania.Tests.MySql
 			db.Update(bob).Execute();
 			db.Update(new Member("X", 50)).Fields("Age").Where.Greater("Age", 25).Execute();
 			Assert.Equal("Anna 50,Rob 16,Carl 50,Dan 22", string.Join(",", db.SelectObjects(typeof(Member), null).Cast<Member>().Select(m => m.Name + " " + m.Age)));
+			// The Distinct names are the columns read when no Fields are given.
+			Assert.Equal("16,22,50", string.Join(",", db.Select.From(typeof(Member)).Distinct("Age").OrderBy("Age").Execute().AsList.Cast<Member>().Select(m => m.Age)));
 
+			// Keeping the old data leaves the table and its rows.
+			db.CreateStructure(typeof(Member), true);
 			db.Delete(bob).Execute();
 			db.Delete().From(typeof(Member)).Where.Greater("Age", 40).Execute();
 			Assert.Equal("Dan", All(db));
+			db.Delete().From(typeof(Member)).Execute();
+			Assert.Equal("", All(db));
 		}
 
 		[Fact]
@@ -138,6 +144,12 @@ namespace Teltania.Tests.MySql
 			Assert.Equal("Anna,Bob,Carl,Dan,Eve", All(db));
 			Assert.Empty(db.SelectObjects(typeof(Badge), null));
 
+			// A nested transaction commits with its parent, and its failure leaves neither's rows.
+			db.Begin.Insert(new Member("Fay", 20)).Begin.Insert(new Member("Gil", 21)).End.End.Execute();
+			Assert.Equal("Anna,Bob,Carl,Dan,Eve,Fay,Gil", All(db));
+			Assert.ThrowsAny<DataExceptionBase>(() => db.Begin.Insert(new Member("Ida", 20)).Begin.Insert(badge).Insert(badge).End.End.Execute());
+			Assert.Equal("Anna,Bob,Carl,Dan,Eve,Fay,Gil", All(db));
+
 			// A select inside a transaction sees its uncommitted rows.
 			object tx = db.BeginTransaction();
 			db.InsertObjects(new Member("Gus", 50));
@@ -148,7 +160,7 @@ namespace Teltania.Tests.MySql
 			tx = db.BeginTransaction();
 			db.InsertObjects(new Member("Hal", 60));
 			db.CommitTransaction(tx);
-			Assert.Equal("Anna,Bob,Carl,Dan,Eve,Hal", All(db));
+			Assert.Equal("Anna,Bob,Carl,Dan,Eve,Fay,Gil,Hal", All(db));
 		}
 
 		[Fact]
@@ -163,6 +175,9 @@ namespace Teltania.Tests.MySql
 			ctx.Persist();
 			Assert.Equal(new[] { 5, 6 }, new[] { eve.ID, fay.ID });
 			Assert.True(fay.Persistent);
+			// Added objects are cached under the ids read back.
+			Assert.Same(eve, ctx.Find(typeof(Member), 5));
+			Assert.Null(ctx.Find(typeof(Member), 0));
 
 			Member bob = (Member)ctx.Select.From(typeof(Member)).Where.Equal("Name", "Bob").Execute().AsSingleObject;
 			bob.Age = 16;

@@ -244,15 +244,7 @@ namespace Teltania.Data.Database.Memory
 				// every stored object that matches the condition take the given object's values.
 				foreach(object val in objs)
 				{
-					AttributeMap[] attribs = this.mMapper.GetAttributes(val.GetType());
-					if(command.FieldClause != null)
-					{
-						attribs = new AttributeMap[command.FieldClause.Count];
-						for(int i = 0; i < attribs.Length; i++)
-						{
-							attribs[i] = this.mMapper.GetAttribute(val.GetType(), command.FieldClause[i].ToString());
-						}
-					}
+					AttributeMap[] attribs = GetAttributes(val.GetType(), command.FieldClause);
 					foreach(object ob in this.SelectObjects(val.GetType(), command.WhereClause))
 					{
 						foreach(AttributeMap attrib in attribs)
@@ -318,6 +310,30 @@ namespace Teltania.Data.Database.Memory
 			Condition cond = command.WhereClause;
 			Type objType = entity.ObjectEntity;
 			ret = this.SelectObjects(objType, cond);
+			// As in SQL, a row whose chosen fields (Fields, else the Distinct names, else all)
+			// repeat an earlier row's is dropped.
+			if(command.HasDistinct)
+			{
+				AttributeMap[] attribs = GetAttributes(objType, command.SelectedFields);
+				ArrayList rows = new ArrayList();
+				foreach(object val in ret)
+				{
+					bool repeated = false;
+					for(int i = 0; i < rows.Count && repeated == false; i++)
+					{
+						repeated = true;
+						foreach(AttributeMap attrib in attribs)
+						{
+							repeated &= object.Equals(this.mMapper.GetObjectAttributeValue(val, attrib), this.mMapper.GetObjectAttributeValue(rows[i], attrib));
+						}
+					}
+					if(repeated == false)
+					{
+						rows.Add(val);
+					}
+				}
+				ret = rows;
+			}
 			// Order, skip and take work on a copy, so the stored list keeps its order.
 			if(command.OrderByClause != null || command.ItemsToSkip > 0 || command.ItemsToTake > -1)
 			{
@@ -436,19 +452,9 @@ namespace Teltania.Data.Database.Memory
 			if(value != null)
 			{
 				Type objType = value.GetType();
-				IList objs = null;
-				// The first insert of a type creates its list without calling OnGetObjects, so an
-				// XmlDatabase that inserts before reading never loads that type's file.
-				if(mObjectByTypes.Contains(objType) == false)
-				{
-					objs = new ArrayList();
-					mObjectByTypes.Add(objType, objs);
-				}
-				else
-				{
-					objs = (IList)mObjectByTypes[objType];
-				}
-				objs.Add(value);
+				// The type's stored objects are loaded first, so an XmlDatabase that inserts before
+				// reading keeps the rows of that type's file.
+				GetObjects(objType).Add(value);
 				// IsRegistered already registers the type when AutoRegister is on, so this branch
 				// is normally not taken.
 				if(IsRegistered(objType) == false && this.AutoRegister == true)
@@ -504,8 +510,9 @@ namespace Teltania.Data.Database.Memory
 		#region Helper methods
 
 		/// <summary>
-		/// Caches whatever OnGetObjects supplies, so loading happens once per type. When nothing is
-		/// found, a new empty list is returned but not cached, so additions to it are lost.
+		/// Caches whatever OnGetObjects supplies, or a new empty list when nothing is found, so
+		/// loading happens once per type. Reading a type for the first time registers it when
+		/// AutoRegister is on.
 		/// </summary>
 		protected IList GetObjects(Type objectType)
 		{
@@ -516,17 +523,32 @@ namespace Teltania.Data.Database.Memory
 			}
 			else
 			{
+				IsRegistered(objectType);
 				ret = OnGetObjects(objectType);
-				if(ret != null)
+				if(ret == null)
 				{
-					mObjectByTypes.Add(objectType, ret);
+					ret = new ArrayList();
 				}
-			}
-			if(ret == null)
-			{
-				ret = new ArrayList();
+				mObjectByTypes.Add(objectType, ret);
 			}
 			return ret;
+		}
+
+		/// <summary>
+		/// The attributes named in fields, or all of the type's when fields is null.
+		/// </summary>
+		private AttributeMap[] GetAttributes(Type objectType, IList fields)
+		{
+			AttributeMap[] attribs = this.mMapper.GetAttributes(objectType);
+			if(fields != null)
+			{
+				attribs = new AttributeMap[fields.Count];
+				for(int i = 0; i < attribs.Length; i++)
+				{
+					attribs[i] = this.mMapper.GetAttribute(objectType, fields[i].ToString());
+				}
+			}
+			return attribs;
 		}
 
 		protected virtual IList OnGetObjects(Type objectType)

@@ -821,7 +821,8 @@ namespace Teltania.Data.Database.Sql
 			} // for
 
 			// the condition
-			this.BuildCondition(condition, buffer, valueStack);
+			if (condition != null)
+			{ this.BuildCondition(condition, buffer, valueStack); }
 
 			// end string
 			buffer.Append(sql.CommandEnd);
@@ -855,7 +856,8 @@ namespace Teltania.Data.Database.Sql
 			buffer.Append(sql.DeleteRecord + sql.ItemStart + entity.DataEntity + sql.ItemEnd);
 
 			// the condition	
-			this.BuildCondition(condition, buffer, valueStack);
+			if (condition != null)
+			{ this.BuildCondition(condition, buffer, valueStack); }
 
 			// end string
 			buffer.Append(sql.CommandEnd);
@@ -909,19 +911,24 @@ namespace Teltania.Data.Database.Sql
 			StringBuilder buffer = new StringBuilder();
 			ObjectMap entity = Mapper.GetEntity(objectType);
 
-			// 1. delete table
-			BuildDeleteTable(entity, buffer);
+			// 1. delete table, unless the old data is kept
 			// Dropping a missing table fails on a fresh database, so errors are suppressed for
 			// this step only. The flag is an instance field, so other callers on the same instance
 			// would also be silenced meanwhile.
-			mSuppressException = true;
-			this.ExecuteNonQuery(buffer.ToString(), true);
-			mSuppressException = false;
+			if (!keepOldData)
+			{
+				BuildDeleteTable(entity, buffer);
+				mSuppressException = true;
+				this.ExecuteNonQuery(buffer.ToString(), true);
+				mSuppressException = false;
+			}
 
-			// 2. create table
+			// 2. create table; a kept table may already exist, which is not an error
 			buffer = new StringBuilder();
 			this.BuildCreateTable(entity, buffer);
+			mSuppressException = keepOldData;
 			this.ExecuteNonQuery(buffer.ToString(), true);
+			mSuppressException = false;
 		} // CreateStructure
 
 		public override void CreateStructure(bool keepOldData)
@@ -1770,19 +1777,21 @@ namespace Teltania.Data.Database.Sql
 			ArrayList valueStack = new ArrayList();
 			StringBuilder buffer = new StringBuilder();
 			AttributeMap[] attribMaps = null;
+			// without Fields, the Distinct names are the columns
+			IList fields = command.SelectedFields;
 
 			// we only select the field specified
-			if (command.FieldClause == null)
+			if (fields == null)
 			{ attribMaps = mMapper.GetAttributes(entity.ObjectEntity); }
 			else
 			{ 
 				// An unknown field name leaves a null entry in this array. That entry would fail
 				// when the column names are built.
-				attribMaps = new AttributeMap[command.FieldClause.Count];
-				for (int i = 0; i < command.FieldClause.Count; i++)
+				attribMaps = new AttributeMap[fields.Count];
+				for (int i = 0; i < fields.Count; i++)
 				{
 					attribMaps[i] = mMapper.GetAttribute(entity.ObjectEntity,
-						command.FieldClause[i].ToString());
+						fields[i].ToString());
 				} // for
 			} // else
 
