@@ -41,26 +41,33 @@ namespace Teltania
         }
 
         /// <summary>
-        /// The class's [TextDescription] text for LanguageId, with each {Name} filled from the
-        /// property Name; the given message when the class has no such text.
+        /// The class's [TextDescription] text for LanguageId, else its default text (the one with
+        /// no LanguageId), with each {Name} filled from the property Name; the given message when
+        /// the class has neither.
         /// </summary>
         public override string Message
         {
             get
             {
+                TextDescriptionAttribute text = null;
                 foreach (TextDescriptionAttribute description in GetType().GetCustomAttributes(typeof(TextDescriptionAttribute), false))
                 {
-                    if (description.LanguageId == LanguageId)
+                    if (description.LanguageId == LanguageId || (text == null && description.LanguageId == null))
                     {
-                        return Regex.Replace(description.Text, @"\{(\w+)\}", match =>
-                        {
-                            PropertyInfo property = GetType().GetProperty(match.Groups[1].Value);
-                            return property == null ? match.Value : Convert.ToString(property.GetValue(this, null));
-                        });
+                        text = description;
                     }
                 }
 
-                return base.Message;
+                if (text == null)
+                {
+                    return base.Message;
+                }
+
+                return Regex.Replace(text.Text, @"\{(\w+)\}", match =>
+                {
+                    PropertyInfo property = GetType().GetProperty(match.Groups[1].Value);
+                    return property == null ? match.Value : Convert.ToString(property.GetValue(this, null));
+                });
             }
         }
 

@@ -155,15 +155,15 @@ namespace Teltania.IO
 		public int AllocatedSpace { get { return mAllocatedSpace; } }
 
 		/// <summary>
-		/// The stream then reads the given region from its start; writes stay within it unless
-		/// OnAllocateBuffer gives more room.
+		/// The region is the stream's room: the stream holds no data until it is written, and
+		/// writes stay within the region unless OnAllocateBuffer gives more room.
 		/// </summary>
 		public void AssignBuffer ( byte[] buffer, int startOffset, int length )
 		{
 			mBuffer = buffer;
 			mStartOffset = startOffset;
-			mAllocatedSpace = mLength = length;
-			mPosition = 0;
+			mAllocatedSpace = length;
+			mLength = mPosition = 0;
 		}
 
 		#endregion

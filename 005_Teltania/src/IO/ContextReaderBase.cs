@@ -876,6 +876,12 @@ namespace Teltania.IO
 		{
 			int result = 0;
 
+			// Default means the reader's default mode, as it does for the writer.
+			if ( a == ArrayLengthMode.Default )
+			{
+				a = mDefaultArrayLengthMode;
+			}
+
 			switch ( a )
 			{
 				case ArrayLengthMode.FourByte:

@@ -55,6 +55,8 @@ namespace Teltania.Tests.Core
             try
             {
                 Assert.Equal("Lỗi socket: ConnectionReset", new Teltania.Net.Sockets.SocketErrorException(System.Net.Sockets.SocketError.ConnectionReset).Message);
+                // A language without its own text falls back to the default text.
+                Assert.Equal("The key k1 already exists", Assert.Throws<DuplicateKeyException>(() => DuplicateKeyException.Publish("k1")).Message);
             }
             finally
             {

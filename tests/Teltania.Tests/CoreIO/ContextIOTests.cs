@@ -136,6 +136,11 @@ namespace Teltania.Tests.CoreIO
 			var raw = new byte[3];
 			Assert.Equal(3, r.ReadBytes(raw, 0, 3));
 			Assert.Equal(new byte[] { 1, 2, 3 }, raw);
+
+			// Default reads with the reader's default mode, as it writes with the writer's.
+			var d = new ContextWriter();
+			d.Write(new byte[] { 4, 5 });
+			Assert.Equal(new byte[] { 4, 5 }, ReaderOver(d).ReadByteArray(ArrayLengthMode.Default));
 		}
 
 		[Fact]

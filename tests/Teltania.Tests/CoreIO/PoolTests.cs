@@ -62,6 +62,11 @@ namespace Teltania.Tests.CoreIO
 			IBinaryBuffer shared = BinaryBufferPool.Default.Allocate(64);
 			Assert.True(shared.AllocatedSpace >= 64);
 			Assert.Same(BinaryBufferPool.Default, shared.TrackedBy);
+
+			// A pooled message holds only the bytes written to it; its region is room.
+			var message = (Teltania.Net.Message)Teltania.Net.MessagePoolFactory.Default.Allocate(16);
+			message.Writer.WriteBytes(new byte[] { 1, 2, 3 });
+			Assert.Equal(3, ((Teltania.Net.IBinaryBufferMessage)message).Count);
 		}
 
 		public class Chunk : PoolableObject, IBinaryBuffer

@@ -217,9 +217,20 @@ namespace Teltania.Tests.Web
         }
 
         [Fact]
-        public void MissingFileGives404()
+        public void MissingFileGives404AndAFailedRequestClosesOnlyItsConnection()
         {
             Assert.StartsWith("HTTP/1.1 404", Get(mFixture.MediaPort, "GET /sub/none.txt HTTP/1.1\r\n").Status);
+
+            using (var client = new TcpClient())
+            {
+                client.Connect(IPAddress.Loopback, mFixture.MediaPort);
+                var stream = client.GetStream();
+                stream.ReadTimeout = 10000;
+                var bytes = Encoding.ASCII.GetBytes("GET /sub/a.txt HTTP/1.1\r\nIf-Modified-Since: yesterday\r\nHost: 127.0.0.1\r\n\r\n");
+                stream.Write(bytes, 0, bytes.Length);
+                Assert.Equal(-1, stream.ReadByte());
+            }
+            Assert.Equal("hello", Get(mFixture.MediaPort, "GET /sub/a.txt HTTP/1.1\r\n").Text);
         }
 
         [Fact]

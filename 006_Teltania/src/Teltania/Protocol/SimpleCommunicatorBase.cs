@@ -52,18 +52,27 @@ namespace Teltania.Protocol
         }
 
         /// <summary>
-        /// A null result means the message is not complete yet; a collection holds several.
+        /// A null result means the message is not complete yet; a collection holds several. A
+        /// message that can't be processed is logged and closes only its own channel.
         /// </summary>
         private void Receive(IChannel channel, object message)
         {
-            object result = mIncomingTransformers.Transform(channel, message);
-            if (result is ICollection)
+            try
             {
-                foreach (object entry in (ICollection)result)
-                    OnMessageReceived(channel, entry);
+                object result = mIncomingTransformers.Transform(channel, message);
+                if (result is ICollection)
+                {
+                    foreach (object entry in (ICollection)result)
+                        OnMessageReceived(channel, entry);
+                }
+                else if (result != null)
+                    OnMessageReceived(channel, result);
             }
-            else if (result != null)
-                OnMessageReceived(channel, result);
+            catch (Exception error)
+            {
+                Log.Error(error);
+                channel.Close();
+            }
         }
 
         #region IListenerHost
