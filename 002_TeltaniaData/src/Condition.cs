@@ -291,10 +291,15 @@ namespace Teltania.Data
         else
           bRet = IsMatch(dataType, data, nested.Left, errors) || IsMatch(dataType, data, nested.Right, errors);
       }
+      else if (condition is EmptyCondition)
+      {
+        // The empty condition matches everything.
+        bRet = true;
+      }
       else
       {
-        // An EmptyCondition or a null condition reaches this cast and fails here, because neither
-        // is Not or Nested.
+        // A null condition reaches this cast and fails here, because it is neither Not, Nested
+        // nor Empty.
         SingleCondition single = (SingleCondition)condition;
         // Looks up the first public or non-public instance member with this name; a missing
         // member, or one that is neither field nor property, counts as a failed match.
@@ -733,6 +738,7 @@ namespace Teltania.Data
   /// Has no Equals or ToString override, and the converter rejects it, so a Not cannot be turned
   /// into text.
   /// </summary>
+  [Serializable]
   public class NotCondition : Condition
   {
     private Condition mInner;
@@ -753,7 +759,7 @@ namespace Teltania.Data
   }
 
   /// <summary>
-  /// Has no matching logic; IsMatch fails its cast, so it cannot be passed to Match.
+  /// Matches everything in IsMatch.
   /// </summary>
   internal class EmptyCondition : Condition
   {

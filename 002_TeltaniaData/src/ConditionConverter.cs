@@ -144,8 +144,8 @@ namespace Teltania.Data
 				endIndex = text.LastIndexOf (endChar);
 
 				// When the end character comes right after the start, the length is zero and an
-				// empty string is returned, which callers treat as invalid.
-				if (startIndex < endIndex + 1)
+				// empty string is returned; a lone start character also gives an empty string.
+				if (startIndex < endIndex)
 					RetVal = text.Substring (startIndex + 1,endIndex - startIndex - 1);
 			}
 
@@ -354,10 +354,11 @@ namespace Teltania.Data
 					IncorrectFormatException.Publish ("text","(field Unique/NotEmpty ) / (field operation type \"text\")");
 
 				// Takes the text from the first quote to the last one, so quotes inside the value
-				// must be escaped as &quote;. An empty value such as "" is rejected.
+				// must be escaped as &quote;. An empty value such as "" is kept; a missing quote is
+				// rejected.
 				textValue = ParseGroup (text,'\"','\"');
 
-				if (textValue == string.Empty)
+				if (text.IndexOf ('\"') == text.LastIndexOf ('\"'))
 					IncorrectFormatException.Publish ("text","(field Unique/NotEmpty ) / (field operation type \"text\")");
 
 				object value = DevelopeValue (textValue,valueType);

@@ -239,11 +239,11 @@ namespace Teltania.Data.Mapping
     /// </summary>
     public object DataAttributeType
     {
-      // Any assignment marks the type as specified, including an assignment of null.
+      // Any assignment but null marks the type as specified.
       set 
       { 
         mDataAttributeType = value;
-        mDataAttributeTypeSpecified = true;
+        mDataAttributeTypeSpecified = (value != null);
       }
       get { return mDataAttributeType; }
     }

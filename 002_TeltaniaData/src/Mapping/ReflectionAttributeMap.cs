@@ -71,9 +71,10 @@ namespace Teltania.Data.Mapping
       }
       catch (Exception)
       {
+        // When the error is silenced the member keeps its value.
         Exceptions.CanNotDeserializableException.Publish(s);
+        return;
       }
-      // Assigns the value even when deserializing failed.
       if (fi != null)
       {
         fi.SetValue(target, value);

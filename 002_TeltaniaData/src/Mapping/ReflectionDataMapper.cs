@@ -100,8 +100,8 @@ namespace Teltania.Data.Mapping
             m.IsRequired = false;
             m.ObjectAttributeType = m.ObjectAttributeType.GetGenericArguments()[0];
           }
-          // These checks use atype, so a Nullable<T> is never flagged as an enum.
-          if (atype.IsEnum)
+          // The enum check uses the unwrapped type, so an enum? member is flagged as an enum too.
+          if (m.ObjectAttributeType.IsEnum)
           {
             m.IsEnum = true;
           }

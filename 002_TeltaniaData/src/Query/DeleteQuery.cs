@@ -61,9 +61,7 @@ namespace Teltania.Data.Query
                 sb.Append("DELETE ");
                 if (mDeleteClause is Array) 
                 {
-                    // This cast needs an object[]; an array of value types arriving through the
-                    // ICollection constructor would fail here with InvalidCastException.
-                    Object[] objs = (Object[])mDeleteClause;
+                    Array objs = (Array)mDeleteClause;
                     int i;
                     for (i = 0; i < objs.Length; i++)
                     {
@@ -72,7 +70,7 @@ namespace Teltania.Data.Query
                             sb.Append(", ");
                         }
                         // A null element throws NullReferenceException during ToString.
-                        sb.Append(objs[i].ToString());
+                        sb.Append(objs.GetValue(i).ToString());
                     }
                 } 
                 else if (mDeleteClause is IList)

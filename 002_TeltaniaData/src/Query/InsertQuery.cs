@@ -37,9 +37,7 @@ namespace Teltania.Data.Query
                 sb.Append("INSERT ");
                 if (mInsertClause is Array) 
                 {
-                    // Only object[] survives this cast; other array types given as an ICollection
-                    // throw here.
-                    Object[] objs = (Object[])mInsertClause;
+                    Array objs = (Array)mInsertClause;
                     int i;
                     for (i = 0; i < objs.Length; i++)
                     {
@@ -48,7 +46,7 @@ namespace Teltania.Data.Query
                             sb.Append(", ");
                         }
                         // Null items throw here; items are joined with ", ".
-                        sb.Append(objs[i].ToString());
+                        sb.Append(objs.GetValue(i).ToString());
                     }
                 } 
                 else if (mInsertClause is IList)

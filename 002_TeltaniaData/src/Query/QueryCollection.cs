@@ -26,13 +26,12 @@ namespace Teltania.Data.Query
         public QueryBase this[int index]
         {
             get { return (QueryBase)this.List[index]; }
-            set { this.List[index] = value; }
+            set { value.ParentTransaction = mParent; this.List[index] = value; }
         }
 
         public int Add( QueryBase value )
         {
-            // Add and Insert stamp the owner on the query; the indexer setter does not, so items
-            // placed through it keep their old ParentTransaction.
+            // Add, Insert and the indexer setter stamp the owner on the query.
             value.ParentTransaction = mParent;
             return this.List.Add( value );
         }

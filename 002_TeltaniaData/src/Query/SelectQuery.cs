@@ -234,11 +234,12 @@ namespace Teltania.Data.Query
             StringBuilder sb = new StringBuilder();
             if ( mSelectClause != null ) 
             {
-                // Select entries and Fields are appended with no separator between the two groups.
                 sb.Append(mSelectClause.ToString());
             }
             if ( mFieldClause != null ) 
             {
+                // Fields follow the select entries after a separator, or open the SELECT.
+                sb.Append(mSelectClause != null ? ", " : "SELECT ");
                 int i;
                 for (i = 0; i < mFieldClause.Count; i++)
                 {
@@ -269,8 +270,8 @@ namespace Teltania.Data.Query
             }
             if ( mOrderByClause != null ) 
             {
-                // OrderByClause text supplies its own "ORDER BY " with no space before it.
-                // Example: "... WHERE xORDER BY a".
+                // OrderByClause text supplies its own "ORDER BY ".
+                sb.Append(" ");
                 sb.Append(mOrderByClause.ToString());
             }
             if ( mItemsToTake > -1 ) 

@@ -49,15 +49,16 @@ namespace Teltania.Data.Settings
 		{
 			get
 			{
-				// The null check sits outside the lock, so two threads may each build an instance;
-				// the last assignment wins and both are equivalent defaults.
+				// The null check is repeated inside the lock, so only the first instance built is
+				// kept and a switch set on it is not lost.
 				if (mInstance == null)
 				{
 					DataTierSettings instance = new DataTierSettings();
 					
 					lock (SyncRoot)
 					{
-						mInstance = instance;
+						if (mInstance == null)
+							mInstance = instance;
 					}
 				}
 

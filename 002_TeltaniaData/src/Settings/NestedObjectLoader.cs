@@ -56,7 +56,8 @@ namespace Teltania.Data.Settings
 		public Type ObjectType
 		{
 			get { return mObjectType; }
-			set { mObjectType = value; }
+			// A new type needs its own member list, so the cached one is dropped.
+			set { mObjectType = value; mis = null; }
 		}
 
 		public IList Results
@@ -118,8 +119,7 @@ namespace Teltania.Data.Settings
 
 		private void CloneProperties(object parent, object child)
 		{
-			// The member list is gathered once per loader and reused for every clone, so changing
-			// ObjectType afterwards keeps the old list.
+			// The member list is gathered once per ObjectType and reused for every clone.
 			if (mis == null)
 			{
 				ObjectReflector or = new ObjectReflector();

@@ -60,6 +60,19 @@ namespace Teltania.Tests.Data
 		[Savable] public string Color;
 	}
 
+	public class Leaf
+	{
+		[Savable] public int ID;
+		[Savable] public int? ParentID;
+		[Savable] public string Label;
+	}
+
+	public class Visit
+	{
+		[Savable, Identifier] public int ID;
+		[Savable] public DayOfWeek? Day;
+	}
+
 	public class AuditInterceptor : IPersistentInterceptor
 	{
 		public List<string> Calls = new List<string>();

@@ -84,6 +84,12 @@ namespace Teltania.Tests.Data
 			db.Delete(db.SelectObjects(typeof(Person), Condition.Equal("Name", "Bob"))[0]).Execute();
 			db.Delete().From(typeof(Person)).Where.Greater("Age", 40).Execute();
 			Assert.Equal("Same", Names(db.Select.From(typeof(Person)).Execute().AsList));
+
+			// Query text: aggregates with fields, fields alone, arrays of values.
+			Assert.Equal("SELECT Max(Age), Name FROM " + typeof(Person) + " ORDER BY Age Ascending", new SelectQuery().Max("Age").Fields("Name").From(typeof(Person)).OrderBy("Age").ToString());
+			Assert.Equal("SELECT Name FROM " + typeof(Person), new SelectQuery().Fields("Name").From(typeof(Person)).ToString());
+			Assert.Equal("INSERT 1, 2", new InsertQuery(new[] { 1, 2 }).ToString());
+			Assert.Equal("DELETE 1, 2", new DeleteQuery(new[] { 1, 2 }).ToString());
 		}
 
 		[Fact]
@@ -134,6 +140,15 @@ namespace Teltania.Tests.Data
 			Assert.Equal("Anna,Bob,Dan,Eve", Names(db.Select.From(typeof(Person)).OrderBy("ID").Execute().AsList));
 			db.Begin.Insert(new Person(6, "Fay", 20)).Begin.Insert(new Person(7, "Gus", 21)).End.End.Execute();
 			Assert.Equal("Anna,Bob,Dan,Eve,Fay,Gus", Names(db.Select.From(typeof(Person)).OrderBy("ID").Execute().AsList));
+
+			// A query put in place of another joins the same transaction.
+			tx = db.Begin;
+			tx.Insert(new Person(8, "Hal", 22));
+			InsertQuery ida = new InsertQuery(new Person(8, "Ida", 23));
+			tx.Transaction.Commands[0] = ida;
+			ida.Insert(new Person(9, "Jo", 24));
+			tx.Execute();
+			Assert.Equal("Anna,Bob,Dan,Eve,Fay,Gus,Ida,Jo", Names(db.Select.From(typeof(Person)).OrderBy("ID").Execute().AsList));
 		}
 
 		[Fact]
@@ -145,11 +160,14 @@ namespace Teltania.Tests.Data
 			ConditionCollection errors = new ConditionCollection();
 			Assert.False(Condition.Match(p, Condition.Equal("Name", "Anna") & Condition.LessOrEqual("Age", 29), errors));
 			Assert.Single(errors);
+			Assert.True(Condition.Match(p, Condition.Empty));
 
 			TypeConverter converter = TypeDescriptor.GetConverter(typeof(Condition));
 			Condition c = Condition.Greater("Age", 17) & (Condition.Equal("Name", "Anna") | Condition.NotEmpty("Name"));
 			string text = converter.ConvertToString(c);
 			Assert.Equal("((Age > System.Int32 \"17\") & ((Name = System.String \"Anna\") | (Name NotEmpty)))", text);
+			Assert.Equal(text, converter.ConvertToString(converter.ConvertFromString(text)));
+			text = converter.ConvertToString(Condition.Equal("Name", ""));
 			Assert.Equal(text, converter.ConvertToString(converter.ConvertFromString(text)));
 			Assert.Throws<Teltania.Exceptions.TypeNotFoundException>(() => converter.ConvertFromString("(Age > No.Such.Type \"1\")"));
 			Assert.Throws<Teltania.Exceptions.UnsupportedException>(() => converter.ConvertToString(!Condition.Equal("Age", 1)));
@@ -236,6 +254,12 @@ namespace Teltania.Tests.Data
 			Assert.Throws<Teltania.Exceptions.MemberNotFoundException>(() => loader.Load(path));
 			Assert.Throws<Teltania.Exceptions.FileNotFoundException>(() => loader.Load(Path.Combine(mDir, "none.xml")));
 			Assert.Throws<Teltania.Exceptions.NullOrEmptyException>(() => new NestedObjectLoader().Load(path));
+
+			// The same loader with another type copies that type's members.
+			File.WriteAllText(path, "<Leaves><Leaf ID=\"1\" Label=\"top\"><Leaf ID=\"2\"/></Leaf></Leaves>");
+			loader.ObjectType = typeof(Leaf);
+			loader.Load(path);
+			Assert.Equal("1:top 2:top", string.Join(" ", loader.Results.Cast<Leaf>().Select(l => l.ID + ":" + l.Label)));
 		}
 
 		[Fact]
@@ -271,6 +295,18 @@ namespace Teltania.Tests.Data
 			}
 		}
 
+		private class RecordingMsSql : MsSqlDatabase
+		{
+			public List<object> Values = new List<object>();
+
+			protected override int ExecuteNonQuery(System.Data.IDbCommand command, bool disposeCommand)
+			{
+				foreach (System.Data.IDataParameter param in command.Parameters)
+					Values.Add(param.Value);
+				return 1;
+			}
+		}
+
 		[Fact]
 		public void SqlDialectsMapTypesAndBuildSelects()
 		{
@@ -289,6 +325,22 @@ namespace Teltania.Tests.Data
 			Assert.Contains("[people]", plain);
 			Assert.Contains("Age", plain.Substring(plain.IndexOf("[people]")));
 			Assert.Contains("WHERE ResultNum > 20", db.SelectText(null, new SelectQuery().Skip(20).Take(10)));
+			// A sorted page is numbered in that order, and comes out in it.
+			string page = db.SelectText(null, new SelectQuery().OrderBy("Age").Skip(20).Take(10));
+			Assert.Contains("ROW_NUMBER() OVER (ORDER BY Age)", page);
+			Assert.DoesNotContain("ORDER BYAge", page);
+			Assert.EndsWith("ORDER BY ResultNum", page);
+
+			// A nullable enum is stored as int.
+			AttributeMap day = new ReflectionDataMapper().GetAttributes(typeof(Visit)).First(a => a.ObjectAttribute == "Day");
+			Assert.Equal("int", msSql.GetDataAttributeAsString(day));
+
+			// A null member is sent as DBNull by an insert and by an update of chosen fields.
+			RecordingMsSql recorder = new RecordingMsSql();
+			recorder.InsertObjects(new Person(1, null, 30));
+			recorder.Update(new Person(1, null, 31)).Fields("Name").Execute();
+			Assert.Equal(2, recorder.Values.Count(v => v == DBNull.Value));
+			Assert.DoesNotContain(null, recorder.Values);
 		}
 	}
 }

@@ -232,6 +232,7 @@ namespace Teltania.Data.Database.Memory
 				{
 					Teltania.Data.Exceptions.NoValueInQueryException.Publish();
 				}
+				return;
 			}
 			IList objs = (IList)command.UpdateClause;
 			if(command.WhereClause == null)
@@ -267,6 +268,7 @@ namespace Teltania.Data.Database.Memory
 				{
 					Teltania.Data.Exceptions.NoValueInQueryException.Publish();
 				}
+				return;
 			}
 			IList obj;
 			if(command.DeleteClause != null)
@@ -374,9 +376,8 @@ namespace Teltania.Data.Database.Memory
 				{
 					Teltania.Data.Exceptions.QuerySyntaxException.Publish(DataExceptionConstants.EntityNotSpecified);
 				}
+				return new ExecuteResult(new ArrayList());
 			}
-			// FromClause is read here even when the check above found it null, so a suppressed or
-			// non-throwing Publish leads to a NullReferenceException.
 			ObjectMap[] entities = new ObjectMap[command.FromClause.Count];
 			for(int i = 0; i < command.FromClause.Count; i++)
 			{

@@ -12,8 +12,8 @@ namespace Teltania.Data.Database.Sql
 	public class AccessDatabase : AbstractSqlDatabase
 	{
 		/// <summary>
-		/// After the insert, the new key is read back as the column maximum, so the read assumes
-		/// the just-inserted row holds the highest identifier value in the table.
+		/// After the insert, the new key is read back as @@IDENTITY, the key of the last insert on
+		/// this connection, whatever other connections insert meanwhile.
 		/// </summary>
 		protected override void OnInsertObject(object value, IDbCommand command, ObjectMap entity
 			, AttributeMap[] attributes, bool hasAuto)
@@ -32,12 +32,23 @@ namespace Teltania.Data.Database.Sql
 				// If publishing does not throw because errors are silenced, auto stays null and
 				// the lines below dereference it.
 				if (auto == null) NoIdentifierException.Publish(entity.ObjectEntity);
-				// The insert must run before the MAX query, otherwise the read returns the
-				// previous highest key.
-				ExecuteNonQuery(command, false);
-				IDbCommand get = Dialect.CreateCommand();
-				get.CommandText = "SELECT MAX(" + auto.DataAttribute + ") FROM " + entity.DataEntity;
-				object id = ExecuteScalar(get, true);
+				// The insert must run before the key query, and both on one open connection,
+				// because @@IDENTITY belongs to the connection.
+				bool alwaysClose = AlwaysCloseConnection;
+				AlwaysCloseConnection = false;
+				object id = null;
+				try
+				{
+					ExecuteNonQuery(command, false);
+					IDbCommand get = Dialect.CreateCommand();
+					get.CommandText = "SELECT @@IDENTITY";
+					id = ExecuteScalar(get, true);
+				}
+				finally
+				{
+					AlwaysCloseConnection = alwaysClose;
+					CleanupConnection();
+				}
 				// A null result leaves the object's identifier untouched.
 				if (id != null)
 				{

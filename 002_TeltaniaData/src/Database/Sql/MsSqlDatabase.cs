@@ -109,6 +109,27 @@ namespace Teltania.Data.Database.Sql
             if (query != null && query.ItemsToSkip >= 0 && query.ItemsToTake >= 0)
             {
                 AttributeMap identifier = FindIdentifier(attributes);
+                // Rows are numbered and cut in the requested order, else by identifier.
+                StringBuilder order = new StringBuilder();
+                if (query.OrderByClause != null && query.OrderByClause.Count > 0)
+                {
+                    for (int i = 0; i < query.OrderByClause.Count; i++)
+                    {
+                        if (i > 0) order.Append(", ");
+                        if (query.OrderByClause[i].Direction == SortDirection.Ascending)
+                        {
+                            order.Append(query.OrderByClause[i].FieldName);
+                        }
+                        else
+                        {
+                            order.Append(query.OrderByClause[i].FieldName + " DESC ");
+                        }
+                    }
+                }
+                else
+                {
+                    order.Append(identifier.DataAttribute);
+                }
 
                 buffer.AppendLine("With SQLPaging");
                 buffer.AppendLine("AS");
@@ -116,9 +137,7 @@ namespace Teltania.Data.Database.Sql
                 // TOP covers skipped plus taken rows; for skip 20, take 10 the CTE returns 30 rows
                 // and the outer filter keeps rows 21 to 30.
                 buffer.AppendLine("\tSELECT TOP " + (query.ItemsToTake + query.ItemsToSkip));
-                // Row numbers follow identifier order, not the requested ORDER BY, so pages are
-                // cut by identifier.
-                buffer.Append("\tResultNum = ROW_NUMBER() OVER (ORDER BY " + identifier.DataAttribute + "), ");
+                buffer.Append("\tResultNum = ROW_NUMBER() OVER (ORDER BY " + order + "), ");
                 BuildColumnNames(attributes, buffer, "");
                 buffer.AppendLine();
                 buffer.AppendLine("\tFROM [" + entity.DataEntity + "]");
@@ -126,22 +145,7 @@ namespace Teltania.Data.Database.Sql
                 {
                     buffer.AppendLine("WHERE " + ParseCondition(criteria, valueStack));
                 }
-                if (query != null && query.OrderByClause != null && query.OrderByClause.Count > 0)
-                {
-                    buffer.Append("\tORDER BY");
-                    for (int i = 0; i < query.OrderByClause.Count; i++)
-                    {
-                        if (i > 0) buffer.Append(", ");
-                        if (query.OrderByClause[i].Direction == SortDirection.Ascending)
-                        {
-                            buffer.Append(query.OrderByClause[i].FieldName);
-                        }
-                        else
-                        {
-                            buffer.Append(query.OrderByClause[i].FieldName + " DESC ");
-                        }
-                    }
-                }
+                buffer.AppendLine("\tORDER BY " + order);
                 buffer.AppendLine(")");
                 buffer.Append("SELECT ");
                 BuildColumnNames(attributes, buffer, "");
@@ -149,6 +153,7 @@ namespace Teltania.Data.Database.Sql
                 buffer.AppendLine("FROM SQLPaging");
                 // No upper bound is needed here because TOP already limits the row count.
                 buffer.AppendLine("WHERE ResultNum > " + query.ItemsToSkip);
+                buffer.Append("ORDER BY ResultNum");
             }
             else
             {

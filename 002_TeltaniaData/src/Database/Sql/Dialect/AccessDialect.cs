@@ -84,7 +84,7 @@ namespace Teltania.Data.Database.Sql.Dialect
 			typeMap.Add(typeof(int), OleDbType.Integer);
 			typeMap.Add(typeof(long), OleDbType.BigInt);
 			typeMap.Add(typeof(short), OleDbType.SmallInt);
-			typeMap.Add(typeof(byte), OleDbType.TinyInt);
+			typeMap.Add(typeof(byte), OleDbType.UnsignedTinyInt);
 			typeMap.Add(typeof(bool), OleDbType.Boolean);
 			typeMap.Add(typeof(decimal), OleDbType.Currency);
 			typeMap.Add(typeof(DateTime), OleDbType.Date);
