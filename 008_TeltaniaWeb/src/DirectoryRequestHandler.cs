@@ -1,6 +1,7 @@
 namespace Teltania.Web {
   using System;
   using System.IO;
+  using System.Net;
 
   using Teltania.Collections;
   using Teltania.IO;
@@ -30,12 +31,12 @@ namespace Teltania.Web {
       var uenc = context.Request.Path;
       var udec = UrlEscape.Decode(uenc);
       var dir = mPathTranslator.Translate(udec);
-      var ref1 = udec;
+      var ref1 = udec.EndsWith("/") ? udec : (udec + "/");
       if (Directory.Exists(dir)) {
         HttpResponse response = new HttpResponse();
         try {
           var sb = response.Body.Writer;
-          var title = String.Format("Index of {0}", udec);
+          var title = String.Format("Index of {0}", WebUtility.HtmlEncode(udec));
           response.ContentType = "text/html";
           sb.WriteLine("<!DOCTYPE html>");
           sb.WriteLine("<html>");
@@ -86,7 +87,7 @@ namespace Teltania.Web {
               var name = Path.GetFileName(d);
               var href = ref1 + name + "/";
               href = UrlEscape.Encode(href);
-              sb.Write(String.Format("<a class=\"icon dir\" href=\"{0}\">{1}</a>", href, name), StringMode.Exact);
+              sb.Write(String.Format("<a class=\"icon dir\" href=\"{0}\">{1}</a>", href, WebUtility.HtmlEncode(name)), StringMode.Exact);
               sb.WriteLine("</td>");
               sb.WriteLine("<td></td>");
               sb.WriteLine("<td class=\"detailsColumn\">Folder</td>");
@@ -106,14 +107,14 @@ namespace Teltania.Web {
               var name = Path.GetFileName(f);
               var href = (ref1 + name);
               href = UrlEscape.Encode(href);
-              sb.Write(String.Format("<a class=\"icon file\" href=\"{0}\">{1}</a>", href, name), StringMode.Exact);
+              sb.Write(String.Format("<a class=\"icon file\" href=\"{0}\">{1}</a>", href, WebUtility.HtmlEncode(name)), StringMode.Exact);
               sb.WriteLine("</td>");
               sb.WriteLine(String.Format("<td class=\"detailsColumn\">{0:#,##}</td>", fi.Length));
               var ext = Path.GetExtension(f);
               if (mMimeTypes.ContainsKey(ext))
                 sb.WriteLine(String.Format("<td class=\"detailsColumn\">{0}</td>", mMimeTypes[ext]));
               else
-                sb.WriteLine(String.Format("<td class=\"detailsColumn\">{0}</td>", ext));
+                sb.WriteLine(String.Format("<td class=\"detailsColumn\">{0}</td>", WebUtility.HtmlEncode(ext)));
 
               sb.WriteLine(String.Format("<td class=\"detailsColumn\">{0}</td>", fi.LastWriteTime));
               sb.WriteLine("</tr>");

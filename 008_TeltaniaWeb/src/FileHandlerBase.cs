@@ -75,8 +75,8 @@ namespace Teltania.Web {
 			// if modified since header
 			if (requestHeaders.ContainsKey(HttpRequestHeaderNames.If_Modified_Since)) {
 				string ifModifiedSince = requestHeaders[HttpRequestHeaderNames.If_Modified_Since];
-				DateTime ms = DateTime.Parse(ifModifiedSince);
-				bool notModified = info.Resource.LastModified <= ms;
+				DateTime ms;
+				bool notModified = DateTime.TryParse(ifModifiedSince, out ms) && info.Resource.LastModified <= ms;
 			}
 
 			// range header (needed by HTML 5 video streaming since Safari & IE downloads a bunch of small files before rendering)

@@ -21,12 +21,15 @@ namespace Teltania.Web {
 
     private String GetLocalPath(String uri) {
       var localPath = String.Empty;
-      localPath = mContentPath + uri.Replace('/', '\\');
+      localPath = ((IPathTranslator)new UriToLocalPathTranslator() { Root = mContentPath }).Translate(uri);
       return localPath;
     }
 
     private FileToken GetToken(String uri) {
-      var token = mTokens[uri];
+      FileToken token;
+      lock (mSyncRoot) {
+        token = mTokens[uri];
+      }
       if (token == null) {
         var local = GetLocalPath(uri);
         if (File.Exists(local)) {

@@ -15,7 +15,17 @@ namespace Teltania.Web {
 
     String IPathTranslator.Translate(String uri) {
       uri = uri.Replace('/', '\\');
-      return (mRoot + uri);
+      // '.' and '..' segments are resolved here, and a '..' at the top is dropped, so the path stays under Root
+      var parts = new System.Collections.Generic.List<String>();
+      foreach (var part in uri.Split('\\')) {
+        if (part == "..") {
+          if (parts.Count > 1)
+            parts.RemoveAt(parts.Count - 1);
+        }
+        else if (part != ".")
+          parts.Add(part);
+      }
+      return (mRoot + String.Join("\\", parts));
     }
   }
 }

@@ -12,7 +12,7 @@ namespace Teltania.Web {
 		protected IFileService mFileService;
 		protected IMimeTypes mMimeTypes;
 		private string mRoot;
-		public string Root {
+		public virtual string Root {
 			get { return mRoot; }
 			set {
 				mRoot = value;
@@ -38,7 +38,7 @@ namespace Teltania.Web {
 			base.OnStart(callback);
 		}
 		#region initializing
-		private void InitializeAllModules() {
+		protected void InitializeAllModules() {
 			foreach (var module in mModules) {
 				module.Initialize(this);
 			}

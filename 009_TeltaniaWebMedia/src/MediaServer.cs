@@ -12,7 +12,7 @@ namespace Teltania.Web.Media
         private IMimeTypes mMimeTypes;
         private string mRoot;
 
-        public string Root
+        public override string Root
         {
             get
             {
@@ -70,6 +70,8 @@ namespace Teltania.Web.Media
                     FileService = mFileService,
                     MimeTypes = mMimeTypes
                 });
+
+            InitializeAllModules();
         }
 
         public MediaServer()

@@ -34,11 +34,15 @@ namespace Teltania.Tests.Web
             Directory.CreateDirectory(Path.Combine(Root, "sub"));
             File.WriteAllText(Path.Combine(Root, "sub", "a.txt"), "hello");
             File.WriteAllText(Path.Combine(Root, "index.html"), "<p>home</p>");
+            Directory.CreateDirectory(Path.Combine(Root, "R&D"));
+            File.WriteAllText(Path.Combine(Root, "R&D", "x&y.txt"), "x");
+            File.WriteAllText(Root + "-outside.txt", "outside");
             for (var i = 0; i < Big.Length; i++)
                 Big[i] = (byte)(i % 251);
             File.WriteAllBytes(Path.Combine(Root, "big.bin"), Big);
 
             Media.Root = Root;
+            Media.Modules.Add(new HelloModule());
             Start(Media, MediaPort);
             Web.Root = Root;
             Web.Modules.Add(new HelloModule());
@@ -61,6 +65,7 @@ namespace Teltania.Tests.Web
             Media.Stop();
             Web.Stop();
             Directory.Delete(Root, true);
+            File.Delete(Root + "-outside.txt");
         }
     }
 
@@ -78,6 +83,8 @@ namespace Teltania.Tests.Web
 
         public void Process(IHttpRequestHandlingContext context)
         {
+            if (context.Request.Path == "/fail.hello")
+                throw new InvalidOperationException("a failed request");
             var response = new HttpResponse();
             response.ContentType = "text/plain";
             response.Body.Writer.WriteLine("hello from " + context.Request.Path);
@@ -207,13 +214,28 @@ namespace Teltania.Tests.Web
         [Fact]
         public void FolderUrlGivesListing()
         {
-            var reply = Get(mFixture.MediaPort, "GET /sub/ HTTP/1.1\r\n");
+            var replies = Get(mFixture.MediaPort, "GET /sub/ HTTP/1.1\r\n", "GET /sub HTTP/1.1\r\n", "GET /R%26D/ HTTP/1.1\r\n");
 
-            Assert.StartsWith("HTTP/1.1 200", reply.Status);
-            Assert.Equal("text/html", reply.Headers["Content-Type"]);
-            Assert.Contains("<h1 id=\"header\">Index of /sub/</h1>", reply.Text);
-            Assert.Contains("<a class=\"icon file\" href=\"/sub/a.txt\">a.txt</a>", reply.Text);
-            Assert.Contains("<td class=\"detailsColumn\">text/plain</td>", reply.Text);
+            Assert.StartsWith("HTTP/1.1 200", replies[0].Status);
+            Assert.Equal("text/html", replies[0].Headers["Content-Type"]);
+            Assert.Contains("<h1 id=\"header\">Index of /sub/</h1>", replies[0].Text);
+            Assert.Contains("<a class=\"icon file\" href=\"/sub/a.txt\">a.txt</a>", replies[0].Text);
+            Assert.Contains("<td class=\"detailsColumn\">text/plain</td>", replies[0].Text);
+            // without the trailing slash the links still point into the folder
+            Assert.Contains("<a class=\"icon file\" href=\"/sub/a.txt\">a.txt</a>", replies[1].Text);
+            // names are HTML text
+            Assert.Contains("<h1 id=\"header\">Index of /R&amp;D/</h1>", replies[2].Text);
+            Assert.Contains("<a class=\"icon file\" href=\"/R%26D/x%26y.txt\">x&amp;y.txt</a>", replies[2].Text);
+        }
+
+        [Fact]
+        public void ParentSegmentsStayInsideTheRoot()
+        {
+            var outside = "/sub/../../" + Path.GetFileName(mFixture.Root) + "-outside.txt";
+            var replies = Get(mFixture.MediaPort, "GET " + outside + " HTTP/1.1\r\n", "GET /sub/../sub/a.txt HTTP/1.1\r\n");
+
+            Assert.StartsWith("HTTP/1.1 404", replies[0].Status);
+            Assert.Equal("hello", replies[1].Text);
         }
 
         [Fact]
@@ -223,20 +245,22 @@ namespace Teltania.Tests.Web
 
             using (var client = new TcpClient())
             {
-                client.Connect(IPAddress.Loopback, mFixture.MediaPort);
+                client.Connect(IPAddress.Loopback, mFixture.WebPort);
                 var stream = client.GetStream();
                 stream.ReadTimeout = 10000;
-                var bytes = Encoding.ASCII.GetBytes("GET /sub/a.txt HTTP/1.1\r\nIf-Modified-Since: yesterday\r\nHost: 127.0.0.1\r\n\r\n");
+                var bytes = Encoding.ASCII.GetBytes("GET /fail.hello HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
                 stream.Write(bytes, 0, bytes.Length);
                 Assert.Equal(-1, stream.ReadByte());
             }
-            Assert.Equal("hello", Get(mFixture.MediaPort, "GET /sub/a.txt HTTP/1.1\r\n").Text);
+            Assert.Equal("hello", Get(mFixture.WebPort, "GET /sub/a.txt HTTP/1.1\r\n").Text);
         }
 
-        [Fact]
-        public void ModuleRouterAnswersItsExtension()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void ModuleRouterAnswersItsExtension(bool media)
         {
-            var replies = Get(mFixture.WebPort, "GET /x.hello HTTP/1.1\r\n", "GET /x.other HTTP/1.1\r\n", "GET /sub/a.txt HTTP/1.1\r\n", "GET /sub/ HTTP/1.1\r\n");
+            var replies = Get(media ? mFixture.MediaPort : mFixture.WebPort, "GET /x.hello HTTP/1.1\r\n", "GET /x.other HTTP/1.1\r\n", "GET /sub/a.txt HTTP/1.1\r\n", "GET /sub/ HTTP/1.1\r\n");
 
             Assert.StartsWith("HTTP/1.1 200", replies[0].Status);
             Assert.Equal("hello from /x.hello", replies[0].Text.Trim());
@@ -246,12 +270,17 @@ namespace Teltania.Tests.Web
         }
 
         [Fact]
-        public void StartWithoutRootFails()
+        public void StartWithoutRootFailsAndRootSetAsWebServerStarts()
         {
             var server = new MediaServer();
             var error = ServerFixture.Start(server, mFixture.WebPort + 1);
 
             Assert.Equal("Please assign a value to Root path", error.Message);
+
+            WebServer web = new MediaServer();
+            web.Root = mFixture.Root;
+            Assert.Null(ServerFixture.Start(web, mFixture.WebPort + 2));
+            web.Stop();
         }
     }
 }
