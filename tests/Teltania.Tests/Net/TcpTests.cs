@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading;
@@ -167,6 +168,62 @@ namespace Teltania.Tests.Net
             ((IListener)server.Listener).StopListening(null);
             Assert.False(server.IsListening);
             client.Channel.Close();
+        }
+
+        [Fact]
+        public void Connector_SendAndWait_returns_once_the_message_is_sent()
+        {
+            System.Net.Sockets.TcpListener peer = new System.Net.Sockets.TcpListener(IPAddress.Loopback, Port(3));
+            peer.Start();
+            EchoClient client = new EchoClient(Port(3));
+            ((IConnector)client.Connector).Connect();
+            Assert.True(client.Connected.Wait(Timeout));
+            System.Net.Sockets.Socket accepted = peer.AcceptSocket();
+            accepted.ReceiveTimeout = 10000;
+
+            // More bytes than the socket buffers hold, so the send ends only while the peer reads.
+            int total = 32 << 20;
+            Message big = new Message();
+            big.Writer.WriteBytes(new byte[total]);
+            ManualResetEventSlim returned = new ManualResetEventSlim();
+            new Thread(() => { ((ITransmitter)client.Connector).SendAndWait(null, client.Channel, big); returned.Set(); }).Start();
+            Assert.False(returned.Wait(500));
+            byte[] buffer = new byte[65536];
+            int read = 0, n;
+            while (read < total && (n = accepted.Receive(buffer)) > 0)
+                read += n;
+            Assert.Equal(total, read);
+            Assert.True(returned.Wait(Timeout));
+
+            client.Channel.Close();
+            accepted.Close();
+            peer.Stop();
+        }
+
+        private class Step : IMessageTransformer
+        {
+            private readonly Func<object, object> mStep;
+
+            public Step(Func<object, object> step)
+            {
+                mStep = step;
+            }
+
+            public object Transform(IChannel channel, object message)
+            {
+                return mStep(message);
+            }
+        }
+
+        [Fact]
+        public void A_null_element_of_a_collection_is_dropped_before_the_next_transformer()
+        {
+            // A batch split into frames; an empty one stands for an incomplete frame.
+            StackTransformer stack = new StackTransformer();
+            stack.Push(new Step(m => { Teltania.Collections.List frames = new Teltania.Collections.List(); foreach (string f in ((string)m).Split('|')) frames.Add(f); return frames; }));
+            stack.Push(new Step(m => (string)m == "" ? null : m));
+            stack.Push(new Step(m => ((string)m).ToUpperInvariant()));
+            Assert.Equal(new object[] { "A", "B" }, ((Teltania.Collections.ICollection)stack.Transform(null, "a||b")).Cast<object>());
         }
     }
 }

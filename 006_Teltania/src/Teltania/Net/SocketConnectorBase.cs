@@ -159,7 +159,7 @@ namespace Teltania.Net
             {
                 if (message is IBinaryBufferMessage)
                 {
-                    _Connection.SendWithoutWait((IBinaryBufferMessage)message, null);
+                    _Connection.SendAndWait((IBinaryBufferMessage)message, null);
                 }
                 else
                 {

@@ -33,7 +33,7 @@ namespace Teltania.Net
         /// <summary>
         /// Applies one transformer; a collection input is mapped element by element and any
         /// collection outputs are flattened into one list, so {a, b} where b yields {c, d} becomes
-        /// {a', c, d}.
+        /// {a', c, d}. An element whose output is null is dropped.
         /// </summary>
         private object DoTransform(IMessageTransformer transformer, IChannel channel, object input)
         {
@@ -56,7 +56,7 @@ namespace Teltania.Net
                         foreach (object entry in out_sub)
                             out_l.Add(entry);
                     }
-                    else
+                    else if (output != null)
                         out_l.Add(output);
                 }
 

@@ -22,9 +22,6 @@ namespace Teltania.Net
                     return Services.Create<ITcpClient>();
                 }
 
-                /// <summary>
-                /// SendAndWait on the connector actually sends without waiting.
-                /// </summary>
                 protected override bool CanSendAndWait { get { return true; } }
                 protected override bool CanSendWithoutWait { get { return true; } }
 
