@@ -259,9 +259,9 @@ namespace Teltania.Data.Database.Sql.MySql
 							// we may have a problem with a null value for a bool type...
 							if(attributes[i].ObjectAttributeType == typeof(bool)) 
 							{
-								// GetBoolean and GetGuid do not return DBNull, so these checks
-								// never skip a value; a NULL column in those types throws instead.
-								object val = reader.GetBoolean(i);
+								// GetBoolean and GetGuid throw on NULL, so a NULL column is read as
+								// DBNull and skipped.
+								object val = reader.IsDBNull(i) ? System.DBNull.Value : (object)reader.GetBoolean(i);
 								if(val != null && val != System.DBNull.Value)
 								{
 									mMapper.SetObjectAttributeValue(instance, attributes[i], val);
@@ -269,7 +269,7 @@ namespace Teltania.Data.Database.Sql.MySql
 							}
 							else if(attributes[i].ObjectAttributeType == typeof(Guid))
 							{
-								object val = reader.GetGuid(i);
+								object val = reader.IsDBNull(i) ? System.DBNull.Value : (object)reader.GetGuid(i);
 								if(val != null && val != System.DBNull.Value)
 								{
 									mMapper.SetObjectAttributeValue(instance, attributes[i], val);
@@ -321,10 +321,8 @@ namespace Teltania.Data.Database.Sql.MySql
 						command.Dispose();
 					}
 				}
+				CleanupConnection();
 			}
-			// Not reached when the error is rethrown, so cleanup only runs on success or silent
-			// failure.
-			CleanupConnection();
 			return objects;
 		}
 

@@ -48,6 +48,9 @@ namespace Teltania.Tests.MySql
 
 		[Savable, Column("Code", Size = 20)]
 		public string Code { get; set; }
+
+		[Savable]
+		public bool? Active { get; set; }
 	}
 
 	// One class, so the tests run one after another on the shared tables.
@@ -104,6 +107,10 @@ namespace Teltania.Tests.MySql
 			Badge badge = new Badge { ID = Guid.NewGuid(), Code = "gold" };
 			db.InsertObjects(badge);
 			Assert.Equal(badge.ID, ((Badge)db.SelectObjects(typeof(Badge), null)[0]).ID);
+			// A nullable bool column holding NULL reads back as null.
+			Assert.Null(((Badge)db.SelectObjects(typeof(Badge), null)[0]).Active);
+			db.InsertObjects(new Badge { ID = Guid.NewGuid(), Code = "silver", Active = true });
+			Assert.Equal(true, ((Badge)db.SelectObjects(typeof(Badge), Condition.Equal("Code", "silver"))[0]).Active);
 		}
 
 		[Fact]
