@@ -534,10 +534,9 @@ namespace Teltania.Data.Database.Sql
 					if (disposeCommand)
 					{ command.Dispose(); }
 				}
+				CleanupConnection();
 			}
 
-			// final
-			CleanupConnection();
 			return items;
 		} // DoExecuteReaderOneEntity
 	#endregion
