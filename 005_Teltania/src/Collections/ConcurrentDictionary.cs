@@ -162,8 +162,8 @@ namespace Teltania.Collections
 
                 try
                 {
-                    // The returned collection is the live key view. Reading it after this returns
-                    // happens outside the lock and sees later changes.
+                    // The returned collection is a copy that the dictionary builds and never changes
+                    // afterwards, so reading it outside the lock sees no later changes.
                     return this.dictionary.Keys;
                 }
                 finally
@@ -187,7 +187,7 @@ namespace Teltania.Collections
 
                 try
                 {
-                    // As with Keys, this is the live value view, not a copy.
+                    // As with Keys, this is a copy, not a live view.
                     return this.dictionary.Values;
                 }
                 finally

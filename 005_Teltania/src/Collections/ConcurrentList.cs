@@ -72,9 +72,9 @@ namespace Teltania.Collections
             lock (this.syncRoot)
             {
                 this.UpgradeInternal();
-                // The enumerator walks the list itself, not a copy. Changing the list during
-                // enumeration makes the enumerator throw on its next move.
-                enumerator = this.syncList.GetEnumerator();
+                // The enumerator walks a copy taken under the lock, so later changes to the list
+                // do not reach it.
+                enumerator = ((IEnumerable<TValue>)this.syncList.ToArray()).GetEnumerator();
             }
 
             return enumerator;
@@ -91,7 +91,7 @@ namespace Teltania.Collections
             lock (this.syncRoot)
             {
                 this.UpgradeInternal();
-                enumerator = this.syncList.GetEnumerator();
+                enumerator = this.syncList.ToArray().GetEnumerator();
             }
 
             return enumerator;

@@ -246,7 +246,7 @@ namespace Teltania.Collections
         }
 
         /// <summary>
-        /// Full scan of every bucket; a null stored value throws on Equals.
+        /// Full scan of every bucket; a null stored value matches a null argument.
         /// </summary>
         public bool ContainsValue(TValue value)
         {
@@ -256,7 +256,7 @@ namespace Teltania.Collections
             {
                 for (var entry = tab[cnt]; entry != null; entry = entry.next)
                 {
-                    if (entry.Value.Equals(value))
+                    if (EqualityComparer<TValue>.Default.Equals(entry.Value, value))
                         return true;
                 }
             }

@@ -436,9 +436,7 @@ namespace Teltania.Collections
             {
                 for (Entry e = intMap[i]; e != null; e = e.next)
                 {
-                    // Equals is called on the stored value, so a null stored in a reference-type
-                    // TValue throws here.
-                    if (e.value.Equals(value))
+                    if (EqualityComparer<TValue>.Default.Equals(e.value, value))
                     {
                         return true;
                     }

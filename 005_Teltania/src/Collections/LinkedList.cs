@@ -114,9 +114,9 @@ namespace Teltania.Collections
            
             for (LinkedNode<TValue> node = FirstNode; node != null; node = node.Next)
             {
-                // Equals is called on the stored value, so a null value held in the list throws;
-                // FindFirst, FindLast and Contains do the same.
-                if (node.Value.Equals(value))
+                // The default comparer also matches a null value held in the list; FindFirst,
+                // FindLast and Contains compare the same way.
+                if (EqualityComparer<TValue>.Default.Equals(node.Value, value))
                 {
                     result = true;
 
@@ -138,7 +138,7 @@ namespace Teltania.Collections
 
             for (LinkedNode<TValue> node = this.FirstNode; node != null; node = node.Next)
             {
-                if (node.Value.Equals(value))
+                if (EqualityComparer<TValue>.Default.Equals(node.Value, value))
                 {
                     result = node;
                     break;
@@ -159,7 +159,7 @@ namespace Teltania.Collections
             // Walks backward from the tail, so it returns the match nearest the end.
             for (LinkedNode<TValue> node = this.LastNode; node != null; node = node.Previous)
             {
-                if (node.Value.Equals(value))
+                if (EqualityComparer<TValue>.Default.Equals(node.Value, value))
                 {
                     result = node;
                     break;
@@ -180,7 +180,7 @@ namespace Teltania.Collections
 
             for (LinkedNode<TValue> node = this.FirstNode; node != null; node = node.Next)
             {
-                if (node.Value.Equals(value))
+                if (EqualityComparer<TValue>.Default.Equals(node.Value, value))
                 {
                     result = true;
                     break;

@@ -323,10 +323,10 @@ namespace Teltania.IO
 			switch ( mode )
 			{
 				case NumberMode.LittleEndian:
-					// The Guid(byte[]) constructor reads only the first 16 bytes. readerBuffer1
-					// must still hold at least 16 bytes, and ReadCharArray may replace it with a
-					// different array.
-					result = new Guid ( readerBuffer1 );
+					// The Guid(byte[]) constructor needs exactly 16 bytes, and ReadCharArray or a
+					// read to the end may have replaced readerBuffer1 with a longer array.
+					Buffer.BlockCopy ( readerBuffer1, 0, readerBuffer2, 0, 16 );
+					result = new Guid ( readerBuffer2 );
 					break;
 
 				case NumberMode.BigEndian:
@@ -1441,6 +1441,8 @@ namespace Teltania.IO
 					// The decoder keeps an incomplete sequence and gives no char until it is whole.
 					c = decoder.GetChars ( _workBuffer, bytesInChar - 1, 1, buffer, index + charCount, false );
 				} while ( c <= 0 );
+				// A surrogate pair comes out as two chars at once.
+				charCount += c - 1;
 			}
 			return charCount;
 		}

@@ -137,13 +137,13 @@ namespace Teltania.IO
 			{
 				long pos = -1;
 
-				// Unlike CanSeek and Seek, this checks the concrete types ContextReader and
-				// ContextWriter, and it returns -1 when neither one matches.
-				if ( mSource is ContextReader )
+				// Like CanSeek and Seek, Source decides, and it returns -1 when neither side can
+				// tell its position.
+				if ( mSource is IContextReader )
 				{
 					pos = ( (IContextReader) mSource ).Position;
 				}
-				else if ( mTarget is ContextWriter )
+				else if ( mTarget is IContextWriter )
 				{
 					pos = ( (IContextWriter) mTarget ).Position;
 				}
@@ -162,12 +162,12 @@ namespace Teltania.IO
 			{
 				long length = 0;
 
-				// Returns 0 when neither side is a concrete ContextReader or ContextWriter.
-				if ( mSource is ContextReader )
+				// Returns 0 when neither side is an IContextReader or IContextWriter.
+				if ( mSource is IContextReader )
 				{
 					length = ( (IContextReader) mSource ).Length;
 				}
-				else if ( mTarget is ContextWriter )
+				else if ( mTarget is IContextWriter )
 				{
 					length = ( (IContextWriter) mTarget ).Length;
 				}
@@ -178,15 +178,10 @@ namespace Teltania.IO
 
 		public override void Flush ( )
 		{
-			// Flush throws unless Target is an IContextWriter. A read-only wrapper therefore fails
-			// on Flush.
-			if ( mTarget is IContextWriter )
+			// A read-only wrapper has nothing to flush.
+			if ( mTarget != null )
 			{
-				( (IContextWriter) mTarget ).Flush ( );
-			}
-			else
-			{
-				throw ( new Exception ( "Attempt to flush a target that cannot be flushed" ) );
+				mTarget.Flush ( );
 			}
 		}
 

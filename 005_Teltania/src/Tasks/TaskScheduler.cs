@@ -26,9 +26,8 @@ namespace Teltania.Tasks
         /// <param name="task">The task to be executed.</param>
         protected override void OnQueueTask(ITask task)
         {
-            // The task runs on the queuing thread before this method returns, so
-            // taskExecutionHandler is not used on this path.
-            this.ExecuteTask(task);
+            // The task runs on a thread-pool thread, so the queuing thread does not wait for it.
+            ThreadPool.QueueUserWorkItem(this.taskExecutionHandler, task);
         }
     }
 }

@@ -79,6 +79,31 @@ namespace Teltania.Tests.Core
         }
 
         [Fact]
+        public void NullValuesAreFoundAndRemoved()
+        {
+            var dictionary = new Dictionary<string, string>();
+            dictionary.Add("a", null);
+            dictionary.Add("b", "x");
+            Assert.True(dictionary.ContainsValue(null));
+            Assert.True(dictionary.ContainsValue("x"));
+            var ints = new IntDictionary<string>();
+            ints.Add(1, null);
+            ints.Add(2, "y");
+            Assert.True(ints.ContainsValue("y"));
+            Assert.False(ints.ContainsValue("z"));
+
+            var list = new LinkedList<string>();
+            list.AddLast("a");
+            LinkedNode<string> empty = list.AddLast((string)null);
+            list.AddLast("b");
+            Assert.True(list.Contains("b"));
+            Assert.Same(empty, list.FindFirst(null));
+            Assert.Same(empty, list.FindLast(null));
+            Assert.True(list.Remove(null));
+            Assert.False(list.Contains(null));
+        }
+
+        [Fact]
         public void List_AddInsertRemoveSortClone()
         {
             var list = new List<string>(new[] { "c", "a" });
@@ -119,6 +144,8 @@ namespace Teltania.Tests.Core
             list.AddLast(2);
             LinkedNode<int> first = list.AddFirst(1);
             list.AddAfter(first, 5);
+            list.AddLast(new List<int>(new[] { 7 }));
+            list.AddFirst(new List<LinkedNode<int>>(new[] { new LinkedNode<int> { Value = 0 } }));
             Assert.Same(first, list.FindFirst(1));
             list.Reverse();
 
@@ -127,7 +154,7 @@ namespace Teltania.Tests.Core
             {
                 values.Add(node.Value);
             }
-            Assert.Equal(new[] { 2, 5, 1 }, values);
+            Assert.Equal(new[] { 7, 2, 5, 1, 0 }, values);
         }
 
         [Fact]
@@ -142,6 +169,17 @@ namespace Teltania.Tests.Core
             System.Threading.Tasks.Parallel.For(0, 100, i => list.Add(i));
             Assert.Equal(100, list.Count);
             Assert.Equal(Enumerable.Range(0, 100), list.OrderBy(i => i));
+            var seen = new System.Collections.Generic.List<string>();
+            var names = new ConcurrentList<string>();
+            names.Add("a");
+            names.Add("b");
+            names.Add("c");
+            foreach (string name in names)
+            {
+                seen.Add(name);
+                names.Remove("a");
+            }
+            Assert.Equal(new[] { "a", "b", "c" }, seen);
 
             var queue = new ConcurrentQueue<int>();
             var stack = new ConcurrentStack<int>();

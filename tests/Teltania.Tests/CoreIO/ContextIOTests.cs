@@ -163,6 +163,56 @@ namespace Teltania.Tests.CoreIO
 		}
 
 		[Fact]
+		public void GuidAfterALongCharArrayAndSurrogatePairs()
+		{
+			var guid = Guid.NewGuid();
+			var w = new ContextWriter();
+			w.Write(new string('z', 40).ToCharArray());
+			w.Write(guid, NumberMode.LittleEndian);
+			w.Write("\U0001F600a", StringMode.Exact);
+
+			var r = ReaderOver(w);
+			Assert.Equal(40, r.ReadCharArray().Length);
+			Assert.Equal(guid, r.ReadGuid(NumberMode.LittleEndian));
+			Assert.Equal("\U0001F600a", new string(r.ReadChars(3)));
+		}
+
+		/// <summary>
+		/// A reader and a writer of the interfaces that are not ContextReader or ContextWriter.
+		/// </summary>
+		private sealed class OtherReader : ContextReaderBase, IContextReader
+		{
+			private readonly IByteStream mStream;
+			public OtherReader(IByteStream stream) : base(stream) { mStream = stream; }
+			public bool CanSeek => mStream.CanSeek;
+			public void Seek(long offset, SeekFrom origin) => mStream.Seek(offset, origin);
+			public long Available => mStream.Available;
+			public long Length => mStream.Length;
+			public long Position => mStream.Position;
+		}
+
+		private sealed class PlainWriter : ContextWriterBase
+		{
+			public PlainWriter(IByteStreamBase target) : base(target) { }
+		}
+
+		[Fact]
+		public void ContextToSystemStreamOverOtherReadersAndWriters()
+		{
+			var stream = new ByteStream();
+			using (var sw = new StreamWriter(new ContextToSystemStream { Target = new PlainWriter(stream) }, new UTF8Encoding(false)))
+				sw.Write("0123456789");
+			Assert.Equal(10, stream.Length);
+			stream.Seek(0, SeekFrom.Begin);
+
+			var adapter = new ContextToSystemStream { Source = new OtherReader(stream) };
+			Assert.Equal(10, adapter.Length);
+			Assert.Equal(4, adapter.Read(new byte[4], 0, 4));
+			Assert.Equal(4, adapter.Position);
+			adapter.Flush();
+		}
+
+		[Fact]
 		public void ContextToSystemStreamRoundTrip()
 		{
 			var stream = new ByteStream();
