@@ -2,7 +2,7 @@
  * Stand-in for the two kernel32.dll entry points that Teltania's PerformanceClock calls,
  * QueryPerformanceCounter and QueryPerformanceFrequency, which Mono on Linux does not have.
  * The counter is the system's monotonic clock in nanoseconds, so the frequency is 10^9.
- * Built by 005_Teltania/Teltania.csproj into libkernel32stub.so next to Teltania.dll; the
+ * Built by Teltania/Teltania.csproj into libkernel32stub.so next to Teltania.dll; the
  * dllmap in Teltania.dll.config points kernel32.dll at it.
  */
 #include <time.h>
