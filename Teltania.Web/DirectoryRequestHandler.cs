@@ -31,7 +31,7 @@ namespace Teltania.Web {
       var uenc = context.Request.Path;
       var udec = UrlEscape.Decode(uenc);
       var dir = mPathTranslator.Translate(udec);
-      var ref1 = udec.EndsWith("/") ? udec : (udec + "/");
+      var folderHref = udec.EndsWith("/") ? udec : (udec + "/");
       if (Directory.Exists(dir)) {
         HttpResponse response = new HttpResponse();
         try {
@@ -56,13 +56,13 @@ namespace Teltania.Web {
           sb.WriteLine("<td class=\"detailsColumn\">Date Modified</td>");
           sb.WriteLine("</tr>");
           sb.WriteLine("</tbody>");
-          if (ref1 != "/") {
+          if (folderHref != "/") {
             sb.WriteLine("<tbody>");
             sb.WriteLine("<tr>");
             sb.WriteLine("<td>");
             var name = "[Parent Folder]";
             var up = new UrlParser();
-            up.Parse(ref1);
+            up.Parse(folderHref);
             var href = "/";
             for (var i = 0; i < (up.Parts.Count - 1); i++)
               href = (href + up.Parts[i] + "/");
@@ -85,7 +85,7 @@ namespace Teltania.Web {
               sb.WriteLine("<tr>");
               sb.WriteLine("<td>");
               var name = Path.GetFileName(d);
-              var href = ref1 + name + "/";
+              var href = folderHref + name + "/";
               href = UrlEscape.Encode(href);
               sb.Write(String.Format("<a class=\"icon dir\" href=\"{0}\">{1}</a>", href, WebUtility.HtmlEncode(name)), StringMode.Exact);
               sb.WriteLine("</td>");
@@ -105,7 +105,7 @@ namespace Teltania.Web {
               sb.WriteLine("<tr>");
               sb.WriteLine("<td>");
               var name = Path.GetFileName(f);
-              var href = (ref1 + name);
+              var href = (folderHref + name);
               href = UrlEscape.Encode(href);
               sb.Write(String.Format("<a class=\"icon file\" href=\"{0}\">{1}</a>", href, WebUtility.HtmlEncode(name)), StringMode.Exact);
               sb.WriteLine("</td>");

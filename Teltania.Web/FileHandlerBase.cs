@@ -84,11 +84,11 @@ namespace Teltania.Web {
 				try {
 					string range = requestHeaders[HttpRequestHeaderNames.Range];
 					string[] rangeParts = range.Split('=');
-					string[] rangeParts2 = rangeParts[1].Split('-');
-					long start = long.Parse(rangeParts2[0]);
+					string[] rangeBounds = rangeParts[1].Split('-');
+					long start = long.Parse(rangeBounds[0]);
 					long end;
 					long length;
-					if (rangeParts2.Length == 2 && long.TryParse(rangeParts2[1], out end)) {
+					if (rangeBounds.Length == 2 && long.TryParse(rangeBounds[1], out end)) {
 						length = (int)(end - start + 1);
 					} else {
 						length = int.MaxValue;

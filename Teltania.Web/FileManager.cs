@@ -20,9 +20,7 @@ namespace Teltania.Web {
     }
 
     private String GetLocalPath(String uri) {
-      var localPath = String.Empty;
-      localPath = ((IPathTranslator)new UriToLocalPathTranslator() { Root = mContentPath }).Translate(uri);
-      return localPath;
+      return ((IPathTranslator)new UriToLocalPathTranslator() { Root = mContentPath }).Translate(uri);
     }
 
     private FileToken GetToken(String uri) {

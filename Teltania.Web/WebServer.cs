@@ -58,7 +58,7 @@ namespace Teltania.Web {
 			// generic file request handler - serves files straight off the file system
 			var genericFileRequestHandler = new GenericFileRequestHandler();
 			genericFileRequestHandler.PathTranslator = mPathTranslator;
-			genericFileRequestHandler.FileService = (DirectFileService)mFileService;
+			genericFileRequestHandler.FileService = mFileService;
 			genericFileRequestHandler.MimeTypes = mMimeTypes;
 			base.RequestHandlers.Add(genericFileRequestHandler);
 
