@@ -26,8 +26,7 @@ namespace Teltania.Web.Media
             {
                 try
                 {
-                    string s = req.Headers["start"];
-                    info.Offset = long.Parse(s);
+                    info.Offset = long.Parse(req.Headers["start"]);
                 }
                 catch (Exception /* ignored */) { }
             }
