@@ -108,8 +108,7 @@ namespace Teltania.Web.Razor
             {
                 // A new instance is created on each call, so Model and Writer are never shared
                 // between renders.
-                object template = Activator.CreateInstance(viewType);
-                result = (ViewTemplate)template;                
+                result = (ViewTemplate)Activator.CreateInstance(viewType);
             }
             else
                 result = null;
