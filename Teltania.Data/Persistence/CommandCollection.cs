@@ -35,32 +35,32 @@ namespace Teltania.Data.Persistence
       return List.Add(value);
     }
 
-    private EventHandler Changed_Hanlders;
+    private EventHandler mChangedHandler;
     public event EventHandler Changed
     {
       // A lock-free add: the loop retries until no other thread has changed the handler between
       // the read and the exchange.
       add
       {
-        EventHandler current = Changed_Hanlders;
+        EventHandler current = mChangedHandler;
         EventHandler original = null;
         do
         {
           original = current;
           EventHandler desiredValue = (EventHandler) Delegate.Combine(original, value);
-          current = System.Threading.Interlocked.CompareExchange(ref Changed_Hanlders, desiredValue, original);
+          current = System.Threading.Interlocked.CompareExchange(ref mChangedHandler, desiredValue, original);
         }
         while (current != original);
       }
       remove
       {
-        EventHandler current = Changed_Hanlders;
+        EventHandler current = mChangedHandler;
         EventHandler original = null;
         do
         {
           original = current;
           EventHandler desiredValue = (EventHandler) Delegate.Remove(original, value);
-          current = System.Threading.Interlocked.CompareExchange(ref Changed_Hanlders, desiredValue, original);
+          current = System.Threading.Interlocked.CompareExchange(ref mChangedHandler, desiredValue, original);
         }
         while (current != original);
       }
@@ -87,7 +87,7 @@ namespace Teltania.Data.Persistence
     /// </summary>
     public IEnumerator GetEnumerator()
     {
-      return (IEnumerator) new PersistentCommandCollectionEnumerator(this);
+      return new PersistentCommandCollectionEnumerator(this);
     }
 
     public void Insert(int index, PersistentCommand value)
@@ -105,9 +105,9 @@ namespace Teltania.Data.Persistence
       {
         mParent.ItemsCleared(this);
       }
-      if (Changed_Hanlders != null)
+      if (mChangedHandler != null)
       {
-        Changed_Hanlders(this, EventArgs.Empty);
+        mChangedHandler(this, EventArgs.Empty);
       }
     }
 
@@ -118,9 +118,9 @@ namespace Teltania.Data.Persistence
       {
         mParent.ItemsAdded(this, value);
       }
-      if (Changed_Hanlders != null)
+      if (mChangedHandler != null)
       {
-        Changed_Hanlders(this, EventArgs.Empty);
+        mChangedHandler(this, EventArgs.Empty);
       }
     }
 
@@ -131,9 +131,9 @@ namespace Teltania.Data.Persistence
       {
         mParent.ItemsRemoved(this, value);
       }
-      if (Changed_Hanlders != null)
+      if (mChangedHandler != null)
       {
-        Changed_Hanlders(this, EventArgs.Empty);
+        mChangedHandler(this, EventArgs.Empty);
       }
     }
 
