@@ -52,8 +52,7 @@ namespace Teltania.Data.Persistence
 
         public IPersistentContext CreateContext()
         {
-            PersistentContext context = new PersistentContext(this);
-            return context;
+            return new PersistentContext(this);
         }
 
         public void RegisterInterceptor(IPersistentInterceptor interceptor, Type objectType)

@@ -399,7 +399,7 @@ namespace Teltania.Data.Database.Memory
 		protected virtual ExecuteResult Execute(TransactionQuery command)
 		{
 			ExecuteResult ret = null;
-			object ctx = (object)this.BeginTransaction();
+			object ctx = this.BeginTransaction();
 			QueryCollection coll = command.Transaction.Commands;
 			// Errors must surface inside the batch so the catch can cancel; the old setting is
 			// saved to be put back afterwards.
@@ -502,7 +502,7 @@ namespace Teltania.Data.Database.Memory
 			ExecuteResult ret = oldResult;
 			if(newResult != null)
 			{
-				ret = (ExecuteResult)newResult;
+				ret = newResult;
 			}
 			return ret;
 		}

@@ -41,11 +41,10 @@ namespace Teltania.Data.Database.Sql
                     }
                 }
                 if (auto == null) NoIdentifierException.Publish(entity.ObjectEntity);
-                IDbCommand get = command;
                 // The key query is appended to the insert text so both run in one command batch,
                 // keeping SCOPE_IDENTITY in the insert's scope. This relies on the dialect
                 // supporting multiple commands.
-                get.CommandText += "SELECT " + auto.DataAttribute + " FROM "
+                command.CommandText += "SELECT " + auto.DataAttribute + " FROM "
                                   + entity.DataEntity + " WHERE (" + auto.DataAttribute
                                   + " = SCOPE_IDENTITY())";
                 // ExecuteScalar returns the first column of the first row, which here is the

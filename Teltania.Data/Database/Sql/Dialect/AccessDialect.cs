@@ -108,8 +108,7 @@ namespace Teltania.Data.Database.Sql.Dialect
 
 		protected override DataExceptionBase OnParseException(Exception error)
 		{
-			DataExceptionBase de = new DataExceptionBase(error);
-			return de;
+			return new DataExceptionBase(error);
 		}
 
 		#endregion

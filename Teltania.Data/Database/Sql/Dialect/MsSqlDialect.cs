@@ -107,8 +107,7 @@ namespace Teltania.Data.Database.Sql.Dialect
 
         protected override Exceptions.DataExceptionBase OnParseException(Exception error)
         {
-            Exceptions.DataExceptionBase de = new Exceptions.DataExceptionBase(error);
-            return de;
+            return new Exceptions.DataExceptionBase(error);
         }
 
         #endregion
