@@ -27,8 +27,7 @@ namespace Teltania.Data.Database.Sql.MySql
         /// <returns>IDbConnection object.</returns>
         public override IDbConnection CreateConnection()
         {
-            IDbConnection conn = new MySqlConnection();
-            return conn;
+            return new MySqlConnection();
         }
 
         /// <summary>
@@ -37,8 +36,7 @@ namespace Teltania.Data.Database.Sql.MySql
         /// <returns>IDbCommand object.</returns>
         public override IDbCommand CreateCommand()
         {
-            IDbCommand cmd = new MySqlCommand();
-            return cmd;
+            return new MySqlCommand();
         }
 
         /// <summary>
@@ -143,8 +141,7 @@ namespace Teltania.Data.Database.Sql.MySql
         {
             // All provider errors are wrapped in the same exception type, with no mapping to
             // specific data errors.
-            DataExceptionBase newError = new DataExceptionBase(error);
-            return newError;
+            return new DataExceptionBase(error);
         }
 
 	}
