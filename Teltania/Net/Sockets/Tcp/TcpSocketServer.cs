@@ -1,245 +1,117 @@
 using System;
-using System.Net;
 using System.Net.Sockets;
-using System.Threading;
 using Teltania;
 using Teltania.IO;
 using Teltania.Net;
 using Teltania.Net.Sockets;
+using Teltania.Net.Sockets.Tcp;
+
+/// <summary>
+/// Server-side client context that also carries the channel bound to the accepted connection.
+/// </summary>
+internal sealed class ChannelServerContext : ServerClientContext
+{
+    private IChannel channel;
+
+    public ChannelServerContext()
+    {
+    }
+
+    /// <summary>
+    /// The channel is stored as given, with no null check; passing null clears the link.
+    /// </summary>
+    public void SetChannel(IChannel channel)
+    {
+        this.channel = channel;
+    }
+
+    public IChannel GetChannel()
+    {
+        return this.channel;
+    }
+}
+
+#region Option-Classes 1
+
+/// <summary>
+/// Links an accepted socket to the server that accepted it and to that server's own context object.
+/// </summary>
+internal class ServerClientContext : ISocketServerClientContext
+{
+    private Socket socket;
+    private ISocketServer server;
+    private Object serverContext;
+
+    public ServerClientContext()
+        : base()
+    {
+    }
+
+    public Socket Socket
+    {
+        get { return this.socket; }
+        set { this.socket = value; }
+    }
+
+    public ISocketServer Server
+    {
+        get { return this.server; }
+        set { this.server = value; }
+    }
+
+    public object ServerContext
+    {
+        get { return this.serverContext; }
+        set { this.serverContext = value; }
+    }
+}
+
+#endregion
 
 #region Server
 
 /// <summary>
-/// Listens on the settings' endpoint and accepts clients in a loop; each client gets the context
-/// made by settings.CreateNewClientContext, which is the sender of every event about it.
+/// Registered as transient, so each resolution of ITcpServer yields a separate server instance.
 /// </summary>
-internal sealed partial class TcpSocketServer
+[ImplementContract(ContractType = typeof(ITcpServer), CreationMode = ServiceCreationMode.NewOnEachRequest)]
+internal sealed partial class TcpSocketServer : ISocketServer, ITcpServer
 {
-    private const int DefaultBacklog = 100;
-
-    private IBinaryBufferPool<PooledBufferMessage> receiveBufferPool = BinaryBufferPool.Create<PooledBufferMessage>(TcpSocketClient.CreateSocketClient);
-
-    public bool IsStarted
-    {
-        get { return isStarted; }
-    }
-
-    public bool IsListening
-    {
-        get { return isListening; }
-    }
-
-    public bool CanSendAndWait
-    {
-        get { return true; }
-    }
-
-    public bool CanSendWithoutWait
-    {
-        get { return true; }
-    }
-
-    private static void Raise(ActionCallback handler, object sender, Exception error)
-    {
-        if (handler != null)
-            handler(sender, error);
-    }
-
     /// <summary>
-    /// Binds and listens, then starts accepting when AutoListen is set; the callback runs last.
+    /// The started, listening and stopping flags are volatile so that async callbacks running on
+    /// other threads see the latest value.
     /// </summary>
-    public void Start(SocketServerSettings settings, ActionCallback callback = null)
-    {
-        this.settings = settings;
-        try
-        {
-            EndPoint endpoint = settings.ListenOnEndpoint;
-            listenSocket = new Socket(endpoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
-            settings.RaiseListenSocketCreated(listenSocket);
-            listenSocket.Bind(endpoint);
-            listenSocket.Listen(settings.MaxConnections > 0 ? settings.MaxConnections : DefaultBacklog);
-        }
-        catch (Exception ex)
-        {
-            CloseListenSocket();
-            Raise(StartCompleted, this, ex);
-            Raise(callback, this, ex);
-            return;
-        }
+    private volatile bool isStarted;
+    private volatile bool isListening;
+    private bool disposed;
+    private volatile bool isStopping;
+    private Socket listenSocket;
+    private SocketAsyncEventArgs acceptEventArgs;
+    private int clientCount;
+    private EventHandler acceptCompletedHandler;
+    private SocketServerSettings settings;
 
-        isStarted = true;
-        Raise(StartCompleted, this, null);
-        if (settings.AutoListen)
-            StartListening(callback);
-        else
-            Raise(callback, this, null);
+    public TcpSocketServer()
+        : base()
+    {
+        // Sets the capacity on the shared default message pool, so every server constructed
+        // changes it for all users of that pool.
+        MessagePoolFactory.Default.Capacity = 2000;
     }
 
-    public void Stop(ActionCallback callback = null)
-    {
-        StopListening(null);
-        Raise(StopCompleted, this, null);
-        Raise(callback, this, null);
-    }
+    #region Events
 
-    public void Shutdown()
-    {
-        Stop(null);
-    }
+    public event ActionCallback StartCompleted;
+    public event ActionCallback StopCompleted;
+    public event ActionCallback StartListeningCompleted;
+    public event ActionCallback StopListeningCompleted;
+    public event ActionCallback ClientConnected;
+    public event ActionCallback DisconnectCompleted;
 
-    /// <summary>
-    /// Starts the server first when its socket was closed by StopListening.
-    /// </summary>
-    public void StartListening(ActionCallback callback = null)
-    {
-        if (listenSocket == null)
-        {
-            Start(settings, callback);
-            return;
-        }
-        isListening = true;
-        acceptEventArgs = new SocketAsyncEventArgs();
-        acceptEventArgs.Completed += AcceptCompleted;
-        Raise(StartListeningCompleted, this, null);
-        Raise(callback, this, null);
-        Accept(acceptEventArgs);
-    }
+    public event MessageCallback MessageReceived;
+    public event MessageCallback MessageSendCompleted;
 
-    public void StopListening(ActionCallback callback = null)
-    {
-        isListening = false;
-        isStarted = false;
-        CloseListenSocket();
-        Raise(StopListeningCompleted, this, null);
-        Raise(callback, this, null);
-    }
+    #endregion
 
-    private void CloseListenSocket()
-    {
-        Socket socket = listenSocket;
-        listenSocket = null;
-        if (socket != null)
-            socket.Close();
-    }
-
-    private void Accept(SocketAsyncEventArgs args)
-    {
-        while (isListening)
-        {
-            args.AcceptSocket = null;
-            try
-            {
-                if (listenSocket.AcceptAsync(args))
-                    return;
-            }
-            catch (Exception)
-            {
-                // The listening socket was closed by a stop.
-                return;
-            }
-            if (!ProcessAccept(args))
-                return;
-        }
-    }
-
-    private void AcceptCompleted(object sender, SocketAsyncEventArgs e)
-    {
-        if (ProcessAccept(e))
-            Accept(e);
-    }
-
-    /// <summary>
-    /// Sets up the accepted client and tells whether to accept again.
-    /// </summary>
-    private bool ProcessAccept(SocketAsyncEventArgs e)
-    {
-        if (e.SocketError != SocketError.Success)
-            return isListening && e == acceptEventArgs;
-
-        Socket socket = e.AcceptSocket;
-        try
-        {
-            ISocketServerClientContext context = settings.CreateNewClientContext();
-            PendingClientState state = new PendingClientState()
-            {
-                ClientContext = context,
-                Socket = socket,
-                Sender = context,
-                ReceiveBufferPool = receiveBufferPool,
-                ReceiveBufferSize = settings.ReceiveBufferSize,
-                RepeatRead = settings.RepeatRead,
-                RepoolAfterReadSucceeded = settings.RepoolAfterReadSuccceeded,
-                RepoolAfterReadFailed = settings.RepoolAfterReadFailed,
-                RepoolAfterSendSucceeded = settings.RepoolAfterSendSucceeded,
-                RepoolAfterSendFailed = settings.RepoolAfterSendFailed,
-                Received = (sender, message, error) => { MessageCallback h = MessageReceived; if (h != null) h(sender, message, error); },
-                Sent = (sender, message, error) => { MessageCallback h = MessageSendCompleted; if (h != null) h(sender, message, error); },
-                Closed = (sender, error) => { Interlocked.Decrement(ref clientCount); Raise(DisconnectCompleted, sender, error); }
-            };
-            context.Socket = socket;
-            context.Server = this;
-            context.ServerContext = state;
-            socket.NoDelay = settings.NoDelay;
-            if (settings.SendBufferSize > 0)
-                socket.SendBufferSize = settings.SendBufferSize;
-            if (settings.ReceiveBufferSize > 0)
-                socket.ReceiveBufferSize = settings.ReceiveBufferSize;
-            settings.RaiseClientSocketCreated(socket);
-
-            Interlocked.Increment(ref clientCount);
-            Raise(ClientConnected, context, null);
-            if (settings.AutoRead)
-                state.Read(null);
-        }
-        catch (Exception ex)
-        {
-            Log.Warning("Accepted client dropped: {0}", ex.Message);
-            socket.Close();
-        }
-        return settings.RepeatListen && isListening;
-    }
-
-    private static PendingClientState GetState(ISocketServerClientContext client)
-    {
-        return (PendingClientState)client.ServerContext;
-    }
-
-    public void Send(ISocketServerClientContext client, IBinaryBufferMessage message, MessageCallback callback = null)
-    {
-        SendWithoutWait(client, message, callback);
-    }
-
-    /// <summary>
-    /// Queues the message like SendWithoutWait and blocks until it has been sent.
-    /// </summary>
-    public void SendAndWait(ISocketServerClientContext client, IBinaryBufferMessage message, MessageCallback callback = null)
-    {
-        using (ManualResetEvent done = new ManualResetEvent(false))
-        {
-            GetState(client).Send(message, (sender, msg, error) =>
-            {
-                if (callback != null)
-                    callback(sender, msg, error);
-                done.Set();
-            });
-            done.WaitOne();
-        }
-    }
-
-    public void SendWithoutWait(ISocketServerClientContext client, IBinaryBufferMessage message, MessageCallback callback = null)
-    {
-        GetState(client).Send(message, callback);
-    }
-
-    public void Read(ISocketServerClientContext client, MessageCallback callback = null)
-    {
-        GetState(client).Read(callback);
-    }
-
-    public void Disconnect(ISocketServerClientContext client, ActionCallback callback = null)
-    {
-        GetState(client).Close(null, callback);
-    }
 }
 
 #endregion Server
