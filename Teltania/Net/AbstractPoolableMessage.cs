@@ -37,7 +37,7 @@ namespace Teltania.Net
         {
         }
 
-        #region IPoolableObject strip
+        #region IPoolableObject
         int IPoolableObject.Id
         {
             get { return OnGetId(); }
@@ -84,8 +84,7 @@ namespace Teltania.Net
         object IPoolableObject.ExclusiveClaim()
         {
             // Returns null; there is no exclusive claim support.
-            object guid = null;
-            return guid;
+            return null;
         }
 
         void IPoolableObject.ExclusiveUnclaim(object lockGuid)

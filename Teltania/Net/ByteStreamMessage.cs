@@ -17,7 +17,7 @@ namespace Teltania.Net
             // Both the base fields and the stream are set, keeping the two views on the same
             // array.
             base.AssignBuffer(buffer, startOffset, length);
-            ((IHasByteArray)_stream).AssignBuffer(buffer, startOffset, length);
+            _stream.AssignBuffer(buffer, startOffset, length);
         }
 
         protected override void OnRepool()
@@ -30,17 +30,17 @@ namespace Teltania.Net
 
         protected override byte[] GetBuffer()
         {
-            return ((IHasByteArray)_stream.GetMyBuffer()).Buffer;
+            return _stream.GetMyBuffer().Buffer;
         }
 
         protected override int GetBufferOffset()
         {
-            return ((IHasByteArray)_stream.GetMyBuffer()).StartOffset;
+            return _stream.GetMyBuffer().StartOffset;
         }
 
         protected override int GetBufferAllocatedSpace()
         {
-            return ((IHasByteArray)_stream.GetMyBuffer()).AllocatedSpace;
+            return _stream.GetMyBuffer().AllocatedSpace;
         }
 
         /// <summary>
@@ -65,8 +65,7 @@ namespace Teltania.Net
             {
                 if (_writer == null)
                 {
-                    ContextWriter w = new ContextWriter((IByteStream)_stream);
-                    _writer = w;
+                    _writer = new ContextWriter(_stream);
                 }
                 return _writer;
             }
@@ -81,7 +80,7 @@ namespace Teltania.Net
             {
                 if (_reader == null)
                 {
-                    _reader = new ContextReader((IByteStream)_stream);
+                    _reader = new ContextReader(_stream);
                 }
                 return _reader;
             }

@@ -14,8 +14,7 @@ namespace Teltania.Net
 
         protected void RaiseEventStarted()
         {
-            EventHandler eventHandler = Started;
-            eventHandler?.Invoke(this, EventArgs.Empty);
+            Started?.Invoke(this, EventArgs.Empty);
         }
 
         public event ActionCallback StartFailed;

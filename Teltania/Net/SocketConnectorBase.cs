@@ -180,10 +180,9 @@ namespace Teltania.Net
                     // The wrapper reports the caller's channel as the sender instead of the
                     // connection.
                     MessageCallback internalCallback = null;
-                    IChannel currentChannel = channel;
                     if (callback != null)
                     {
-                        if (internalCallback == null) internalCallback = (sender, msg, error) => callback(currentChannel, msg, error);
+                        if (internalCallback == null) internalCallback = (sender, msg, error) => callback(channel, msg, error);
                         _Connection.SendWithoutWait((IBinaryBufferMessage)message, internalCallback);
                     }
                     else
@@ -202,8 +201,7 @@ namespace Teltania.Net
 
                     // A wrong message type is reported to the callback and then to the host;
                     // nothing is thrown.
-                    IChannel currentChannel = channel;
-                    if (callback != null) callback(currentChannel, message, error);
+                    if (callback != null) callback(channel, message, error);
                     _Host.MessageSendCompleted(this, channel, message, error);
                 }
             }

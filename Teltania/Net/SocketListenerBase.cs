@@ -116,8 +116,8 @@ namespace Teltania.Net
 
             private void ClientDisconnected(object sender, Exception error)
             {
-                ChannelServerContext tcpListenerBase = (ChannelServerContext)sender;
-                this._Host.DisconnectCompleted(this, tcpListenerBase.GetChannel(), error);
+                ChannelServerContext clientInfo = (ChannelServerContext)sender;
+                this._Host.DisconnectCompleted(this, clientInfo.GetChannel(), error);
             }
 
             private void ClientConnected(object sender, Exception error)
@@ -260,10 +260,9 @@ namespace Teltania.Net
                     AbstractChannel channelEx = (AbstractChannel)channel;
                     ISocketServerClientContext ctx = (ISocketServerClientContext)channelEx.GetInternalContext();
                     MessageCallback internalCallback = null;
-                    IChannel currentChannel = channel;
                     if (callback != null)
                     {
-                        if (internalCallback == null) internalCallback = (sender, msg, error) => callback(currentChannel, msg, error);
+                        if (internalCallback == null) internalCallback = (sender, msg, error) => callback(channel, msg, error);
                         _Server.SendWithoutWait(ctx, (IBinaryBufferMessage)message, internalCallback);
                     }
                     else
@@ -280,9 +279,8 @@ namespace Teltania.Net
                         ActualType = message.GetType()
                     };
 
-                    IChannel currentChannel = channel;
                     if (callback != null)
-                        callback(currentChannel, message, error);
+                        callback(channel, message, error);
 
                     _Host.MessageSendCompleted(this, channel, message, error);
                 }

@@ -21,15 +21,15 @@ internal sealed class PooledByteStream : Teltania.IO.ByteStream
             // The previous pooled buffer is returned before the next is taken, so only one is held
             // at a time.
             if (this.currentBuffer != null)
-                ((IPoolableObject)this.currentBuffer).Repool();
+                this.currentBuffer.Repool();
 
             this.currentBuffer = this.pool.Allocate(size);
 
-            buffer = ((IHasByteArray)this.currentBuffer).Buffer;
-            offset = ((IHasByteArray)this.currentBuffer).StartOffset;
+            buffer = this.currentBuffer.Buffer;
+            offset = this.currentBuffer.StartOffset;
             // Remaining is the pool's allocated space, which may be larger than the requested
             // size.
-            remaining = ((IHasByteArray)this.currentBuffer).AllocatedSpace;
+            remaining = this.currentBuffer.AllocatedSpace;
         }
         else
         {

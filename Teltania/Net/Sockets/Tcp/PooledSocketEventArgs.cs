@@ -25,7 +25,7 @@ sealed partial class PooledSocketEventArgs : SocketAsyncEventArgs, IPoolableObje
         return __id;
     }
 
-    #region IPoolableObject strip
+    #region IPoolableObject
     public int Id
     {
         get { return GetOrCreateId(); }
@@ -85,8 +85,7 @@ sealed partial class PooledSocketEventArgs : SocketAsyncEventArgs, IPoolableObje
     /// </summary>
     public object ExclusiveClaim()
     {
-        object guid = null;
-        return guid;
+        return null;
     }
 
     public void ExclusiveUnclaim(object lockGuid)

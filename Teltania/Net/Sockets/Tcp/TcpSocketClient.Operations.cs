@@ -20,7 +20,7 @@ internal sealed partial class TcpSocketClient
     private IBinaryBufferPool<PooledBufferMessage> receiveBufferPool;
     private PendingClientState connection;
 
-    internal static IBinaryBuffer CreateSocketClient()
+    internal static IBinaryBuffer CreateReceiveBuffer()
     {
         return new PooledBufferMessage();
     }

@@ -31,7 +31,7 @@ internal sealed partial class TcpSocketClient : ISocketClient, ITcpClient
         // The delegate is created lazily by the first client; this check and assignment are not
         // synchronized.
         if(createTcpHandler == null)
-            createTcpHandler = CreateSocketClient;
+            createTcpHandler = CreateReceiveBuffer;
 
         this.createHandler = createTcpHandler;
         // Each client gets its own receive buffer pool, built with the shared creation handler.

@@ -17,7 +17,7 @@ internal sealed partial class TcpSocketServer
 {
     private const int DefaultBacklog = 100;
 
-    private IBinaryBufferPool<PooledBufferMessage> receiveBufferPool = BinaryBufferPool.Create<PooledBufferMessage>(TcpSocketClient.CreateSocketClient);
+    private IBinaryBufferPool<PooledBufferMessage> receiveBufferPool = BinaryBufferPool.Create<PooledBufferMessage>(TcpSocketClient.CreateReceiveBuffer);
 
     public bool IsStarted
     {

@@ -31,7 +31,7 @@ internal sealed class ChannelServerContext : ServerClientContext
     }
 }
 
-#region Option-Classes 1
+#region Client contexts
 
 /// <summary>
 /// Links an accepted socket to the server that accepted it and to that server's own context object.
