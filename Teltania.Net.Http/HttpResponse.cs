@@ -53,7 +53,7 @@ namespace Teltania.Net.Http
 		{
 			get
 			{
-				return (string)Headers[HttpResponseHeaderNames.Date];
+				return Headers[HttpResponseHeaderNames.Date];
 			}
 			set
 			{
@@ -79,7 +79,7 @@ namespace Teltania.Net.Http
 		{
 			get
 			{
-				return Headers[HttpResponseHeaderNames.Server] as string;
+				return Headers[HttpResponseHeaderNames.Server];
 			}
 			set
 			{
@@ -92,7 +92,7 @@ namespace Teltania.Net.Http
 		{
 			get
 			{
-				return Headers[HttpResponseHeaderNames.Content_Type] as string;
+				return Headers[HttpResponseHeaderNames.Content_Type];
 			}
 			set
 			{
