@@ -129,7 +129,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 														// the repeating styles, & 511 wraps the index into
 														// the 512-entry color table, and negative values
 														// wrap as well.
-														colIndex = (int)(((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct))))) * k1);
+														colIndex = (int)(((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct))))) * k1);
 														++x0;
 														ct += dcy;
 														BufferData[curBufferOffset] = linearColor[colIndex & 511];
@@ -141,7 +141,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 													// Partial opacity
 													currentOpacity	= (byte)accy;
 													while (curBufferOffset < endOffset) {
-														colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+														colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 														++x0;
 														ct += dcy;
 														pixel		= linearColor[colIndex & 511];
@@ -202,7 +202,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 										x0 = cell.X - focalPointX;
 
 										ct = x0 * dcy - k;
-										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 										pixel = linearColor[colIndex & 511];
 
 										// Coverage is clamped to byte range before the byte cast,
@@ -281,7 +281,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 
 													// Full opacity
 													while (curBufferOffset < endOffset) {
-														colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+														colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 														++x0;
 														ct += dcy;
 														// An index above 254 reads entry 255, and a negative
@@ -298,7 +298,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 													currentOpacity	= (byte)accy;
 
 													while (curBufferOffset < endOffset) {
-														colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+														colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 														++x0;
 														ct += dcy;
 														pixel = linearColor[(colIndex < 0) ? 0 : (colIndex > 254) ? 255 : colIndex];
@@ -339,7 +339,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 										x0 = cell.X - focalPointX;
 										ct = x0 * dcy - k;
 
-										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 										pixel = linearColor[(colIndex < 0) ? 0 : (colIndex > 254) ? 255 : colIndex];
 
 										if (accy > 255) accy = 255;
@@ -417,7 +417,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 												ct = x0 * dcy - k;
 
 												while (curBufferOffset < endOffset) {
-													colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+													colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 													++x0;
 													ct += dcy;
 													pixel = linearColor[colIndex & 511];
@@ -460,7 +460,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 										x0 = cell.X - focalPointX;
 										ct = x0 * dcy - k;
 
-										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 										pixel = linearColor[colIndex & 511];
 										currentOpacity 	= (byte)(pixel >> 24);
 										// Unlike the uniform-alpha path, this cell pixel always
@@ -526,7 +526,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 												ct = x0 * dcy - k;
 
 												while (curBufferOffset < endOffset) {
-													colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+													colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 													++x0;
 
 													
@@ -566,7 +566,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 										x0 = cell.X - focalPointX;
 										ct = x0 * dcy - k;
 
-										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 										pixel = linearColor[(colIndex < 0) ? 0 : (colIndex > 254) ? 255 : colIndex];
 										currentOpacity 	= (byte)(pixel >> 24);
 										accy = accy * currentOpacity >> 8;
@@ -699,7 +699,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 
 													// Full opacity
 													while (curBufferOffset < endOffset) {
-														colIndex = (int)(((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct))))) * k1);
+														colIndex = (int)(((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct))))) * k1);
 														x0++;
 														ct += dcy;														
 														// The post-increment stores the color and advances
@@ -713,7 +713,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 													// Partial opacity
 													currentOpacity	= (byte)accy;
 													while (curBufferOffset < endOffset) {
-														colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+														colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 														x0++;
 														ct += dcy;
 														pixel		= linearColor[colIndex & 511];
@@ -755,7 +755,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 										x0 = cell.X - focalPointX;
 
 										ct = x0 * dcy - k;
-										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 										pixel = linearColor[colIndex & 511];
 
 										if (accy > 255) accy = 255;
@@ -829,7 +829,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 
 													// Full opacity
 													while (curBufferOffset < endOffset) {
-														colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+														colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 														x0++;
 														ct += dcy;		
 														BufferData[curBufferOffset++]	= linearColor[(colIndex < 0) ? 0 : (colIndex > 254) ? 255 : colIndex];
@@ -841,7 +841,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 													currentOpacity		= (byte)accy;
 
 													while (curBufferOffset < endOffset) {
-														colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+														colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 														x0++;
 														ct += dcy;	
 														pixel				= linearColor[(colIndex < 0) ? 0 : (colIndex > 254) ? 255 : colIndex];
@@ -882,7 +882,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 										x0 = cell.X - focalPointX;
 										ct = x0 * dcy - k;
 
-										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 										pixel = linearColor[(colIndex < 0) ? 0 : (colIndex > 254) ? 255 : colIndex];
 
 										if (accy > 255) accy = 255;
@@ -958,7 +958,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 												ct = x0 * dcy - k;
 
 												while (curBufferOffset < endOffset) {
-													colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+													colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 													x0++;
 													ct += dcy;
 													pixel = linearColor[colIndex & 511];
@@ -998,7 +998,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 										x0 = cell.X - focalPointX;
 										ct = x0 * dcy - k;
 
-										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 										pixel = linearColor[colIndex & 511];
 										currentOpacity 	= (byte)(pixel >> 24);
 										// The product of coverage and color alpha is at most 255 *
@@ -1063,7 +1063,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 												ct = x0 * dcy - k;
 
 												while (curBufferOffset < endOffset) {
-													colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+													colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 													x0++;
 
 													
@@ -1103,7 +1103,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical {
 										x0 = cell.X - focalPointX;
 										ct = x0 * dcy - k;
 
-										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - ((double)ct * (double)ct)))) * k1);
+										colIndex = (int)((x0 * dcx + ty + Math.Sqrt(Math.Abs(rx2 * (x0 * x0 + cy2) - (ct * ct)))) * k1);
 										pixel = linearColor[(colIndex < 0) ? 0 : (colIndex > 254) ? 255 : colIndex];
 										currentOpacity 	= (byte)(pixel >> 24);
 										accy = ((accy * currentOpacity)) >> 8;
