@@ -17,7 +17,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
         {
             // This is the color lookup indexed by scaled distance. The repeating paths read
             // indices up to 511 and the Pad paths read up to 255.
-            uint[] disA = radial.GetLinearColors(opacity);
+            uint[] colors = radial.GetLinearColors(opacity);
 
             int lastX = 0;
             int area = 0;
@@ -30,11 +30,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             double centerX = radial.CenterX;
             double centerY = radial.CenterY;
             double radiusX = radial.RadiusX;
-            double zExtra = 0.0;
+            double yy = 0.0;
             // A pixel at distance d from the centre maps to index d * 256 / RadiusX, so the radius
             // itself lands on 256. With RadiusX 100, a distance of 50 gives 128. Only RadiusX is
             // read, so the gradient is circular.
-            double tempBuffer = 256 / radiusX;
+            double scale = 256 / radiusX;
 
             CellData cell = null;
 
@@ -57,7 +57,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                         lastX = cover = cellCover = 0;
                         // The squared vertical distance from the centre is the same across a row,
                         // so it is computed once per row.
-                        zExtra = (startRowIndex - centerY) * (startRowIndex - centerY);
+                        yy = (startRowIndex - centerY) * (startRowIndex - centerY);
                         // Rows with no cells may be null and are skipped.
                         if (rows[startRowIndex] != null)
                         {
@@ -101,12 +101,12 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             {
                                                 while (cellStart < cellEnd)
                                                 {
-                                                    i = (int)(System.Math.Sqrt(zExtra + (x - centerX) * (x - centerX)) * tempBuffer);
+                                                    i = (int)(System.Math.Sqrt(yy + (x - centerX) * (x - centerX)) * scale);
                                                     // In repeating styles the index is masked with 511,
                                                     // so the ramp restarts every 512 steps, which is
-                                                    // every two radii. disA must hold at least 512
+                                                    // every two radii. colors must hold at least 512
                                                     // entries on these paths.
-                                                    BufferData[cellStart] = disA[i & 511];
+                                                    BufferData[cellStart] = colors[i & 511];
                                                     cellStart++;
                                                     x++;
                                                 }
@@ -118,8 +118,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                 alpha = (byte)cover;
                                                 while (cellStart < cellEnd)
                                                 {
-                                                    i = (int)(System.Math.Sqrt(zExtra + (x - centerX) * (x - centerX)) * tempBuffer);
-                                                    c = disA[i & 511];
+                                                    i = (int)(System.Math.Sqrt(yy + (x - centerX) * (x - centerX)) * scale);
+                                                    c = colors[i & 511];
                                                     if (alpha >= 254)
                                                     {
                                                         BufferData[cellStart] = c;
@@ -164,8 +164,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         if (cellEnd >= 256)
                                             cellEnd = ColorIndexDoubleScale - cellEnd - 1;
                                         x = cell.X;
-                                        i = (int)(System.Math.Sqrt(zExtra + (x - centerX) * (x - centerX)) * tempBuffer);
-                                        c = disA[i & 511];
+                                        i = (int)(System.Math.Sqrt(yy + (x - centerX) * (x - centerX)) * scale);
+                                        c = colors[i & 511];
                                         // This keeps the alpha within one byte before the cast.
                                         if (cellEnd > 0xFF)
                                             cellEnd = 0xFF;
@@ -205,7 +205,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                 while (++startRowIndex <= endRowIndex)
                 {
                     lastX = cover = cellCover = 0;
-                    zExtra = (startRowIndex - centerY) * (startRowIndex - centerY);
+                    yy = (startRowIndex - centerY) * (startRowIndex - centerY);
                     if (rows[startRowIndex] != null)
                     {
                         cell = rows[startRowIndex].First;
@@ -230,11 +230,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         {
                                             while (cellStart < cellEnd)
                                             {
-                                                i = (int)(System.Math.Sqrt(zExtra + (x - centerX) * (x - centerX)) * tempBuffer);
+                                                i = (int)(System.Math.Sqrt(yy + (x - centerX) * (x - centerX)) * scale);
                                                 // In Pad style every index past 255, meaning every
                                                 // pixel beyond the radius, takes entry 255, so the
                                                 // last color is held.
-                                                BufferData[cellStart] = disA[i < 255 ? i : 255];
+                                                BufferData[cellStart] = colors[i < 255 ? i : 255];
                                                 cellStart++;
                                                 x++;
                                             }
@@ -244,8 +244,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             alpha = (byte)cover;
                                             while (cellStart < cellEnd)
                                             {
-                                                i = (int)(System.Math.Sqrt(zExtra + (x - centerX) * (x - centerX)) * tempBuffer);
-                                                c = disA[i < 255 ? i : 255];
+                                                i = (int)(System.Math.Sqrt(yy + (x - centerX) * (x - centerX)) * scale);
+                                                c = colors[i < 255 ? i : 255];
                                                 if (alpha >= 254)
                                                 {
                                                     BufferData[cellStart] = c;
@@ -276,8 +276,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                     if (cellEnd >= 256)
                                         cellEnd = ColorIndexDoubleScale - cellEnd - 1;
                                     x = cell.X;
-                                    i = (int)(System.Math.Sqrt(zExtra + (x - centerX) * (x - centerX)) * tempBuffer);
-                                    c = disA[i < 255 ? i : 255];
+                                    i = (int)(System.Math.Sqrt(yy + (x - centerX) * (x - centerX)) * scale);
+                                    c = colors[i < 255 ? i : 255];
                                     if (cellEnd > 0xFF)
                                         cellEnd = 0xFF;
                                     alpha = (byte)cellEnd;
@@ -313,7 +313,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                 while (++startRowIndex <= endRowIndex)
                 {
                     lastX = cover = cellCover = 0;
-                    zExtra = (startRowIndex - centerY) * (startRowIndex - centerY);
+                    yy = (startRowIndex - centerY) * (startRowIndex - centerY);
                     if (rows[startRowIndex] != null)
                     {
                         cell = rows[startRowIndex].First;
@@ -336,8 +336,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         x = lastX + 1;
                                         while (cellStart < cellEnd)
                                         {
-                                            i = (int)(System.Math.Sqrt(zExtra + (x - centerX) * (x - centerX)) * tempBuffer);
-                                            c = disA[i & 511];
+                                            i = (int)(System.Math.Sqrt(yy + (x - centerX) * (x - centerX)) * scale);
+                                            c = colors[i & 511];
                                             alpha = (byte)(c >> 24);
                                             // Ramp colors can carry their own alpha here, so
                                             // coverage and color alpha are multiplied. Cover 128
@@ -376,8 +376,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                     if (cellEnd >= 256)
                                         cellEnd = ColorIndexDoubleScale - cellEnd - 1;
                                     x = cell.X;
-                                    i = (int)(System.Math.Sqrt(zExtra + (x - centerX) * (x - centerX)) * tempBuffer);
-                                    c = disA[i & 511];
+                                    i = (int)(System.Math.Sqrt(yy + (x - centerX) * (x - centerX)) * scale);
+                                    c = colors[i & 511];
                                     alpha = (byte)(c >> 24);
                                     // The edge pixel is scaled by color alpha in the same way as
                                     // run pixels, so its alpha also stays at or below 254.
@@ -415,7 +415,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             while (++startRowIndex <= endRowIndex)
             {
                 lastX = cover = cellCover = 0;
-                zExtra = (startRowIndex - centerY) * (startRowIndex - centerY);
+                yy = (startRowIndex - centerY) * (startRowIndex - centerY);
                 if (rows[startRowIndex] != null)
                 {
                     cell = rows[startRowIndex].First;
@@ -438,8 +438,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                     x = lastX + 1;
                                     while (cellStart < cellEnd)
                                     {
-                                        i = (int)(System.Math.Sqrt(zExtra + (x - centerX) * (x - centerX)) * tempBuffer);
-                                        c = disA[i < 255 ? i : 255];
+                                        i = (int)(System.Math.Sqrt(yy + (x - centerX) * (x - centerX)) * scale);
+                                        c = colors[i < 255 ? i : 255];
                                         alpha = (byte)(c >> 24);
                                         alpha = (byte)((cover * alpha) >> 8);
                                         if (alpha >= 254)
@@ -471,8 +471,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                 if (cellEnd >= 256)
                                     cellEnd = ColorIndexDoubleScale - cellEnd - 1;
                                 x = cell.X;
-                                i = (int)(System.Math.Sqrt(zExtra + (x - centerX) * (x - centerX)) * tempBuffer);
-                                c = disA[i < 255 ? i : 255];
+                                i = (int)(System.Math.Sqrt(yy + (x - centerX) * (x - centerX)) * scale);
+                                c = colors[i < 255 ? i : 255];
                                 alpha = (byte)(c >> 24);
                                 cellEnd = (cellEnd * alpha) >> 8;
 
@@ -509,7 +509,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
         /// </summary>
         private void FillingEllipseEvenOdd(RadialGradient radial, uint opacity, RowData[] rows, int startRowIndex, int endRowIndex)
         {
-            uint[] disA = radial.GetLinearColors(opacity);
+            uint[] colors = radial.GetLinearColors(opacity);
 
             int lastX = 0;
             int area = 0;
@@ -521,13 +521,13 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
             double centerX = radial.CenterX;
             double centerY = radial.CenterY;
-            double zExtra = 0.0;
+            double yy = 0.0;
             double radiusY = radial.RadiusY;
-            // radiusXSquared holds RadiusX as read. tempBufferX holds 1 / RadiusY² and scales the
-            // vertical term. tempBufferY holds 1 / RadiusX² and scales the horizontal term.
-            double radiusXSquared = radial.RadiusX;
-            double tempBufferX = 1 / (radiusY * radiusY);
-            double tempBufferY = 1 / (radiusXSquared * radiusXSquared);
+            // yScale holds 1 / RadiusY² and scales the vertical term. xScale holds 1 / RadiusX²
+            // and scales the horizontal term.
+            double radiusX = radial.RadiusX;
+            double yScale = 1 / (radiusY * radiusY);
+            double xScale = 1 / (radiusX * radiusX);
 
             CellData cell = null;
 
@@ -544,7 +544,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                     {
                         lastX = cover = cellCover = 0;
                         // The vertical term is already divided by RadiusY², once per row.
-                        zExtra = (startRowIndex - centerY) * (startRowIndex - centerY) * tempBufferX;
+                        yy = (startRowIndex - centerY) * (startRowIndex - centerY) * yScale;
                         if (rows[startRowIndex] != null)
                         {
                             cell = rows[startRowIndex].First;
@@ -575,8 +575,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                     // centre column 25 rows away gives sqrt(0.25) * 256
                                                     // = 128. The result is then wrapped with 511 for
                                                     // repeating styles.
-                                                    i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * tempBufferY + zExtra) * 256);
-                                                    BufferData[cellStart] = disA[i & 511];
+                                                    i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * xScale + yy) * 256);
+                                                    BufferData[cellStart] = colors[i & 511];
                                                     cellStart++;
                                                     x++;
                                                 }
@@ -586,8 +586,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                 alpha = (byte)cover;
                                                 while (cellStart < cellEnd)
                                                 {
-                                                    i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * tempBufferY + zExtra) * 256);
-                                                    c = disA[i & 511];
+                                                    i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * xScale + yy) * 256);
+                                                    c = colors[i & 511];
                                                     if (alpha >= 254)
                                                     {
                                                         BufferData[cellStart] = c;
@@ -618,8 +618,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         if (cellEnd >= 256)
                                             cellEnd = ColorIndexDoubleScale - cellEnd - 1;
                                         x = cell.X;
-                                        i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * tempBufferY + zExtra) * 256);
-                                        c = disA[i & 511];
+                                        i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * xScale + yy) * 256);
+                                        c = colors[i & 511];
                                         if (cellEnd > 0xFF)
                                             cellEnd = 0xFF;
                                         alpha = (byte)cellEnd;
@@ -653,7 +653,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                 while (++startRowIndex <= endRowIndex)
                 {
                     lastX = cover = cellCover = 0;
-                    zExtra = (startRowIndex - centerY) * (startRowIndex - centerY) * tempBufferX;
+                    yy = (startRowIndex - centerY) * (startRowIndex - centerY) * yScale;
                     if (rows[startRowIndex] != null)
                     {
                         cell = rows[startRowIndex].First;
@@ -678,8 +678,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         {
                                             while (cellStart < cellEnd)
                                             {
-                                                i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * tempBufferY + zExtra) * 256);
-                                                BufferData[cellStart] = disA[i < 255 ? i : 255];
+                                                i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * xScale + yy) * 256);
+                                                BufferData[cellStart] = colors[i < 255 ? i : 255];
                                                 cellStart++;
                                                 x++;
                                             }
@@ -689,8 +689,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             alpha = (byte)cover;
                                             while (cellStart < cellEnd)
                                             {
-                                                i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * tempBufferY + zExtra) * 256);
-                                                c = disA[i < 255 ? i : 255];
+                                                i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * xScale + yy) * 256);
+                                                c = colors[i < 255 ? i : 255];
                                                 if (alpha >= 254)
                                                 {
                                                     BufferData[cellStart] = c;
@@ -721,8 +721,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                     if (cellEnd >= 256)
                                         cellEnd = ColorIndexDoubleScale - cellEnd - 1;
                                     x = cell.X;
-                                    i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * tempBufferY + zExtra) * 256);
-                                    c = disA[i < 255 ? i : 255];
+                                    i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * xScale + yy) * 256);
+                                    c = colors[i < 255 ? i : 255];
                                     if (cellEnd > 0xFF)
                                         cellEnd = 0xFF;
                                     alpha = (byte)cellEnd;
@@ -759,7 +759,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                 while (++startRowIndex <= endRowIndex)
                 {
                     lastX = cover = cellCover = 0;
-                    zExtra = (startRowIndex - centerY) * (startRowIndex - centerY) * tempBufferX;
+                    yy = (startRowIndex - centerY) * (startRowIndex - centerY) * yScale;
                     if (rows[startRowIndex] != null)
                     {
                         cell = rows[startRowIndex].First;
@@ -782,8 +782,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         x = lastX + 1;
                                         while (cellStart < cellEnd)
                                         {
-                                            i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * tempBufferY + zExtra) * 256);
-                                            c = disA[i & 511];
+                                            i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * xScale + yy) * 256);
+                                            c = colors[i & 511];
                                             alpha = (byte)(c >> 24);
                                             // Cover times color alpha, shifted right by 8, never
                                             // exceeds 254, so only full cover with an opaque color
@@ -818,8 +818,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                     if (cellEnd >= 256)
                                         cellEnd = ColorIndexDoubleScale - cellEnd - 1;
                                     x = cell.X;
-                                    i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * tempBufferY + zExtra) * 256);
-                                    c = disA[i & 511];
+                                    i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * xScale + yy) * 256);
+                                    c = colors[i & 511];
                                     alpha = (byte)(c >> 24);
                                     cellEnd = (cellEnd * alpha) >> 8;
 
@@ -855,7 +855,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             while (++startRowIndex <= endRowIndex)
             {
                 lastX = cover = cellCover = 0;
-                zExtra = (startRowIndex - centerY) * (startRowIndex - centerY) * tempBufferX;
+                yy = (startRowIndex - centerY) * (startRowIndex - centerY) * yScale;
                 if (rows[startRowIndex] != null)
                 {
                     cell = rows[startRowIndex].First;
@@ -878,10 +878,10 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                     x = lastX + 1;
                                     while (cellStart < cellEnd)
                                     {
-                                        i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * tempBufferY + zExtra) * 256);
+                                        i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * xScale + yy) * 256);
                                         // Entry 255 is held for every pixel on or beyond the
                                         // ellipse edge.
-                                        c = disA[i < 255 ? i : 255];
+                                        c = colors[i < 255 ? i : 255];
                                         alpha = (byte)(c >> 24);
                                         alpha = (byte)((cover * alpha) >> 8);
                                         if (alpha >= 254)
@@ -913,8 +913,8 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                 if (cellEnd >= 256)
                                     cellEnd = ColorIndexDoubleScale - cellEnd - 1;
                                 x = cell.X;
-                                i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * tempBufferY + zExtra) * 256);
-                                c = disA[i < 255 ? i : 255];
+                                i = (int)(System.Math.Sqrt((x - centerX) * (x - centerX) * xScale + yy) * 256);
+                                c = colors[i < 255 ? i : 255];
                                 alpha = (byte)(c >> 24);
                                 cellEnd = (cellEnd * alpha) >> 8;
 

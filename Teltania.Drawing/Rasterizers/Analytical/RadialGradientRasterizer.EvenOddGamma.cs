@@ -111,14 +111,14 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             {
                                                 // coverbuff is below 255 here, so the byte cast does
                                                 // not wrap.
-                                                byte igray1 = (byte)coverbuff;
+                                                byte runAlpha = (byte)coverbuff;
                                                 while (bufferEndOffset < bufferOffset)
                                                 {
                                                     distance = Math.Sqrt((py + (xoffset - cx) * (xoffset - cx)));
                                                     colorIndex = (int)(distance * factor);
                                                     newColor = lut[(colorIndex & 511)];
                                                     // 254 counts as opaque and skips the blend.
-                                                    if (igray1 >= 254)
+                                                    if (runAlpha >= 254)
                                                         BufferData[bufferEndOffset] = newColor;
                                                     else
                                                     {
@@ -129,11 +129,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                         // lookup, and green is done on its own.
                                                         uint bkc = BufferData[bufferEndOffset];
                                                         uint bkg = bkc >> 8 & 0xFFu;
-                                                        rb = (((newColor & 0xFF00FFu) - (bkc & 0xFF00FFu)) * igray1 >> 8) + (bkc & 0xFF00FFu);
+                                                        rb = (((newColor & 0xFF00FFu) - (bkc & 0xFF00FFu)) * runAlpha >> 8) + (bkc & 0xFF00FFu);
                                                         // AlphaCache is indexed by background alpha * 256
                                                         // plus the new alpha, so it needs 65536 entries and
                                                         // both alphas must stay within 0 to 255.
-                                                        BufferData[bufferEndOffset] = (uint)(gammaLutBlue[rb & 0xFF] | (gammaLutGreen[((((newColor & 0xFF00u) >> 8) - bkg) * igray1 >> 8) + bkg & 0xFF]) << 8 | gammaLutRed[(rb & 0xFF0000u) >> 16] << 16 | AlphaCache[((bkc >> 24 & 0xFFu) << 8) + igray1]);
+                                                        BufferData[bufferEndOffset] = (uint)(gammaLutBlue[rb & 0xFF] | (gammaLutGreen[((((newColor & 0xFF00u) >> 8) - bkg) * runAlpha >> 8) + bkg & 0xFF]) << 8 | gammaLutRed[(rb & 0xFF0000u) >> 16] << 16 | AlphaCache[((bkc >> 24 & 0xFFu) << 8) + runAlpha]);
 
                                                     }
                                                     bufferEndOffset++;
@@ -230,20 +230,20 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             }
                                             else
                                             {
-                                                byte igray1 = (byte)coverbuff;
+                                                byte runAlpha = (byte)coverbuff;
                                                 while (bufferEndOffset < bufferOffset)
                                                 {
                                                     distance = Math.Sqrt((py + (xoffset - cx) * (xoffset - cx)));
                                                     colorIndex = (int)(distance * factor);
                                                     newColor = lut[colorIndex > 254 ? 255 : colorIndex];
-                                                    if (igray1 >= 254)
+                                                    if (runAlpha >= 254)
                                                         BufferData[bufferEndOffset] = newColor;
                                                     else
                                                     {
                                                         uint bkc = BufferData[bufferEndOffset];
                                                         uint bkg = bkc >> 8 & 0xFFu;
-                                                        rb = (((newColor & 0xFF00FFu) - (bkc & 0xFF00FFu)) * igray1 >> 8) + (bkc & 0xFF00FFu);
-                                                        BufferData[bufferEndOffset] = (uint)(gammaLutBlue[rb & 0xFF] | (gammaLutGreen[((((newColor & 0xFF00u) >> 8) - bkg) * igray1 >> 8) + bkg & 0xFF]) << 8 | gammaLutRed[(rb & 0xFF0000u) >> 16] << 16 | AlphaCache[((bkc >> 24 & 0xFFu) << 8) + igray1]);
+                                                        rb = (((newColor & 0xFF00FFu) - (bkc & 0xFF00FFu)) * runAlpha >> 8) + (bkc & 0xFF00FFu);
+                                                        BufferData[bufferEndOffset] = (uint)(gammaLutBlue[rb & 0xFF] | (gammaLutGreen[((((newColor & 0xFF00u) >> 8) - bkg) * runAlpha >> 8) + bkg & 0xFF]) << 8 | gammaLutRed[(rb & 0xFF0000u) >> 16] << 16 | AlphaCache[((bkc >> 24 & 0xFFu) << 8) + runAlpha]);
 
                                                     }
                                                     bufferEndOffset++;
@@ -523,11 +523,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             double cx = radial.CenterX;
             double cy = radial.CenterY;
             double py = 0, distance, rx = radial.RadiusX, ry = radial.RadiusY;
-            // fx divides the vertical term by ry squared and fy divides the horizontal term by rx
+            // fy divides the vertical term by ry squared and fx divides the horizontal term by rx
             // squared. The distance is then 1 on the ellipse boundary and maps to index 256. With
             // rx = 200 and ry = 100, a pixel 100 to the side or 50 above the center gives 0.5 and
             // index 128. Both radii must be nonzero.
-            double fx = 1 / (ry * ry), fy = 1 / (rx * rx);
+            double fy = 1 / (ry * ry), fx = 1 / (rx * rx);
 
 
             CellData currentCell = null;
@@ -547,7 +547,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                         cover = lastcover = coverbuff = 0;
                         // The vertical term is already divided by ry squared and is computed once
                         // per row.
-                        py = (y - cy) * (y - cy) * fx;
+                        py = (y - cy) * (y - cy) * fy;
                         if (rows[y] != null)
                         {
                             currentCell = rows[y].First;
@@ -576,7 +576,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             {
                                                 while (bufferEndOffset < bufferOffset)
                                                 {
-                                                    distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fy) + py));
+                                                    distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fx) + py));
                                                     // The normalized distance times 256: the boundary
                                                     // lands on 256, and & 511 wraps it.
                                                     colorIndex = (int)(distance * 256);
@@ -586,20 +586,20 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             }
                                             else
                                             {
-                                                byte igray1 = (byte)coverbuff;
+                                                byte runAlpha = (byte)coverbuff;
                                                 while (bufferEndOffset < bufferOffset)
                                                 {
-                                                    distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fy) + py));
+                                                    distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fx) + py));
                                                     colorIndex = (int)(distance * 256);
                                                     newColor = lut[(colorIndex & 511)];
-                                                    if (igray1 >= 254)
+                                                    if (runAlpha >= 254)
                                                         BufferData[bufferEndOffset] = newColor;
                                                     else
                                                     {
                                                         uint bkc = BufferData[bufferEndOffset];
                                                         uint bkg = bkc >> 8 & 0xFFu;
-                                                        rb = (((newColor & 0xFF00FFu) - (bkc & 0xFF00FFu)) * igray1 >> 8) + (bkc & 0xFF00FFu);
-                                                        BufferData[bufferEndOffset] = (uint)(gammaLutBlue[rb & 0xFF] | (gammaLutGreen[((((newColor & 0xFF00u) >> 8) - bkg) * igray1 >> 8) + bkg & 0xFF]) << 8 | gammaLutRed[(rb & 0xFF0000u) >> 16] << 16 | AlphaCache[((bkc >> 24 & 0xFFu) << 8) + igray1]);
+                                                        rb = (((newColor & 0xFF00FFu) - (bkc & 0xFF00FFu)) * runAlpha >> 8) + (bkc & 0xFF00FFu);
+                                                        BufferData[bufferEndOffset] = (uint)(gammaLutBlue[rb & 0xFF] | (gammaLutGreen[((((newColor & 0xFF00u) >> 8) - bkg) * runAlpha >> 8) + bkg & 0xFF]) << 8 | gammaLutRed[(rb & 0xFF0000u) >> 16] << 16 | AlphaCache[((bkc >> 24 & 0xFFu) << 8) + runAlpha]);
 
                                                     }
                                                     bufferEndOffset++;
@@ -621,7 +621,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         if (coverbuff >= 256)
                                             coverbuff = ColorIndexDoubleScale - coverbuff - 1;
                                         xoffset = currentCell.X;
-                                        distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fy) + py));
+                                        distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fx) + py));
                                         colorIndex = (int)(distance * 256);
                                         newColor = lut[(colorIndex & 511)];
                                         // Clamp so the byte cast cannot wrap 256 to 0.
@@ -657,7 +657,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                     while (++y <= endRowIndex)
                     {
                         cover = lastcover = coverbuff = 0;
-                        py = (y - cy) * (y - cy) * fx;
+                        py = (y - cy) * (y - cy) * fy;
                         if (rows[y] != null)
                         {
                             currentCell = rows[y].First;
@@ -681,7 +681,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             {
                                                 while (bufferEndOffset < bufferOffset)
                                                 {
-                                                    distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fy) + py));
+                                                    distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fx) + py));
                                                     colorIndex = (int)(distance * 256);
                                                     // For example, a normalized distance of 1.5 gives
                                                     // 384, which is read as lut[255].
@@ -691,20 +691,20 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             }
                                             else
                                             {
-                                                byte igray1 = (byte)coverbuff;
+                                                byte runAlpha = (byte)coverbuff;
                                                 while (bufferEndOffset < bufferOffset)
                                                 {
-                                                    distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fy) + py));
+                                                    distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fx) + py));
                                                     colorIndex = (int)(distance * 256);
                                                     newColor = lut[colorIndex > 254 ? 255 : colorIndex];
-                                                    if (igray1 >= 254)
+                                                    if (runAlpha >= 254)
                                                         BufferData[bufferEndOffset] = newColor;
                                                     else
                                                     {
                                                         uint bkc = BufferData[bufferEndOffset];
                                                         uint bkg = bkc >> 8 & 0xFFu;
-                                                        rb = (((newColor & 0xFF00FFu) - (bkc & 0xFF00FFu)) * igray1 >> 8) + (bkc & 0xFF00FFu);
-                                                        BufferData[bufferEndOffset] = (uint)(gammaLutBlue[rb & 0xFF] | (gammaLutGreen[((((newColor & 0xFF00u) >> 8) - bkg) * igray1 >> 8) + bkg & 0xFF]) << 8 | gammaLutRed[(rb & 0xFF0000u) >> 16] << 16 | AlphaCache[((bkc >> 24 & 0xFFu) << 8) + igray1]);
+                                                        rb = (((newColor & 0xFF00FFu) - (bkc & 0xFF00FFu)) * runAlpha >> 8) + (bkc & 0xFF00FFu);
+                                                        BufferData[bufferEndOffset] = (uint)(gammaLutBlue[rb & 0xFF] | (gammaLutGreen[((((newColor & 0xFF00u) >> 8) - bkg) * runAlpha >> 8) + bkg & 0xFF]) << 8 | gammaLutRed[(rb & 0xFF0000u) >> 16] << 16 | AlphaCache[((bkc >> 24 & 0xFFu) << 8) + runAlpha]);
 
                                                     }
                                                     bufferEndOffset++;
@@ -724,7 +724,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         if (coverbuff >= 256)
                                             coverbuff = ColorIndexDoubleScale - coverbuff - 1;
                                         xoffset = currentCell.X;
-                                        distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fy) + py));
+                                        distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fx) + py));
                                         colorIndex = (int)(distance * 256);
                                         newColor = lut[colorIndex > 254 ? 255 : colorIndex];
 
@@ -761,7 +761,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                     while (++y <= endRowIndex)
                     {
                         cover = lastcover = coverbuff = 0;
-                        py = (y - cy) * (y - cy) * fx;
+                        py = (y - cy) * (y - cy) * fy;
                         if (rows[y] != null)
                         {
                             currentCell = rows[y].First;
@@ -785,7 +785,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
                                             while (bufferEndOffset < bufferOffset)
                                             {
-                                                distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fy) + py));
+                                                distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fx) + py));
                                                 colorIndex = (int)(distance * 256);
                                                 newColor = lut[(colorIndex & 511)];
                                                 buffer_alpha = (byte)(newColor >> 24);
@@ -825,7 +825,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         if (coverbuff >= 256)
                                             coverbuff = ColorIndexDoubleScale - coverbuff - 1;
                                         xoffset = currentCell.X;
-                                        distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fy) + py));
+                                        distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fx) + py));
                                         colorIndex = (int)(distance * 256);
                                         newColor = lut[(colorIndex & 511)];
 
@@ -861,7 +861,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                     while (++y <= endRowIndex)
                     {
                         cover = lastcover = coverbuff = 0;
-                        py = (y - cy) * (y - cy) * fx;
+                        py = (y - cy) * (y - cy) * fy;
                         if (rows[y] != null)
                         {
                             currentCell = rows[y].First;
@@ -884,7 +884,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
                                             while (bufferEndOffset < bufferOffset)
                                             {
-                                                distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fy) + py));
+                                                distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fx) + py));
                                                 colorIndex = (int)(distance * 256);
                                                 // Clamped lookup, so pixels outside the ellipse take
                                                 // the last ramp color.
@@ -923,7 +923,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         if (coverbuff >= 256)
                                             coverbuff = ColorIndexDoubleScale - coverbuff - 1;
                                         xoffset = currentCell.X;
-                                        distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fy) + py));
+                                        distance = Math.Sqrt(((xoffset - cx) * (xoffset - cx) * (fx) + py));
                                         colorIndex = (int)(distance * 256);
                                         // The cell color is sampled at the cell's own X with the
                                         // clamped index.

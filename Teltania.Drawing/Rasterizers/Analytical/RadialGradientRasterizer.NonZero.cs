@@ -181,7 +181,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 															// alpha comes from AlphaCache indexed by destination
 															// alpha * 256 + blend alpha, so the table spans
 															// 65536 entries.
-															BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+															BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 															((((temp & 0xff00) >> 8) - _g) * tempAlpha >> 8) + _g << 8 & 0xff00 |
 															(((temp & 0xff00ff) - _rb) * tempAlpha >> 8) + _rb & 0xff00ff;
 														}
@@ -222,7 +222,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 										var __rb = temp2 & 0xff00ff;
 										var __g = (temp2 >> 8) & 0xff;
 
-										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 										((((temp & 0xff00) >> 8) - __g) * tempAlpha >> 8) + __g << 8 & 0xff00 |
 										(((temp & 0xff00ff) - __rb) * tempAlpha >> 8) + __rb & 0xff00ff;
 									}
@@ -296,7 +296,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 															var _rb = temp2 & 0xff00ff;
 															var _g = (temp2 >> 8) & 0xff;
 
-															BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+															BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 															((((temp & 0xff00) >> 8) - _g) * tempAlpha >> 8) + _g << 8 & 0xff00 |
 															(((temp & 0xff00ff) - _rb) * tempAlpha >> 8) + _rb & 0xff00ff;
 														}
@@ -326,7 +326,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 										var __rb = temp2 & 0xff00ff;
 										var __g = (temp2 >> 8) & 0xff;
 
-										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 										((((temp & 0xff00) >> 8) - __g) * tempAlpha >> 8) + __g << 8 & 0xff00 |
 										(((temp & 0xff00ff) - __rb) * tempAlpha >> 8) + __rb & 0xff00ff;
 									}
@@ -393,7 +393,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 														var _rb = temp2 & 0xff00ff;
 														var _g = (temp2 >> 8) & 0xff;
 
-														BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+														BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 														((((temp & 0xff00) >> 8) - _g) * tempAlpha >> 8) + _g << 8 & 0xff00 |
 														(((temp & 0xff00ff) - _rb) * tempAlpha >> 8) + _rb & 0xff00ff;
 													}
@@ -427,7 +427,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 										var __rb = temp2 & 0xff00ff;
 										var __g = (temp2 >> 8) & 0xff;
 
-										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 										((((temp & 0xff00) >> 8) - __g) * tempAlpha >> 8) + __g << 8 & 0xff00 |
 										(((temp & 0xff00ff) - __rb) * tempAlpha >> 8) + __rb & 0xff00ff;
 									}
@@ -485,7 +485,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 														var _rb = temp2 & 0xff00ff;
 														var _g = (temp2 >> 8) & 0xff;
 
-														BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+														BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 														((((temp & 0xff00) >> 8) - _g) * tempAlpha >> 8) + _g << 8 & 0xff00 |
 														(((temp & 0xff00ff) - _rb) * tempAlpha >> 8) + _rb & 0xff00ff;
 													}
@@ -516,7 +516,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 										var __rb = temp2 & 0xff00ff;
 										var __g = (temp2 >> 8) & 0xff;
 
-										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 										((((temp & 0xff00) >> 8) - __g) * tempAlpha >> 8) + __g << 8 & 0xff00 |
 										(((temp & 0xff00ff) - __rb) * tempAlpha >> 8) + __rb & 0xff00ff;
 									}
@@ -553,14 +553,12 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 			double radiusX = radial.RadiusX;
 			double yy = 0;
 			double radiusY = radial.RadiusY;
-			// Holds RadiusX and is used below only as the horizontal scale.
-			double rotationDegrees = radial.RadiusX;
 			// 1 / radiusY squared scales the vertical offset. The result is sqrt(dx²/rx² +
 			// dy²/ry²), which is 1 on the ellipse.
-			double separation = 1 / (radiusY * radiusY);
+			double yScale = 1 / (radiusY * radiusY);
 			// 1 / radiusX squared scales the horizontal offset. A zero radius here or in radiusY
 			// gives an infinite factor.
-			double yScalincPow = 1 / (rotationDegrees * rotationDegrees);
+			double xScale = 1 / (radiusX * radiusX);
 			int distance = 0;
 			byte tempAlpha = 0;
 			int smoothX = 0;
@@ -574,7 +572,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 					{
 						lastX = lastCover = currentCover = 0;
 						// The per-row vertical term is already divided by radiusY squared.
-						yy = (startRowIndex - centerY) * (startRowIndex - centerY) * separation;
+						yy = (startRowIndex - centerY) * (startRowIndex - centerY) * yScale;
 						if (rows[startRowIndex] != null)
 						{
 							CellData cell = rows[startRowIndex].First;
@@ -602,7 +600,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 														// The normalised distance times 256. For rx = 40, a
 														// pixel 20 px out horizontally on the centre row
 														// gives sqrt(0.25) * 256 = 128.
-														distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * yScalincPow + yy) * (colors >> 1));
+														distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * xScale + yy) * (colors >> 1));
 														// The & 511 mask wraps indices beyond the ellipse
 														// into the upper half of the 512-entry table, as in
 														// the circle premultiply path.
@@ -616,7 +614,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 													tempAlpha = (byte)lastCover;
 													while (pointer < end)
 													{
-														distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * yScalincPow + yy) * (colors >> 1));										
+														distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * xScale + yy) * (colors >> 1));										
 														temp = lut[distance & (colors - 1)];
 														tempAlpha = (byte)lastCover;
 
@@ -630,7 +628,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 															var _rb = temp2 & 0xff00ff;
 															var _g = (temp2 >> 8) & 0xff;
 
-															BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+															BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 															((((temp & 0xff00) >> 8) - _g) * tempAlpha >> 8) + _g << 8 & 0xff00 |
 															(((temp & 0xff00ff) - _rb) * tempAlpha >> 8) + _rb & 0xff00ff;
 														}
@@ -650,7 +648,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 										if (cellCover > 255)
 											cellCover = 255;
 										smoothX = cell.X;
-										distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * yScalincPow + yy) * (colors >> 1));
+										distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * xScale + yy) * (colors >> 1));
 										temp = lut[distance & (colors - 1)];
 										if (cellCover > 255)
 											cellCover = 255;
@@ -662,7 +660,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 										var __rb = temp2 & 0xff00ff;
 										var __g = (temp2 >> 8) & 0xff;
 
-										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 										((((temp & 0xff00) >> 8) - __g) * tempAlpha >> 8) + __g << 8 & 0xff00 |
 										(((temp & 0xff00ff) - __rb) * tempAlpha >> 8) + __rb & 0xff00ff;
 									}
@@ -680,7 +678,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 					for (--startRowIndex; ++startRowIndex <= endRowIndex; )
 					{
 						lastX = lastCover = currentCover = 0;
-						yy = (startRowIndex - centerY) * (startRowIndex - centerY) * separation;
+						yy = (startRowIndex - centerY) * (startRowIndex - centerY) * yScale;
 						if (rows[startRowIndex] != null)
 						{
 							CellData cell = rows[startRowIndex].First;
@@ -705,7 +703,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 												{
 													while (pointer < end)
 													{
-														distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * yScalincPow + yy) * (colors >> 1));
+														distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * xScale + yy) * (colors >> 1));
 														// Indices above 254 clamp to 255, so the colour
 														// beyond the ellipse stays at the last stop.
 														BufferData[pointer] = lut[distance > ((colors >> 1) - 2) ? (colors >> 1) - 1 : distance];
@@ -720,7 +718,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 													// setup before it.
 													while (pointer < end)
 													{
-														distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * yScalincPow + yy) * (colors >> 1));
+														distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * xScale + yy) * (colors >> 1));
 														temp = lut[distance > ((colors >> 1) - 2) ? (colors >> 1) - 1 : distance];
 														tempAlpha = (byte)lastCover;
 
@@ -734,7 +732,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 															var _rb = temp2 & 0xff00ff;
 															var _g = (temp2 >> 8) & 0xff;
 
-															BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+															BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 															((((temp & 0xff00) >> 8) - _g) * tempAlpha >> 8) + _g << 8 & 0xff00 |
 															(((temp & 0xff00ff) - _rb) * tempAlpha >> 8) + _rb & 0xff00ff;
 														}
@@ -753,7 +751,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 										if (cellCover > 255)
 											cellCover = 255;
 										smoothX = cell.X;
-										distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * yScalincPow + yy) * (colors >> 1));
+										distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * xScale + yy) * (colors >> 1));
 										temp = lut[distance > ((colors >> 1) - 2) ? (colors >> 1) - 1 : distance];
 
 										if (cellCover > 255)
@@ -765,7 +763,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 										var __rb = temp2 & 0xff00ff;
 										var __g = (temp2 >> 8) & 0xff;
 
-										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 										((((temp & 0xff00) >> 8) - __g) * tempAlpha >> 8) + __g << 8 & 0xff00 |
 										(((temp & 0xff00ff) - __rb) * tempAlpha >> 8) + __rb & 0xff00ff;
 									}
@@ -786,7 +784,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 					for (--startRowIndex; ++startRowIndex <= endRowIndex; )
 					{
 						lastX = lastCover = currentCover = 0;
-						yy = (startRowIndex - centerY) * (startRowIndex - centerY) * separation;
+						yy = (startRowIndex - centerY) * (startRowIndex - centerY) * yScale;
 						if (rows[startRowIndex] != null)
 						{
 							CellData cell = rows[startRowIndex].First;
@@ -812,7 +810,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 													// Premultiply with ramp alpha uses the wrapped
 													// index, and the blend alpha is the colour's alpha
 													// times cover.
-													distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * yScalincPow + yy) * (colors >> 1));
+													distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * xScale + yy) * (colors >> 1));
 													temp = lut[distance & (colors - 1)];
 													tempAlpha = (byte)(temp >> 24);
 													tempAlpha = (byte)(lastCover * tempAlpha >> 8);
@@ -827,7 +825,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 														var _rb = temp2 & 0xff00ff;
 														var _g = (temp2 >> 8) & 0xff;
 
-														BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+														BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 														((((temp & 0xff00) >> 8) - _g) * tempAlpha >> 8) + _g << 8 & 0xff00 |
 														(((temp & 0xff00ff) - _rb) * tempAlpha >> 8) + _rb & 0xff00ff;
 													}
@@ -846,7 +844,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 										if (cellCover > 255)
 											cellCover = 255;
 										smoothX = cell.X;
-										distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * yScalincPow + yy) * (colors >> 1));
+										distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * xScale + yy) * (colors >> 1));
 										temp = lut[distance & (colors - 1)];
 										tempAlpha = (byte)(temp >> 24);
 										tempAlpha = (byte)(cellCover * tempAlpha >> 8);
@@ -856,7 +854,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 										var __rb = temp2 & 0xff00ff;
 										var __g = (temp2 >> 8) & 0xff;
 
-										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 										((((temp & 0xff00) >> 8) - __g) * tempAlpha >> 8) + __g << 8 & 0xff00 |
 										(((temp & 0xff00ff) - __rb) * tempAlpha >> 8) + __rb & 0xff00ff;
 									}
@@ -874,7 +872,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 					for (--startRowIndex; ++startRowIndex <= endRowIndex; )
 					{
 						lastX = lastCover = currentCover = 0;
-						yy = (startRowIndex - centerY) * (startRowIndex - centerY) * separation;
+						yy = (startRowIndex - centerY) * (startRowIndex - centerY) * yScale;
 						if (rows[startRowIndex] != null)
 						{
 							CellData cell = rows[startRowIndex].First;
@@ -897,7 +895,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 												smoothX = lastX + 1;
 												while (pointer < end)
 												{
-													distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * yScalincPow + yy) * (colors >> 1));
+													distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * xScale + yy) * (colors >> 1));
 													// Normal style with ramp alpha uses the clamped
 													// index, and the blend alpha is the colour's alpha
 													// times cover.
@@ -916,7 +914,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 														var _rb = temp2 & 0xff00ff;
 														var _g = (temp2 >> 8) & 0xff;
 
-														BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+														BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 														((((temp & 0xff00) >> 8) - _g) * tempAlpha >> 8) + _g << 8 & 0xff00 |
 														(((temp & 0xff00ff) - _rb) * tempAlpha >> 8) + _rb & 0xff00ff;
 													}
@@ -937,7 +935,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 										if (cellCover > 255)
 											cellCover = 255;
 										smoothX = cell.X;
-										distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * yScalincPow + yy) * (colors >> 1));
+										distance = (int)(Math.Sqrt((smoothX - centerX) * (smoothX - centerX) * xScale + yy) * (colors >> 1));
 										temp = lut[distance > ((colors >> 1) - 2) ? (colors >> 1) - 1 : distance];
 										
 										tempAlpha = (byte)(temp >> 24);
@@ -948,7 +946,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 										var __rb = temp2 & 0xff00ff;
 										var __g = (temp2 >> 8) & 0xff;
 
-										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + (byte)tempAlpha] |
+										BufferData[pointer] = AlphaCache[((temp2 >> 24 & 0xff) << 8) + tempAlpha] |
 										((((temp & 0xff00) >> 8) - __g) * tempAlpha >> 8) + __g << 8 & 0xff00 |
 										(((temp & 0xff00ff) - __rb) * tempAlpha >> 8) + __rb & 0xff00ff;
 									}

@@ -29,7 +29,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             // This scale maps a distance of radiusX onto 256 ramp steps, so the rim of the circle
             // lands on index 256. For example, with radiusX 50, a point 25 pixels out along a
             // centred gradient gives 25 * 256 / 50 = 128.
-            double radius = 256/radiusX;
+            double scale = 256/radiusX;
             CellData currentCell = null;
             uint clr = 0;
             double _dr = 0;
@@ -43,7 +43,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             double dyf = (radial.FocusY - cY);
             // This is the constant divisor of the focal gradient solution, t = (v·f + sqrt(r²|v|²
             // - (v×f)²)) / (r² - |f|²). Here v is the pixel offset from the focus, f is the focus
-            // offset from the centre, and r is radiusX. Multiplying by radius turns t into a ramp
+            // offset from the centre, and r is radiusX. Multiplying by scale turns t into a ramp
             // index.
             double k = radiusX/(radiusX*radiusX - (dxf*dxf + dyf*dyf));
 
@@ -58,7 +58,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                 k = radiusX / ( radiusX * radiusX - (dxf * dxf + dyf * dyf) );
             }
             // Folding both constant factors into one product leaves a single multiply per pixel.
-            double radius_k = radius * k;
+            double scale_k = scale * k;
             double yk = 0;
             double yx = 0;
             double dy = 0;
@@ -144,7 +144,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                                       (
                                                                           vX*dxf + yk + Math.Sqrt(Math.Abs(radiusX2*(vX*vX + dxy) - dy*dy))
                                                                           )
-                                                                      *radius_k);
+                                                                      *scale_k);
                                                     // Moving one pixel right adds 1 to vX and dyf to the
                                                     // cross product. This keeps dy equal to vX*dyf - yx
                                                     // for the next pixel.
@@ -164,7 +164,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                                       (
                                                                           vX*dxf + yk + Math.Sqrt(Math.Abs(radiusX2*(vX*vX + dxy) - dy*dy))
                                                                           )
-                                                                      *radius_k);
+                                                                      *scale_k);
                                                     vX++;
                                                     dy += dyf;
                                                     clr = lineargrad[index < 0 ? 0 : index > 254 ? 255 : index];
@@ -228,7 +228,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                           (
                                                               vX*dxf + yk + Math.Sqrt(Math.Abs(radiusX2*(vX*vX + dxy) - dy*dy))
                                                               )
-                                                          *radius_k);
+                                                          *scale_k);
 
                                         clr = lineargrad[index < 0 ? 0 : index > 254 ? 255 : index];
                                         if (cov > 255) 
@@ -309,7 +309,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                              vX * dxf + yk + Math.Sqrt(Math.Abs(radiusX2 * (vX * vX + dxy) - dy * dy))
 
                                                         )
-                                                        *radius_k);
+                                                        *scale_k);
                                                     vX++;
                                                     dy += dyf;
                                                     // index & 511 also maps negative indices into 0–511,
@@ -327,7 +327,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                         (
                                                             vX * dxf + yk + Math.Sqrt(Math.Abs(radiusX2 * (vX * vX + dxy) - dy * dy))
                                                             )
-                                                        *radius_k);
+                                                        *scale_k);
                                                     vX++;
                                                     dy += dyf;
                                                     clr = lineargrad[index & 511];
@@ -367,7 +367,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                           (
                                                               vX * dxf + yk + Math.Sqrt(Math.Abs(radiusX2 * (vX * vX + dxy) - dy * dy))
                                                               )
-                                                          * radius_k);
+                                                          * scale_k);
 
                                         clr = lineargrad[index & 511];
                                         if (cov > 255)
@@ -445,7 +445,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                                   (
                                                                       vX*dxf + yk + Math.Sqrt(Math.Abs(radiusX2*(vX*vX + dxy) - dy*dy))
                                                                       )
-                                                                  *radius_k);
+                                                                  *scale_k);
                                                 vX++;
                                                 dy += dyf;
                                                 clr = lineargrad[index < 0 ? 0 : index > 254 ? 255 : index];
@@ -490,7 +490,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                           (
                                                               vX*dxf + yk + Math.Sqrt(Math.Abs(radiusX2*(vX*vX + dxy) - dy*dy))
                                                               )
-                                                          *radius_k);
+                                                          *scale_k);
 
                                         // The edge pixel always takes the blend path in this
                                         // branch, even at opacity 254 or more.
@@ -561,7 +561,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                                   (
                                                                       vX*dxf + yk + Math.Sqrt(Math.Abs(radiusX2*(vX*vX + dxy) - dy*dy))
                                                                       )
-                                                                  *radius_k);
+                                                                  *scale_k);
                                                 vX++;
                                                 dy += dyf;
                                                 clr = lineargrad[index & 511];
@@ -602,7 +602,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                           (
                                                               vX*dxf + yk + Math.Sqrt(Math.Abs(radiusX2*(vX*vX + dxy) - dy*dy))
                                                               )
-                                                          *radius_k);
+                                                          *scale_k);
 
                                         clr = lineargrad[index & 511];
                                         opacityN = (byte) (clr >> 24);
@@ -654,7 +654,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             // onto a circle of radius RadiusX. For example, RadiusX 100 and RadiusY 50 give 0.5,
             // so a point 25 pixels below the centre maps to 50.
             double radiusdy = radial.RadiusY/radial.RadiusX;
-            double radius = 256/radiusX;
+            double scale = 256/radiusX;
             CellData currentCell = null;
             uint clr = 0;
             double _dr = 0;
@@ -676,7 +676,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                     dyf = dyf < 0 ? dyf += GradientAdjustment : dyf -= GradientAdjustment;
                 k = (radiusX/(radiusX*radiusX - (dxf*dxf + dyf*dyf)));
             }
-            double radius_k = radius * k;
+            double scale_k = scale * k;
             double yk = 0;
             double yx = 0;
             double dy = 0;
@@ -736,7 +736,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                         (
                                                             vX * dxf + yk + Math.Sqrt(Math.Abs(radiusX2 * (vX * vX + dxy) - dy * dy))
                                                         )
-                                                        * radius_k);
+                                                        * scale_k);
                                                     vX++;
                                                     dy += dyf;
                                                     BufferData[x] = lineargrad[index < 0 ? 0 : index > 254 ? 255 : index];
@@ -751,7 +751,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                         (
                                                             vX * dxf + yk + Math.Sqrt(Math.Abs(radiusX2 * (vX * vX + dxy) - dy * dy))
                                                         )
-                                                        * radius_k);
+                                                        * scale_k);
                                                     vX++;
                                                     dy += dyf;
                                                     clr = lineargrad[index < 0 ? 0 : index > 254 ? 255 : index];
@@ -791,7 +791,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             (
                                                 vX * dxf + yk + Math.Sqrt(Math.Abs(radiusX2 * (vX * vX + dxy) - dy * dy))
                                             )
-                                            * radius_k);
+                                            * scale_k);
 
                                         clr = lineargrad[index < 0 ? 0 : index > 254 ? 255 : index] ;
                                         if(cov > 255)
@@ -871,7 +871,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                             vX * dxf + yk + Math.Sqrt(Math.Abs(radiusX2 * (vX * vX + dxy) - dy * dy))
 
                                                         )
-                                                        * radius_k);
+                                                        * scale_k);
                                                     vX++;
                                                     dy += dyf;
                                                     BufferData[x] = lineargrad[index & 511];
@@ -886,7 +886,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                         (
                                                             vX * dxf + yk + Math.Sqrt(Math.Abs(radiusX2 * (vX * vX + dxy) - dy * dy))
                                                         )
-                                                        * radius_k);
+                                                        * scale_k);
                                                     vX++;
                                                     dy += dyf;
                                                     clr = lineargrad[index & 511];
@@ -926,7 +926,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             (
                                                 vX * dxf + yk + Math.Sqrt(Math.Abs(radiusX2 * (vX * vX + dxy) - dy * dy))
                                             )
-                                            * radius_k);
+                                            * scale_k);
 
                                         clr = lineargrad[index & 511];
                                         if(cov > 255)
@@ -1005,7 +1005,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                     (
                                                         vX * dxf + yk + Math.Sqrt(Math.Abs(radiusX2 * (vX * vX + dxy) - dy * dy))
                                                     )
-                                                    * radius_k);
+                                                    * scale_k);
                                                 vX++;
                                                 dy += dyf;
                                                 clr = lineargrad[index < 0 ? 0 : index > 254 ? 255 : index];
@@ -1049,7 +1049,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             (
                                                 vX * dxf + yk + Math.Sqrt(Math.Abs(radiusX2 * (vX * vX + dxy) - dy * dy))
                                             )
-                                            * radius_k);
+                                            * scale_k);
 
                                         clr = lineargrad[index < 0 ? 0 : index > 254 ? 255 : index];
                                         opacityN = (byte)(clr >> 24);
@@ -1118,7 +1118,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                     (
                                                         vX * dxf + yk + Math.Sqrt(Math.Abs(radiusX2 * (vX * vX + dxy) - dy * dy))
                                                     )
-                                                    * radius_k);
+                                                    * scale_k);
                                                 vX++;
                                                 dy += dyf;
                                                 clr = lineargrad[index & 511];
@@ -1159,7 +1159,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             (
                                                 vX * dxf + yk + Math.Sqrt(Math.Abs(radiusX2 * (vX * vX + dxy) - dy * dy))
                                             )
-                                            * radius_k);
+                                            * scale_k);
 
                                         clr = lineargrad[index & 511];
                                         opacityN = (byte)(clr >> 24);

@@ -542,9 +542,9 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             double cx = radial.CenterX, cy = radial.CenterY, rx = radial.RadiusX, dn = 0, ry = radial.RadiusY;
             // Squared radii, so the per-pixel loop needs only multiplications.
             double sry = ry*ry, srx = rx*rx;
-            // nrx holds 1 / (ry * ry) and scales the vertical term; nry holds 1 / (rx * rx) and
+            // nry holds 1 / (ry * ry) and scales the vertical term; nrx holds 1 / (rx * rx) and
             // scales the horizontal term.
-            double nrx = 1/sry, nry = 1/srx;
+            double nry = 1/sry, nrx = 1/srx;
             CellData cur;
             uint pixelColor = 0;
             int gradientIndex = 0;
@@ -561,7 +561,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
                         // Vertical share of the normalised squared distance, constant along the
                         // row: with ry = 100, a row 50 from the centre gives 0.25.
-                        dn = (currentRow - cy)*(currentRow - cy)*nrx;
+                        dn = (currentRow - cy)*(currentRow - cy)*nry;
                         if (rows[currentRow] != null)
                         {
                             cur = rows[currentRow].First;
@@ -593,7 +593,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                     // with rx = 200 and dn = 0, a pixel 100 away gives
                                                     // sqrt(0.25) * 256 = 128. The & 511 repeats the
                                                     // gradient every two normalised radii.
-                                                    gradientIndex = (int) (Math.Sqrt((x1 - cx)*(x1 - cx)*nry + dn)*256);
+                                                    gradientIndex = (int) (Math.Sqrt((x1 - cx)*(x1 - cx)*nrx + dn)*256);
                                                     BufferData[bufferOffset] = gradientcolors[(gradientIndex & 511)];
                                                     bufferOffset++;
                                                     x1++;
@@ -606,7 +606,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                 while (bufferOffset < endBufferOffset)
                                                 {
                                                     gradientIndex =
-                                                        (int) (Math.Sqrt((x1 - cx)*(x1 - cx)*nry + dn)*256);
+                                                        (int) (Math.Sqrt((x1 - cx)*(x1 - cx)*nrx + dn)*256);
 
                                                     pixelColor = gradientcolors[(gradientIndex & 511)];
                                                     if (currentCoverage >= 254)
@@ -650,7 +650,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
                                         x1 = cur.X;
 
-                                        gradientIndex = (int) (Math.Sqrt((x1 - cx)*(x1 - cx)*nry + dn)*256);
+                                        gradientIndex = (int) (Math.Sqrt((x1 - cx)*(x1 - cx)*nrx + dn)*256);
 
                                         pixelColor = gradientcolors[(gradientIndex & 511)];
 
@@ -697,7 +697,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                 {
                     x = x1 = coverage = lastCoverageArea = 0;
 
-                    dn = (currentRow - cy)*(currentRow - cy)*nrx;
+                    dn = (currentRow - cy)*(currentRow - cy)*nry;
                     if (rows[currentRow] != null)
                     {
                         cur = rows[currentRow].First;
@@ -722,7 +722,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         {
                                             while (bufferOffset < endBufferOffset)
                                             {
-                                                gradientIndex = (int)(Math.Sqrt((x1 - cx) * (x1 - cx) * nry + dn) * 256);
+                                                gradientIndex = (int)(Math.Sqrt((x1 - cx) * (x1 - cx) * nrx + dn) * 256);
                                                 // With rx = 200 and dn = 0, a pixel 300 away gives
                                                 // 384, clamped to 255.
                                                 BufferData[bufferOffset] = gradientcolors[(gradientIndex > 254 ? 255 : gradientIndex )];
@@ -736,7 +736,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
                                             while (bufferOffset < endBufferOffset)
                                             {
-                                                gradientIndex = (int)(Math.Sqrt((x1 - cx) * (x1 - cx) * nry + dn) * 256);
+                                                gradientIndex = (int)(Math.Sqrt((x1 - cx) * (x1 - cx) * nrx + dn) * 256);
 
                                                 pixelColor = gradientcolors[(gradientIndex > 254 ? 255 : gradientIndex )];
                                                 if (currentCoverage >= 254)
@@ -769,7 +769,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
                                     x1 = cur.X;
 
-                                    gradientIndex = (int)(Math.Sqrt((x1 - cx) * (x1 - cx) * nry + dn) * 256);
+                                    gradientIndex = (int)(Math.Sqrt((x1 - cx) * (x1 - cx) * nrx + dn) * 256);
 
                                     pixelColor = gradientcolors[(gradientIndex > 254 ? 255 : gradientIndex )];
 
@@ -816,7 +816,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                 {
                     x = x1 = coverage = lastCoverageArea = 0;
 
-                    dn = (currentRow - cy)*(currentRow - cy)*nrx;
+                    dn = (currentRow - cy)*(currentRow - cy)*nry;
                     if (rows[currentRow] != null)
                     {
                         cur = rows[currentRow].First;
@@ -840,7 +840,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         while (bufferOffset < endBufferOffset)
                                         {
                                             gradientIndex =
-                                                (int) (Math.Sqrt((x1 - cx)*(x1 - cx)*nry + dn)*256);
+                                                (int) (Math.Sqrt((x1 - cx)*(x1 - cx)*nrx + dn)*256);
 
                                             pixelColor = gradientcolors[(gradientIndex & 511)];
 
@@ -882,7 +882,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
                                     x1 = cur.X;
 
-                                    gradientIndex = (int) (Math.Sqrt((x1 - cx)*(x1 - cx)*nry + dn)*256);
+                                    gradientIndex = (int) (Math.Sqrt((x1 - cx)*(x1 - cx)*nrx + dn)*256);
 
                                     pixelColor = gradientcolors[(gradientIndex & 511)];
 
@@ -922,7 +922,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             {
                 x = x1 = coverage = lastCoverageArea = 0;
 
-                dn = (currentRow - cy) * (currentRow - cy) * nrx;
+                dn = (currentRow - cy) * (currentRow - cy) * nry;
                 if (rows[currentRow] != null)
                 {
                     cur = rows[currentRow].First;
@@ -945,7 +945,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
                                     while (bufferOffset < endBufferOffset)
                                     {
-                                        gradientIndex = (int)(Math.Sqrt((x1 - cx) * (x1 - cx) * nry + dn) * 256);
+                                        gradientIndex = (int)(Math.Sqrt((x1 - cx) * (x1 - cx) * nrx + dn) * 256);
 
                                         pixelColor = gradientcolors[(gradientIndex > 254 ? 255 : gradientIndex )];
 
@@ -981,7 +981,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
                                 x1 = cur.X;
 
-                                gradientIndex = (int)(Math.Sqrt((x1 - cx) * (x1 - cx) * nry + dn) * 256);
+                                gradientIndex = (int)(Math.Sqrt((x1 - cx) * (x1 - cx) * nrx + dn) * 256);
 
                                 pixelColor = gradientcolors[(gradientIndex > 254 ? 255 : gradientIndex )];
 
