@@ -52,9 +52,9 @@ namespace Teltania.Drawing.ColorSpaces
 
         public static Color ToColor(Hsl value)
         {
-            byte aredThreeEquals = 0;
-            byte agreenThreeEquals = 0;
-            byte ablueThreeEquals = 0;
+            byte red = 0;
+            byte green = 0;
+            byte blue = 0;
 
             double t1;
             double t2;
@@ -70,9 +70,9 @@ namespace Teltania.Drawing.ColorSpaces
             // Grey: each channel is luminance times 255, truncated, so 0.5 gives 127.
             if (var_S == 0.0)
             {
-                aredThreeEquals = (byte)(var_L * 255);
-                agreenThreeEquals = aredThreeEquals;
-                ablueThreeEquals = aredThreeEquals;
+                red = (byte)(var_L * 255);
+                green = red;
+                blue = red;
             }
             else
             {
@@ -90,12 +90,12 @@ namespace Teltania.Drawing.ColorSpaces
                 t1 = 2 * value.Luminance - t2;
 
                 //calc R, G and B
-                aredThreeEquals =ToRGB1(t1, t2, var_H + var_H_Three);
-                agreenThreeEquals = ToRGB1(t1, t2, var_H);
-                ablueThreeEquals = ToRGB1(t1, t2, var_H - var_H_Three);
+                red =ToRGB(t1, t2, var_H + var_H_Three);
+                green = ToRGB(t1, t2, var_H);
+                blue = ToRGB(t1, t2, var_H - var_H_Three);
             }
 
-            return new Color(value.Alpha, aredThreeEquals, agreenThreeEquals, ablueThreeEquals);
+            return new Color(value.Alpha, red, green, blue);
         }
 
         /// <summary>
@@ -103,7 +103,7 @@ namespace Teltania.Drawing.ColorSpaces
         /// from t1 up to t2, up to 180 it is t2, up to 240 it ramps back down, and beyond that t1
         /// is used as is. The final cast truncates.
         /// </summary>
-        private static byte ToRGB1(double rm1, double rm2, double rh)
+        private static byte ToRGB(double rm1, double rm2, double rh)
         {
             //adjust rh
             if (rh > 360)
@@ -149,10 +149,10 @@ namespace Teltania.Drawing.ColorSpaces
             byte maximumRGBValue = Math.Max(r, Math.Max(g, b));
             double deltaRGBValue = maximumRGBValue - minimumRGBValue;
 
-            double stepSaturation = maximumRGBValue + minimumRGBValue;
+            double sumRGBValue = maximumRGBValue + minimumRGBValue;
             // 510 is 2 × 255, so luminance is the mean of the largest and smallest channel, scaled
             // to 0-1.
-            var_L = stepSaturation / 510d;
+            var_L = sumRGBValue / 510d;
 
             if (maximumRGBValue == minimumRGBValue)
             {
@@ -161,25 +161,25 @@ namespace Teltania.Drawing.ColorSpaces
             }
             else
             {
-                double stepHue = (maximumRGBValue - r) / deltaRGBValue;
-                double stepSaturationHue = (maximumRGBValue - g) / deltaRGBValue;
-                double stepSatHueSat = (maximumRGBValue - b) / deltaRGBValue;
+                double deltaRed = (maximumRGBValue - r) / deltaRGBValue;
+                double deltaGreen = (maximumRGBValue - g) / deltaRGBValue;
+                double deltaBlue = (maximumRGBValue - b) / deltaRGBValue;
 
-                var_S = var_L <= 0.5 ? deltaRGBValue / stepSaturation : deltaRGBValue / (510.0 - stepSaturation);
+                var_S = var_L <= 0.5 ? deltaRGBValue / sumRGBValue : deltaRGBValue / (510.0 - sumRGBValue);
 
                 // When two channels share the maximum, the later test wins: blue over green over
                 // red.
                 if (r == maximumRGBValue)
                 {
-                    var_H = 60.0 * (6.0 + stepSatHueSat - stepSaturationHue);
+                    var_H = 60.0 * (6.0 + deltaBlue - deltaGreen);
                 }
                 if (g == maximumRGBValue)
                 {
-                    var_H = 60.0 * (2.0 + stepHue - stepSatHueSat);
+                    var_H = 60.0 * (2.0 + deltaRed - deltaBlue);
                 }
                 if (b == maximumRGBValue)
                 {
-                    var_H = 60.0 * (4.0 + stepSaturationHue - stepHue);
+                    var_H = 60.0 * (4.0 + deltaGreen - deltaRed);
                 }
 
                 // Only values above 360 wrap, so pure red (255, 0, 0) yields a hue of 360 rather
