@@ -77,7 +77,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             double a2 = 0;
             double b2 = 0;
             double r2 = r * r;
-            int value = 0;
+            int offset = 0;
             int colorIndex = 0;
             uint a1, a11, a12;
 
@@ -130,10 +130,10 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         alpha = alpha > 255 ? 255 : alpha;
                                         if (alpha != 0)
                                         {
-                                            // value is the first pixel after the previous cell,
+                                            // offset is the first pixel after the previous cell,
                                             // and a is reused as the exclusive end index of the
                                             // span.
-                                            value = BufferStartOffset + startRowIndex * BufferStride + x + 1;
+                                            offset = BufferStartOffset + startRowIndex * BufferStride + x + 1;
                                             a = BufferStartOffset + startRowIndex * BufferStride + cur.X;
                                             relativeX = x + 1 - fx;
                                             // sep starts as the cross product (p x d) for the
@@ -143,7 +143,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             // destination pixel without blending.
                                             if (alpha >= 255)
                                             {
-                                                for (; value < a; value++)
+                                                for (; offset < a; offset++)
                                                 {
                                                     // find the gradient color to apply
                                                     colorIndex = (int)((relativeX * dsx + a2 + Math.Sqrt(Math.Abs(r2 * (relativeX * relativeX + le) - sep * sep))) * dhh);
@@ -154,13 +154,13 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                     relativeX++;
                                                     sep += dsy;
                                                     // linear gradient color index
-                                                    BufferData[value] = colors[colorIndex & 0x1FF];
+                                                    BufferData[offset] = colors[colorIndex & 0x1FF];
                                                 }
                                             }
                                             else
                                             {
                                                 b = (byte)alpha;
-                                                for (; value < a; value++)
+                                                for (; offset < a; offset++)
                                                 {
                                                     // find the gradient color to apply
                                                     colorIndex = (int)((relativeX * dsx + a2 + Math.Sqrt(Math.Abs(r2 * (relativeX * relativeX + le) - sep * sep))) * dhh);
@@ -172,13 +172,13 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                     // A weight of 254 or more is treated as opaque and
                                                     // the colour is written as is.
                                                     if (b >= 254)
-                                                        BufferData[value] = color;
+                                                        BufferData[offset] = color;
                                                     else
                                                     {
                                                         // The destination is split into the red/blue pair
                                                         // (a11) and green (a12). This lets two channels
                                                         // blend in one multiply.
-                                                        a1 = BufferData[value];
+                                                        a1 = BufferData[offset];
                                                         a11 = a1 & 0xFF00FF;
                                                         a12 = (a1 >> 8) & 255u;
                                                         // Each channel moves from the destination toward the
@@ -188,7 +188,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                         // spill into the neighbouring channel. The new alpha
                                                         // comes from AlphaCache[destAlpha * 256 + b], so the
                                                         // table needs 65536 entries.
-                                                        BufferData[value] =
+                                                        BufferData[offset] =
                                                             AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                             ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                             ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -222,11 +222,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         b = (byte)a;
                                         // The edge pixel is always blended, even at full coverage,
                                         // unlike the span pixels.
-                                        value = BufferStartOffset + startRowIndex * BufferStride + cur.X;
-                                        a1 = BufferData[value];
+                                        offset = BufferStartOffset + startRowIndex * BufferStride + cur.X;
+                                        a1 = BufferData[offset];
                                         a11 = a1 & 0xFF00FF;
                                         a12 = (a1 >> 8) & 255u;
-                                        BufferData[value] =
+                                        BufferData[offset] =
                                                 AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                 ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                 ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -269,26 +269,26 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         alpha = alpha > 255 ? 255 : alpha;
                                         if (alpha != 0)
                                         {
-                                            value = BufferStartOffset + startRowIndex * BufferStride + x + 1;
+                                            offset = BufferStartOffset + startRowIndex * BufferStride + x + 1;
                                             a = BufferStartOffset + startRowIndex * BufferStride + cur.X;
                                             relativeX = x + 1 - fx;
                                             sep = relativeX * dsy - b2;
                                             if (alpha >= 255)
                                             {
-                                                for (; value < a; value++)
+                                                for (; offset < a; offset++)
                                                 {
                                                     // find the gradient color to apply
                                                     colorIndex = (int)((relativeX * dsx + a2 + Math.Sqrt(Math.Abs(r2 * (relativeX * relativeX + le) - sep * sep))) * dhh);
                                                     relativeX++;
                                                     sep += dsy;
                                                     // linear gradient color index
-                                                    BufferData[value] = colors[colorIndex < 0 ? 0 : colorIndex > 254 ? 255 : colorIndex];
+                                                    BufferData[offset] = colors[colorIndex < 0 ? 0 : colorIndex > 254 ? 255 : colorIndex];
                                                 }
                                             }
                                             else
                                             {
                                                 b = (byte)alpha;
-                                                for (; value < a; value++)
+                                                for (; offset < a; offset++)
                                                 {
                                                     // find the gradient color to apply
                                                     colorIndex = (int)((relativeX * dsx + a2 + Math.Sqrt(Math.Abs(r2 * (relativeX * relativeX + le) - sep * sep))) * dhh);
@@ -298,13 +298,13 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                     // linear gradient color index
                                                     color = colors[colorIndex < 0 ? 0 : colorIndex > 254 ? 255 : colorIndex];
                                                     if (b >= 254)
-                                                        BufferData[value] = color;
+                                                        BufferData[offset] = color;
                                                     else
                                                     {
-                                                        a1 = BufferData[value];
+                                                        a1 = BufferData[offset];
                                                         a11 = a1 & 0xFF00FF;
                                                         a12 = (a1 >> 8) & 255u;
-                                                        BufferData[value] =
+                                                        BufferData[offset] =
                                                             AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                             ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                             ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -326,11 +326,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         color = colors[colorIndex < 0 ? 0 : colorIndex > 254 ? 255 : colorIndex];
                                         a = a > 255 ? 255 : a;
                                         b = (byte)a;
-                                        value = BufferStartOffset + startRowIndex * BufferStride + cur.X;
-                                        a1 = BufferData[value];
+                                        offset = BufferStartOffset + startRowIndex * BufferStride + cur.X;
+                                        a1 = BufferData[offset];
                                         a11 = a1 & 0xFF00FF;
                                         a12 = (a1 >> 8) & 255u;
-                                        BufferData[value] =
+                                        BufferData[offset] =
                                                 AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                 ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                 ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -373,11 +373,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         alpha = alpha > 255 ? 255 : alpha;
                                         if (alpha != 0)
                                         {
-                                            value = BufferStartOffset + startRowIndex * BufferStride + x + 1;
+                                            offset = BufferStartOffset + startRowIndex * BufferStride + x + 1;
                                             a = BufferStartOffset + startRowIndex * BufferStride + cur.X;
                                             relativeX = x + 1 - fx;
                                             sep = relativeX * dsy - b2;
-                                            for (; value < a; value++)
+                                            for (; offset < a; offset++)
                                             {
                                                 // find the gradient color to apply
                                                 colorIndex = (int)((relativeX * dsx + a2 + Math.Sqrt(Math.Abs(r2 * (relativeX * relativeX + le) - sep * sep))) * dhh);
@@ -395,13 +395,13 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                 // coverage reaches 254, so partially transparent
                                                 // ramp colours always blend.
                                                 if (b >= 254)
-                                                    BufferData[value] = color;
+                                                    BufferData[offset] = color;
                                                 else
                                                 {
-                                                    a1 = BufferData[value];
+                                                    a1 = BufferData[offset];
                                                     a11 = a1 & 0xFF00FF;
                                                     a12 = (a1 >> 8) & 255u;
-                                                    BufferData[value] =
+                                                    BufferData[offset] =
                                                             AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                             ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                             ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -426,11 +426,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         // colour alpha of 255 (255 * 255 >> 8 = 254).
                                         a = a * b >> 8;
                                         b = (byte)a;
-                                        value = BufferStartOffset + startRowIndex * BufferStride + cur.X;
-                                        a1 = BufferData[value];
+                                        offset = BufferStartOffset + startRowIndex * BufferStride + cur.X;
+                                        a1 = BufferData[offset];
                                         a11 = a1 & 0xFF00FF;
                                         a12 = (a1 >> 8) & 255u;
-                                        BufferData[value] =
+                                        BufferData[offset] =
                                                 AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                 ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                 ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -470,11 +470,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         alpha = alpha > 255 ? 255 : alpha;
                                         if (alpha != 0)
                                         {
-                                            value = BufferStartOffset + startRowIndex * BufferStride + x + 1;
+                                            offset = BufferStartOffset + startRowIndex * BufferStride + x + 1;
                                             a = BufferStartOffset + startRowIndex * BufferStride + cur.X;
                                             relativeX = x + 1 - fx;
                                             sep = relativeX * dsy - b2;
-                                            for (; value < a; value++)
+                                            for (; offset < a; offset++)
                                             {
                                                 // find the gradient color to apply
                                                 colorIndex = (int)((relativeX * dsx + a2 + Math.Sqrt(Math.Abs(r2 * (relativeX * relativeX + le) - sep * sep))) * dhh);
@@ -486,13 +486,13 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                 b = (byte)(color >> 24);
                                                 b = (byte)(alpha * b >> 8);
                                                 if (b >= 254)
-                                                    BufferData[value] = color;
+                                                    BufferData[offset] = color;
                                                 else
                                                 {
-                                                    a1 = BufferData[value];
+                                                    a1 = BufferData[offset];
                                                     a11 = a1 & 0xFF00FF;
                                                     a12 = (a1 >> 8) & 255u;
-                                                    BufferData[value] =
+                                                    BufferData[offset] =
                                                             AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                             ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                             ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -514,11 +514,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         b = (byte)(color >> 24);
                                         a = a * b >> 8;
                                         b = (byte)a;
-                                        value = BufferStartOffset + startRowIndex * BufferStride + cur.X;
-                                        a1 = BufferData[value];
+                                        offset = BufferStartOffset + startRowIndex * BufferStride + cur.X;
+                                        a1 = BufferData[offset];
                                         a11 = a1 & 0xFF00FF;
                                         a12 = (a1 >> 8) & 255u;
-                                        BufferData[value] =
+                                        BufferData[offset] =
                                                 AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                 ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                 ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -592,7 +592,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             double sep = 0;
             double a2 = 0, b2 = 0;
             double r2 = r * r;
-            int value = 0;
+            int offset = 0;
             int colorIndex = 0;
             uint a1, a11, a12;
 
@@ -625,7 +625,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         alpha = alpha > 255 ? 255 : alpha;
                                         if (alpha != 0)
                                         {
-                                            value = BufferStartOffset + startRowIndex * BufferStride + x + 1;
+                                            offset = BufferStartOffset + startRowIndex * BufferStride + x + 1;
                                             a = BufferStartOffset + startRowIndex * BufferStride + cur.X;
                                             relativeX = x + 1 - fx;
                                             // The cross and dot products use the circle-space
@@ -633,7 +633,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                             sep = relativeX * fy2 - b2;
                                             if (alpha >= 255)
                                             {
-                                                for (; value < a; value++)
+                                                for (; offset < a; offset++)
                                                 {
                                                     // find the gradient color to apply
                                                     colorIndex = (int)((relativeX * fx2 + a2 + Math.Sqrt(Math.Abs(r2 * (relativeX * relativeX + le) - sep * sep))) * dhh);
@@ -642,13 +642,13 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                     // as dsy does in the circular fill.
                                                     sep += fy2;
                                                     // linear gradient color index
-                                                    BufferData[value] = colors[colorIndex & 0x1FF];
+                                                    BufferData[offset] = colors[colorIndex & 0x1FF];
                                                 }
                                             }
                                             else
                                             {
                                                 b = (byte)alpha;
-                                                for (; value < a; value++)
+                                                for (; offset < a; offset++)
                                                 {
                                                     // find the gradient color to apply
                                                     colorIndex = (int)((relativeX * fx2 + a2 + Math.Sqrt(Math.Abs(r2 * (relativeX * relativeX + le) - sep * sep))) * dhh);
@@ -658,13 +658,13 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                     // linear gradient color index
                                                     color = colors[colorIndex & 0x1FF];
                                                     if (b >= 254)
-                                                        BufferData[value] = color;
+                                                        BufferData[offset] = color;
                                                     else
                                                     {
-                                                        a1 = BufferData[value];
+                                                        a1 = BufferData[offset];
                                                         a11 = a1 & 0xFF00FF;
                                                         a12 = (a1 >> 8) & 255u;
-                                                        BufferData[value] =
+                                                        BufferData[offset] =
                                                             AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                             ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                             ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -688,11 +688,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         color = colors[colorIndex & 0x1FF];
                                         a = a > 255 ? 255 : a;
                                         b = (byte)a;
-                                        value = BufferStartOffset + startRowIndex * BufferStride + cur.X;
-                                        a1 = BufferData[value];
+                                        offset = BufferStartOffset + startRowIndex * BufferStride + cur.X;
+                                        a1 = BufferData[offset];
                                         a11 = a1 & 0xFF00FF;
                                         a12 = (a1 >> 8) & 255u;
-                                        BufferData[value] =
+                                        BufferData[offset] =
                                                 AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                 ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                 ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -731,26 +731,26 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         alpha = alpha > 255 ? 255 : alpha;
                                         if (alpha != 0)
                                         {
-                                            value = BufferStartOffset + startRowIndex * BufferStride + x + 1;
+                                            offset = BufferStartOffset + startRowIndex * BufferStride + x + 1;
                                             a = BufferStartOffset + startRowIndex * BufferStride + cur.X;
                                             relativeX = x + 1 - fx;
                                             sep = relativeX * fy2 - b2;
                                             if (alpha >= 255)
                                             {
-                                                for (; value < a; value++)
+                                                for (; offset < a; offset++)
                                                 {
                                                     // find the gradient color to apply
                                                     colorIndex = (int)((relativeX * fx2 + a2 + Math.Sqrt(Math.Abs(r2 * (relativeX * relativeX + le) - sep * sep))) * dhh);
                                                     relativeX++;
                                                     sep += fy2;
                                                     // linear gradient color index
-                                                    BufferData[value] = colors[colorIndex < 0 ? 0 : colorIndex > 254 ? 255 : colorIndex];
+                                                    BufferData[offset] = colors[colorIndex < 0 ? 0 : colorIndex > 254 ? 255 : colorIndex];
                                                 }
                                             }
                                             else
                                             {
                                                 b = (byte)alpha;
-                                                for (; value < a; value++)
+                                                for (; offset < a; offset++)
                                                 {
                                                     // find the gradient color to apply
                                                     colorIndex = (int)((relativeX * fx2 + a2 + Math.Sqrt(Math.Abs(r2 * (relativeX * relativeX + le) - sep * sep))) * dhh);
@@ -760,13 +760,13 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                     // linear gradient color index
                                                     color = colors[colorIndex < 0 ? 0 : colorIndex > 254 ? 255 : colorIndex];
                                                     if (b >= 254)
-                                                        BufferData[value] = color;
+                                                        BufferData[offset] = color;
                                                     else
                                                     {
-                                                        a1 = BufferData[value];
+                                                        a1 = BufferData[offset];
                                                         a11 = a1 & 0xFF00FF;
                                                         a12 = (a1 >> 8) & 255u;
-                                                        BufferData[value] =
+                                                        BufferData[offset] =
                                                             AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                             ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                             ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -789,11 +789,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         color = colors[colorIndex < 0 ? 0 : colorIndex > 254 ? 255 : colorIndex];
                                         a = a > 255 ? 255 : a;
                                         b = (byte)a;
-                                        value = BufferStartOffset + startRowIndex * BufferStride + cur.X;
-                                        a1 = BufferData[value];
+                                        offset = BufferStartOffset + startRowIndex * BufferStride + cur.X;
+                                        a1 = BufferData[offset];
                                         a11 = a1 & 0xFF00FF;
                                         a12 = (a1 >> 8) & 255u;
-                                        BufferData[value] =
+                                        BufferData[offset] =
                                                 AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                 ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                 ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -835,11 +835,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         alpha = alpha > 255 ? 255 : alpha;
                                         if (alpha != 0)
                                         {
-                                            value = BufferStartOffset + startRowIndex * BufferStride + x + 1;
+                                            offset = BufferStartOffset + startRowIndex * BufferStride + x + 1;
                                             a = BufferStartOffset + startRowIndex * BufferStride + cur.X;
                                             relativeX = x + 1 - fx;
                                             sep = relativeX * fy2 - b2;
-                                            for (; value < a; value++)
+                                            for (; offset < a; offset++)
                                             {
                                                 // find the gradient color to apply
                                                 colorIndex = (int)((relativeX * fx2 + a2 + Math.Sqrt(Math.Abs(r2 * (relativeX * relativeX + le) - sep * sep))) * dhh);
@@ -853,13 +853,13 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                 b = (byte)(color >> 24);
                                                 b = (byte)(alpha * b >> 8);
                                                 if (b >= 254)
-                                                    BufferData[value] = color;
+                                                    BufferData[offset] = color;
                                                 else
                                                 {
-                                                    a1 = BufferData[value];
+                                                    a1 = BufferData[offset];
                                                     a11 = a1 & 0xFF00FF;
                                                     a12 = (a1 >> 8) & 255u;
-                                                    BufferData[value] =
+                                                    BufferData[offset] =
                                                             AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                             ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                             ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -884,11 +884,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         // clamped to 255.
                                         a = a * b >> 8;
                                         b = (byte)a;
-                                        value = BufferStartOffset + startRowIndex * BufferStride + cur.X;
-                                        a1 = BufferData[value];
+                                        offset = BufferStartOffset + startRowIndex * BufferStride + cur.X;
+                                        a1 = BufferData[offset];
                                         a11 = a1 & 0xFF00FF;
                                         a12 = (a1 >> 8) & 255u;
-                                        BufferData[value] =
+                                        BufferData[offset] =
                                                 AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                 ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                 ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -927,11 +927,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         alpha = alpha > 255 ? 255 : alpha;
                                         if (alpha != 0)
                                         {
-                                            value = BufferStartOffset + startRowIndex * BufferStride + x + 1;
+                                            offset = BufferStartOffset + startRowIndex * BufferStride + x + 1;
                                             a = BufferStartOffset + startRowIndex * BufferStride + cur.X;
                                             relativeX = x + 1 - fx;
                                             sep = relativeX * fy2 - b2;
-                                            for (; value < a; value++)
+                                            for (; offset < a; offset++)
                                             {
                                                 // find the gradient color to apply
                                                 colorIndex = (int)((relativeX * fx2 + a2 + Math.Sqrt(Math.Abs(r2 * (relativeX * relativeX + le) - sep * sep))) * dhh);
@@ -943,13 +943,13 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                                 b = (byte)(color >> 24);
                                                 b = (byte)(alpha * b >> 8);
                                                 if (b >= 254)
-                                                    BufferData[value] = color;
+                                                    BufferData[offset] = color;
                                                 else
                                                 {
-                                                    a1 = BufferData[value];
+                                                    a1 = BufferData[offset];
                                                     a11 = a1 & 0xFF00FF;
                                                     a12 = (a1 >> 8) & 255u;
-                                                    BufferData[value] =
+                                                    BufferData[offset] =
                                                             AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                             ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                             ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
@@ -971,11 +971,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                                         b = (byte)(color >> 24);
                                         a = a * b >> 8;
                                         b = (byte)a;
-                                        value = BufferStartOffset + startRowIndex * BufferStride + cur.X;
-                                        a1 = BufferData[value];
+                                        offset = BufferStartOffset + startRowIndex * BufferStride + cur.X;
+                                        a1 = BufferData[offset];
                                         a11 = a1 & 0xFF00FF;
                                         a12 = (a1 >> 8) & 255u;
-                                        BufferData[value] =
+                                        BufferData[offset] =
                                                 AlphaCache[((a1 >> 24 & 255) << 8) + b] |
                                                 ((((((color & 0xFF00) >> 8) - a12) * b >> 8) + a12) << 8 & 0xFF00) |
                                                 ((((color & 0xFF00FF) - a11) * b >> 8) + a11 & 0xFF00FF);
