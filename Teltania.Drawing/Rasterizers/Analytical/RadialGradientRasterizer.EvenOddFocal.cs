@@ -586,11 +586,11 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             double cx = radial.CenterX;
             double cy = radial.CenterY;
             // Only RadiusX is used as the radius. The vertical axis is brought to the same scale
-            // through ry.
+            // through ratio.
             double r = radial.RadiusX;
-            // ry is the axis ratio, not a radius. Example: RadiusX 100 and RadiusY 50 give 0.5, so
-            // vertical offsets double.
-            double ry = radial.RadiusY / radial.RadiusX;
+            // The axis ratio. Example: RadiusX 100 and RadiusY 50 give 0.5, so vertical offsets
+            // double.
+            double ratio = radial.RadiusY / radial.RadiusX;
 
             double ri = 256 / r;
 
@@ -609,7 +609,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
 
             // The focus's vertical offset goes into the same scaled space as the rows. Without
             // this the focus would sit at the wrong place on the squashed circle.
-            fy = fy / ry;
+            fy = fy / ratio;
 
             // Same denominator as the circular case, but with the scaled fy. The infinity check and
             // nudge below follow the same rule.
@@ -651,10 +651,10 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                     while (++startRowIndex <= endRowIndex)
                     {
                         x = y = cover = 0;
-                        // The row offset from the centre is scaled by 1/ry, and the scaled focus
+                        // The row offset from the centre is scaled by 1/ratio, and the scaled focus
                         // offset is then subtracted, giving the row's distance from the focus in
-                        // circle space. Example: cy = 0, ry = 0.5, fy = 10, row 40 gives h = 70.
-                        h = (startRowIndex - cy)/ry - fy;
+                        // circle space. Example: cy = 0, ratio = 0.5, fy = 10, row 40 gives h = 70.
+                        h = (startRowIndex - cy)/ratio - fy;
                         h2 = h * h;
                         my = h * fx;
                         mx = h * fy;
@@ -766,7 +766,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                     while (++startRowIndex <= endRowIndex)
                     {
                         x = y = cover = 0;
-                        h = (startRowIndex - cy) / ry - fy;
+                        h = (startRowIndex - cy) / ratio - fy;
                         h2 = h * h;
                         my = h * fx;
                         mx = h * fy;
@@ -875,7 +875,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                     while (++startRowIndex <= endRowIndex)
                     {
                         x = y = cover = 0;
-                        h = (startRowIndex - cy) / ry - fy;
+                        h = (startRowIndex - cy) / ratio - fy;
                         h2 = h * h;
                         my = h * fx;
                         mx = h * fy;
@@ -966,7 +966,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                     while (++startRowIndex <= endRowIndex)
                     {
                         x = y = cover = 0;
-                        h = (startRowIndex - cy) / ry - fy;
+                        h = (startRowIndex - cy) / ratio - fy;
                         h2 = h * h;
                         my = h * fx;
                         mx = h * fy;

@@ -650,10 +650,10 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             double cX = radial.CenterX ;
             double cY = radial.CenterY;
             double radiusX = radial.RadiusX;
-            // radiusdy is RadiusY / RadiusX. Dividing a vertical distance by it maps the ellipse
+            // radiusRatio is RadiusY / RadiusX. Dividing a vertical distance by it maps the ellipse
             // onto a circle of radius RadiusX. For example, RadiusX 100 and RadiusY 50 give 0.5,
             // so a point 25 pixels below the centre maps to 50.
-            double radiusdy = radial.RadiusY/radial.RadiusX;
+            double radiusRatio = radial.RadiusY/radial.RadiusX;
             double scale = 256/radiusX;
             CellData currentCell = null;
             uint clr = 0;
@@ -664,7 +664,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
             double dxf = (radial.FocusX - cX);
             // Only the vertical focus offset is scaled. The horizontal axis is already in circle
             // units.
-            double dyf = (radial.FocusY - cY) / radiusdy;
+            double dyf = (radial.FocusY - cY) / radiusRatio;
 
             double k = (radiusX/(radiusX*radiusX - (dxf*dxf + dyf*dyf)));
 
@@ -696,7 +696,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                         // distance from the centre minus the scaled focus offset. It is used to
                         // build the row terms before being reused as the per-pixel cross product.
                         _dr = y - cY;
-                        dy = (_dr / radiusdy) - dyf;
+                        dy = (_dr / radiusRatio) - dyf;
                         dxy = dy * dy;
                         // yx and yk are the row's cross and dot products with the scaled focus
                         // offset.
@@ -835,7 +835,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                         lastX = 0;
 
                         _dr = y - cY;
-                        dy = (_dr / radiusdy) - dyf;
+                        dy = (_dr / radiusRatio) - dyf;
                         dxy = dy * dy;
                         yx = dy * dxf ;
                         yk = dy * dyf;
@@ -972,7 +972,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                         lastX = 0;
 
                         _dr = y - cY;
-                        dy = (_dr / radiusdy) - dyf;
+                        dy = (_dr / radiusRatio) - dyf;
                         dxy = dy * dy;
                         yx = dy * dxf ;
                         yk = dy * dyf;
@@ -1085,7 +1085,7 @@ namespace Teltania.Drawing.Rasterizers.Analytical
                         lastX = 0;
 
                         _dr = y - cY;
-                        dy = (_dr / radiusdy) - dyf;
+                        dy = (_dr / radiusRatio) - dyf;
                         dxy = dy * dy;
                         yx = dy * dxf ;
                         yk = dy * dyf;
