@@ -1,33 +1,38 @@
-using Teltania.Logging;
-using Teltania.Runtime;
-using System.Threading;
-
 namespace Teltania.Tasks
 {
-    internal sealed partial class e : FluentTaskSchedulerBase, IFluentTaskScheduler
-    {
-        /// <summary>
-        /// The delegate is created once and kept, so each hand-off to the thread pool does not
-        /// allocate a new WaitCallback.
-        /// </summary>
-        readonly WaitCallback taskExecutionHandler;
+	public partial class TaskScheduler
+	{
+		private IFluentTaskScheduler scheduler;
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="e"/> class.
-        /// </summary>
-        public e(): base()
-        {
-            this.taskExecutionHandler = this.ExecuteTask;
-        }
- 
-        /// <summary>
-        /// Queues the task to the scheduler.
-        /// </summary>
-        /// <param name="task">The task to be executed.</param>
-        protected override void OnQueueTask(ITask task)
-        {
-            // The task runs on a thread-pool thread, so the queuing thread does not wait for it.
-            ThreadPool.QueueUserWorkItem(this.taskExecutionHandler, task);
-        }
-    }
+		private TaskScheduler()
+		{
+			scheduler = new DefaultTaskScheduler();
+		}
+
+		public static IFluentTaskScheduler Default
+		{
+			get { return GetInstance().scheduler; }
+			// Replaces the scheduler for every later read of Default.
+			set { GetInstance().scheduler = value; }
+		}
+
+		private static TaskScheduler GetInstance()
+		{
+			return Singleton.GetInstance();
+		}
+
+		private sealed partial class Singleton
+		{
+			/// <summary>
+			/// Built once, when Singleton's static fields initialize, so all callers share it.
+			/// </summary>
+			private static readonly TaskScheduler instance = new TaskScheduler();
+			public Singleton() { }
+
+			public static TaskScheduler GetInstance()
+			{
+				return instance;
+			}
+		}
+	}
 }
