@@ -1,15 +1,12 @@
-using System.Collections.Generic;
-
 namespace Teltania.Collections
 {
     /// <summary>
-    /// Generic dictionary contract that adds writing and removal to the read-only lookup.
+    /// Untyped dictionary contract that adds writing and removal to the untyped lookup.
     /// </summary>
-    public interface IDictionary<TKey, TValue> : ILookup<TKey, TValue>
+    public interface IDictionary : ILookup
     {
-        TValue this[TKey key] { get; set; }
-        void Add(TKey key, TValue value);
-        void Remove(TKey key);
-        void Clear();
+        new object this[object key] { get; set; }
+        void Add(object key, object value);
+        void Remove(object key);
     }
 }
