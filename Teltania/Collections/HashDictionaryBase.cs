@@ -448,7 +448,7 @@ namespace Teltania.Collections
             if (valueList != null)
                 return valueList;
 
-            TValue[] keys = new TValue[numEntries];
+            TValue[] values = new TValue[numEntries];
             int i = 0;
             int index = entries.Length;
             Entry entry = null;
@@ -460,10 +460,10 @@ namespace Teltania.Collections
                     break;
                 Entry e = entry;
                 entry = e.next;
-                keys[i++] = e.Value;
+                values[i++] = e.Value;
             }
 
-            ICollection<TValue> list = new List<TValue>(keys);
+            ICollection<TValue> list = new List<TValue>(values);
             valueList = list;
             return list;
         }

@@ -10,7 +10,7 @@ namespace Teltania.IO
 		#region IContextReader Members
 
 		bool IContextReader.CanSeek { get { return ( (IByteStream) mTarget ).CanSeek; } }
-		void IContextReader.Seek ( long a, SeekFrom b ) { ( (IByteStream) mTarget ).Seek ( a, b ); }
+		void IContextReader.Seek ( long offset, SeekFrom origin ) { ( (IByteStream) mTarget ).Seek ( offset, origin ); }
 
 		long IContextReader.Available { get { return ( (IByteStream) mTarget ).Available; } }
 		long IContextReader.Length { get { return ( (IByteStream) mTarget ).Length; } }

@@ -668,21 +668,21 @@ namespace Teltania.IO
 			return result;
 		}
 
-		string IContextReaderBase.ReadLine ( Encoding a )
+		string IContextReaderBase.ReadLine ( Encoding encode )
 		{
 			// A null encoding falls back to the reader's default encoding.
-			return ReadLineFeedString ( ( a != null ) ? a : mDefaultEncoding );
+			return ReadLineFeedString ( ( encode != null ) ? encode : mDefaultEncoding );
 		}
 
-		char[] IContextReaderBase.ReadLineAsChar ( System.Text.Encoding a )
+		char[] IContextReaderBase.ReadLineAsChar ( System.Text.Encoding encode )
 		{
-			return ReadLineFeedCharArray ( ( a != null ) ? a : mDefaultEncoding );
+			return ReadLineFeedCharArray ( ( encode != null ) ? encode : mDefaultEncoding );
 		}
-		string IContextReaderBase.ReadToEndAsString ( Encoding a )
+		string IContextReaderBase.ReadToEndAsString ( Encoding encode )
 		{
-			if ( a == null )
+			if ( encode == null )
 			{
-				a = mDefaultEncoding;
+				encode = mDefaultEncoding;
 			}
 
 			string result;
@@ -715,7 +715,7 @@ namespace Teltania.IO
 
 			if ( length > 0 )
 			{
-				result = a.GetString ( readerBuffer1, 0, length );
+				result = encode.GetString ( readerBuffer1, 0, length );
 			}
 			else
 			{
@@ -724,11 +724,11 @@ namespace Teltania.IO
 
 			return result;
 		}
-		char[] IContextReaderBase.ReadToEndAsChars ( Encoding a )
+		char[] IContextReaderBase.ReadToEndAsChars ( Encoding encode )
 		{
-			if ( a == null )
+			if ( encode == null )
 			{
-				a = mDefaultEncoding;
+				encode = mDefaultEncoding;
 			}
 
 			char[] result;
@@ -759,7 +759,7 @@ namespace Teltania.IO
 
 			if ( length > 0 )
 			{
-				result = a.GetChars ( readerBuffer1, 0, length );
+				result = encode.GetChars ( readerBuffer1, 0, length );
 			}
 			else
 			{
@@ -769,11 +769,11 @@ namespace Teltania.IO
 			return result;
 		}
 
-		string IContextReaderBase.ReadUntilAsString ( byte b, Encoding a )
+		string IContextReaderBase.ReadUntilAsString ( byte value, Encoding encode )
 		{
-			if ( a == null )
+			if ( encode == null )
 			{
-				a = mDefaultEncoding;
+				encode = mDefaultEncoding;
 			}
 
 			string result;
@@ -786,7 +786,7 @@ namespace Teltania.IO
 			{
 				// The delimiter byte is consumed but not included in the result. It is compared as
 				// a raw byte, so it can match inside a multi-byte character.
-				if ( r == b )
+				if ( r == value )
 				{
 					break;
 				}
@@ -810,7 +810,7 @@ namespace Teltania.IO
 
 			if ( length > 0 )
 			{
-				result = a.GetString ( readerBuffer1, 0, length );
+				result = encode.GetString ( readerBuffer1, 0, length );
 			}
 			else
 			{
@@ -820,11 +820,11 @@ namespace Teltania.IO
 			return result;
 		}
 
-		char[] IContextReaderBase.ReadUntilAsChars ( byte b, Encoding a )
+		char[] IContextReaderBase.ReadUntilAsChars ( byte value, Encoding encode )
 		{
-			if ( a == null )
+			if ( encode == null )
 			{
-				a = mDefaultEncoding;
+				encode = mDefaultEncoding;
 			}
 
 			char[] result;
@@ -835,7 +835,7 @@ namespace Teltania.IO
 
 			while ( ( r = mTarget.ReadByte ( ) ) > -1 )
 			{
-				if ( r == b )
+				if ( r == value )
 				{
 					break;
 				}
@@ -859,7 +859,7 @@ namespace Teltania.IO
 
 			if ( length > 0 )
 			{
-				result = a.GetChars ( readerBuffer1, 0, length );
+				result = encode.GetChars ( readerBuffer1, 0, length );
 			}
 			else
 			{
@@ -872,17 +872,17 @@ namespace Teltania.IO
 		#region Helpers
 
 		// Get the length of the next read data - helper to above.
-		private int ReadLength ( ArrayLengthMode a )
+		private int ReadLength ( ArrayLengthMode mode )
 		{
 			int result = 0;
 
 			// Default means the reader's default mode, as it does for the writer.
-			if ( a == ArrayLengthMode.Default )
+			if ( mode == ArrayLengthMode.Default )
 			{
-				a = mDefaultArrayLengthMode;
+				mode = mDefaultArrayLengthMode;
 			}
 
-			switch ( a )
+			switch ( mode )
 			{
 				case ArrayLengthMode.FourByte:
 					mTarget.Read ( readerBuffer1, 0, 4 );
@@ -949,24 +949,24 @@ namespace Teltania.IO
 		}
 
 		// Read a string who's length is stated first
-		private string ReadString ( ArrayLengthMode a, Encoding b )
+		private string ReadString ( ArrayLengthMode mode, Encoding encode )
 		{
 			string result = String.Empty;
 
-			int length = ReadLength ( a );
+			int length = ReadLength ( mode );
 
 			// Now, read all the bytes that are the string proper
 			if ( length > 0 )
 			{
 				_workBuffer = ReadBlock ( _workBuffer, length );
 
-				result = b.GetString ( _workBuffer, 0, length );
+				result = encode.GetString ( _workBuffer, 0, length );
 			}
 
 			return result;
 		}
 
-		private string ReadLineFeedString ( Encoding a )
+		private string ReadLineFeedString ( Encoding encode )
 		{
 			string result;
 
@@ -1007,7 +1007,7 @@ namespace Teltania.IO
 
 			if ( length > 0 )
 			{
-				result = a.GetString ( _workBuffer, 0, length );
+				result = encode.GetString ( _workBuffer, 0, length );
 			}
 			else
 			{
@@ -1016,7 +1016,7 @@ namespace Teltania.IO
 
 			return result;
 		}
-		private char[] ReadLineFeedCharArray ( Encoding a )
+		private char[] ReadLineFeedCharArray ( Encoding encode )
 		{
 			char[] result;
 
@@ -1057,7 +1057,7 @@ namespace Teltania.IO
 
 			if ( length > 0 )
 			{
-				result = a.GetChars ( _workBuffer, 0, length );
+				result = encode.GetChars ( _workBuffer, 0, length );
 			}
 			else
 			{
@@ -1068,7 +1068,7 @@ namespace Teltania.IO
 		}
 
 		// Read bytes until we hit a NUL (then return string)
-		private string ReadNullTerminatedString ( Encoding a )
+		private string ReadNullTerminatedString ( Encoding encode )
 		{
 			string result;
 
@@ -1103,7 +1103,7 @@ namespace Teltania.IO
 
 			if ( length > 0 )
 			{
-				result = a.GetString ( _workBuffer, 0, length );
+				result = encode.GetString ( _workBuffer, 0, length );
 			}
 			else
 			{

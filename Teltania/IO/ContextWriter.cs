@@ -44,7 +44,7 @@ namespace Teltania.IO
 		/// These casts throw InvalidCastException when mTarget is not an IByteStream.
 		/// </summary>
 		bool IContextWriter.CanSeek { get { return ( (IByteStream) mTarget ).CanSeek; } }
-		void IContextWriter.Seek ( long a, SeekFrom b ) { ( (IByteStream) mTarget ).Seek ( a, b ); }
+		void IContextWriter.Seek ( long offset, SeekFrom origin ) { ( (IByteStream) mTarget ).Seek ( offset, origin ); }
 
 		long IContextWriter.Available { get { return ( (IByteStream) mTarget ).Available; } }
 		long IContextWriter.Length { get { return ( (IByteStream) mTarget ).Length; } }
