@@ -1227,7 +1227,7 @@ namespace Teltania.IO
 				int ofs = CheckPreamble ( count );
 
 				// the encoding may have changed due to the byte order mark
-				if ( (object) dataEnc != (object) _encoding )
+				if ( dataEnc != _encoding )
 				{
 					int newMax = dataEnc.GetMaxCharCount ( _maxBytes ) + 1;
 					int currMax = _encoding.GetMaxCharCount ( _maxBytes ) + 1;
@@ -1350,11 +1350,9 @@ namespace Teltania.IO
 
 		public int ReadChars ( char[] buffer, int startIdx, int count, bool advancePosition = true )
 		{
-			var charBuff = buffer;
-
 			int byteCount;
 
-			int charCount = ReadCharBuffer ( charBuff, startIdx, count, out byteCount );
+			int charCount = ReadCharBuffer ( buffer, startIdx, count, out byteCount );
 
 			// A peek rewinds the stream by the bytes the chars took, which ReadCharBuffer reports in
 			// byteCount.
