@@ -185,7 +185,6 @@ namespace Teltania.Collections
             QueueElement<TValue> oldTop = this.top;
             if (oldTop != null)
             {
-                QueueElement<TValue> oldTopNext = oldTop.next;
                 if (oldTop.next != null)
                 {
                     result = oldTop.next.item;

@@ -115,9 +115,9 @@ namespace Teltania.Collections
                 // layout and changes after a rehash.
                 for (int i = table.Length; i-- > 0; )
                 {
-                    for (Entry entry1 = table[i]; entry1 != null; entry1 = entry1.next)
+                    for (Entry entry = table[i]; entry != null; entry = entry.next)
                     {
-                        keysArray[keysIndex++] = entry1.key;
+                        keysArray[keysIndex++] = entry.key;
                     }
                 }
 
@@ -149,9 +149,9 @@ namespace Teltania.Collections
                 int j = 0;
                 for (int i = table.Length; i-- > 0; )
                 {
-                    for (Entry entry1 = table[i]; entry1 != null; entry1 = entry1.next)
+                    for (Entry entry = table[i]; entry != null; entry = entry.next)
                     {
-                        valuesArray[j++] = entry1.value;
+                        valuesArray[j++] = entry.value;
                     }
                 }
 
@@ -178,9 +178,9 @@ namespace Teltania.Collections
 
                 for (int i = table.Length; i-- > 0; )
                 {
-                    for (Entry entry1 = table[i]; entry1 != null; entry1 = entry1.next)
+                    for (Entry entry = table[i]; entry != null; entry = entry.next)
                     {
-                        _keys.Add(entry1.key);
+                        _keys.Add(entry.key);
                     }
                 }
                 return _keys;
@@ -555,7 +555,7 @@ namespace Teltania.Collections
             {
                 // Each Entry.Clone copies its whole chain recursively, so one call copies a full
                 // bucket.
-                target.table[i] = (table[i] != null) ? (Entry)table[i].Clone() : null;
+                target.table[i] = (table[i] != null) ? table[i].Clone() : null;
             }
             target.ResetCollectionPropertyCache();
         }
@@ -674,11 +674,11 @@ namespace Teltania.Collections
         {
             for (int i = table.Length; i-- > 0; )
             {
-                for (Entry entry1 = table[i]; entry1 != null; entry1 = entry1.next)
+                for (Entry entry = table[i]; entry != null; entry = entry.next)
                 {
                     // Each pair is written as a DictionaryEntry; the array must have room from
                     // index onward for Count items.
-                    array.SetValue(new DictionaryEntry(entry1.key, entry1.value), index++);
+                    array.SetValue(new DictionaryEntry(entry.key, entry.value), index++);
                 }
             }
         }
@@ -723,7 +723,7 @@ namespace Teltania.Collections
                 entry.hash = hash;
                 entry.key = key;
                 entry.value = value;
-                entry.next = (next != null) ? (Entry)next.Clone() : null;
+                entry.next = (next != null) ? next.Clone() : null;
                 return entry;
             }
 #pragma warning restore
